@@ -1,0 +1,12 @@
+namespace Zenlelio.Micro.PredictiveAnalyticsLogger
+{
+    using System;
+
+    /// <summary>
+    /// Lets tests set the time that rotation uses.
+    /// </summary>
+    internal interface IDateProvider
+    {
+        DateTime GetUtcNow();
+    }
+}

@@ -1,0 +1,19 @@
+using System.Diagnostics.CodeAnalysis;
+using System.Windows.Controls;
+
+namespace Zenlelio.Micro.SuiteInstaller.Core.InstallParameter;
+
+/// <summary>
+///     Interaction logic for InstallParameterStringControl.xaml
+/// </summary>
+[ExcludeFromCodeCoverage]
+public partial class InstallParameterStringControl : UserControl
+{
+    /// <summary>
+    /// Excluded from coverage; all behaviour lives in the bound view model.
+    /// </summary>
+    public InstallParameterStringControl()
+    {
+        InitializeComponent();
+    }
+}
