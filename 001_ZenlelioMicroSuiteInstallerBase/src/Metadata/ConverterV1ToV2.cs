@@ -13,7 +13,7 @@ public static class ConverterV1ToV2
     /// </summary>
     public static V2.ProductMetadata ConvertProduct(V1.ProductMetadata oldProduct, V2.PackageDbMetadata packageDb)
     {
-        var product = new V2.ProductMetadata(oldProduct.Id, oldProduct.BusinessUnit, oldProduct.Product, oldProduct.ProductVersion, oldProduct.ProductInfoUrl)
+        var product = new V2.ProductMetadata(oldProduct.Id, oldProduct.BusinessUnit, oldProduct.Product, oldProduct.ProductVersion, oldProduct.ProductInfoUrl, null, null, null)
         {
             ProductInfoUrl = oldProduct.ProductInfoUrl, 
             Licenses = null // ignore licenses

@@ -44,7 +44,7 @@ namespace Zenlelio.Micro.SuiteInstaller.Base.Utilities
         /// <summary>
         /// Lowercase, dash-separated hex, e.g. bytes 0xAB, 0x01 give "ab-01".
         /// </summary>
-        public static string CreateHashString(byte[] hashBytes) => hashBytes != null ? BitConverter.ToString(hashBytes).ToLower() : null;
+        public static string CreateHashString(this byte[] hashBytes) => hashBytes != null ? BitConverter.ToString(hashBytes).ToLower() : null;
 
         /// <summary>
         /// All non-ignored files stream into one MD5, so the result is the hash of their
