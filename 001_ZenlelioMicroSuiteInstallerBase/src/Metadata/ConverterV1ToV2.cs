@@ -153,10 +153,9 @@ public static class ConverterV1ToV2
                         dp.Operation = Enums.Operation.LowerEqual;
                         dp.Criteria = keyValuePair.Value;
                         break;
-                    // StartsWith is mapped to LowerEqual and PropertyName to StartsWith, exactly
-                    // as written here.
+                    // PropertyName is mapped to StartsWith.
                     case "StartsWith":
-                        dp.Operation = Enums.Operation.LowerEqual;
+                        dp.Operation = Enums.Operation.StartsWith;
                         dp.Criteria = keyValuePair.Value;
                         break;
                     case "PropertyName":

@@ -87,6 +87,7 @@ public class DecisionPointCollectionMetadata : DecisionPointMetadataBase
     }
 
     [JsonConverter(typeof(StringEnumConverter))]
+    [JsonProperty(Order = -2)] // written first: DecisionPointConverter reads a collection by it
     public LinkType LinkType { get; }
 
     /// <summary>
