@@ -30,11 +30,11 @@ namespace Zenlelio.Licensing.ActivationLibrary
         /// <param name="logger">Logger class through which to add logs</param>
         /// <param name="dongleNotifyCallback">Callback reference to be notified about attached dongles</param>
         /// <param name="environment">The Activation environment</param>
-        /// <param name="authorizationKey">The authorization token for the activation service</param>
+        /// <param name="licenseLocationsString">License locations separated by ';' that replace the ones looked up (null keeps those)</param>
         /// <param name="dllLoadPath">Path for the Cll DLLs</param>
         void Initialize(ILog logger, DongleNotifyDelegate dongleNotifyCallback = null,
                         ActivationServiceEnvironment environment = ActivationServiceEnvironment.Production,
-                        string authorizationKey = null, DllLoadPath dllLoadPath = null);
+                        string licenseLocationsString = null, DllLoadPath dllLoadPath = null);
 
         /// <summary>
         /// Initializes the activation library. This should be called before anything.
@@ -46,12 +46,12 @@ namespace Zenlelio.Licensing.ActivationLibrary
         /// <param name="password">Proxy password information</param>
         /// <param name="dongleNotifyCallback">Callback reference to be notified about attached dongles</param>
         /// <param name="environment">The Activation environment</param>
-        /// <param name="authorizationKey">The authorization token for the activation service</param>
+        /// <param name="licenseLocationsString">License locations separated by ';' that replace the ones looked up (null keeps those)</param>
         /// <param name="dllLoadPath">Path for the Cll DLLs</param>
         void Initialize(ILog logger, string host, int port, string user, string password,
                         DongleNotifyDelegate dongleNotifyCallback = null,
                         ActivationServiceEnvironment environment = ActivationServiceEnvironment.Production,
-                        string authorizationKey = null, DllLoadPath dllLoadPath = null);
+                        string licenseLocationsString = null, DllLoadPath dllLoadPath = null);
 
         /// <summary>
         /// Shuts down the activation library. Will invoke all the shutdown internals.

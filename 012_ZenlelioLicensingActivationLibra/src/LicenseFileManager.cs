@@ -225,6 +225,8 @@ namespace Zenlelio.Licensing.ActivationLibrary
             /// </summary>
             public bool ContainsLicenses(IEnumerable<string> licenses) => licenses.All(_Licenses.Contains);
 
+            public void RemoveLicenses(IEnumerable<string> licenses) => _Licenses.RemoveAll(licenses.Contains);
+
             public enum FileStatus
             {
                 Unchanged,

@@ -60,6 +60,10 @@ namespace Zenlelio.Licensing.ActivationLibrary
         /// </summary>
         private static string[] GetLicensePaths()
         {
+            // Locations handed to Initialize replace this lookup.
+            if (ZenlelioFnpActivationService.LicenseLocations != null)
+                return Regex.Split(ZenlelioFnpActivationService.LicenseLocations, "[;]");
+
             var list = new List<string>();
             var copiedList = new List<string>();
             object value;

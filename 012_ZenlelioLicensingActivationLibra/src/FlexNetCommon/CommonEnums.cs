@@ -80,7 +80,12 @@ namespace Zenlelio.Licensing.ActivationLibrary.FlexNetCommon
         /// updating this value would leave it short of full trust.
         /// </summary>
         [Description("All the trust flags are set to trusted")]
-        fullyTrusted = 0x00000007
+        fullyTrusted = 0x00000007,
+        /// <summary>
+        /// Not a native value: a fulfillment read from a license file carries no trust state.
+        /// </summary>
+        [Description("No trust state known")]
+        undefined = 0xFFFFFFFF
     };
 
     /// <summary>

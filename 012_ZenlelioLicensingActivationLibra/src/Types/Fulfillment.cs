@@ -14,6 +14,7 @@ namespace Zenlelio.Licensing.ActivationLibrary.Types
         public Fulfillment()
         {
             this.Features = new List<Feature>();
+            this.TrustFlag = TrustFlags.undefined;
         }
 
         public string FulfillmentId
