@@ -13,7 +13,9 @@ public static class LoggerFactory
     public static ILog GetLogger()
     {
         Type type = new StackFrame(1).GetMethod()?.DeclaringType ?? typeof(LoggerFactory);
-        var loggingService = ServiceLocator.GetInstance<ILoggingService>();
+        // Classes built while the container itself is built (the auto-activated licence manager)
+        // ask before ServiceLocator holds it; they get the log4net service the container registers.
+        var loggingService = ServiceLocator.TryGetInstance<ILoggingService>() ?? new Log4NetLoggingService();
         return loggingService.GetLogger(type);
     }
 }

@@ -11,8 +11,6 @@ using System.Windows;
 using System.Windows.Threading;
 using Zenlelio.Micro.SuiteInstaller.Base;
 using Zenlelio.Micro.SuiteInstaller.Base.ApplicationEnvironment;
-using Zenlelio.Micro.SuiteInstaller.Base.Logging;
-using Zenlelio.Micro.SuiteInstaller.Containers;
 using Zenlelio.Micro.SuiteInstaller.Core.Customization;
 using Zenlelio.Micro.SuiteInstaller.Core.DataProvider;
 using Zenlelio.Micro.SuiteInstaller.Core.DownloadService;
@@ -32,7 +30,6 @@ using Zenlelio.Micro.SuiteInstaller.Base.Utilities;
 using IFileSystem = System.IO.Abstractions.IFileSystem;
 using HttpClientFactory = Zenlelio.Micro.SuiteInstaller.Base.HttpClientFactory;
 using LocalizeManager = Zenlelio.Micro.SuiteInstaller.Core.Managers.LocalizeManager;
-using EngineComposer = Zenlelio.Micro.SuiteInstaller.Core.Msi.EngineComposer;
 using TaskFactory = Zenlelio.Micro.SuiteInstaller.Core.Tasks.TaskFactory;
 
 namespace Zenlelio.Micro.SuiteInstaller.Core

@@ -1,5 +1,6 @@
 // Stand-in for WordParagraph of the OfficeIMO.Word package (not served here): one OpenXml paragraph
 // with one run; every formatting property is written to the paragraph's and run's properties.
+using System.Globalization;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Wordprocessing;
 using ImageSharpColor = SixLabors.ImageSharp.Color;
@@ -90,13 +91,22 @@ public sealed class WordParagraph
 
         if (lineSpacing.HasValue || lineSpacingAfter.HasValue || lineSpacingBefore.HasValue)
         {
-            paragraphProperties.AppendChild(new SpacingBetweenLines
+            var spacing = paragraphProperties.AppendChild(new SpacingBetweenLines());
+            if (lineSpacing.HasValue)
             {
-                Line = lineSpacing?.ToString(System.Globalization.CultureInfo.InvariantCulture),
-                LineRule = lineSpacing.HasValue ? LineSpacingRuleValues.Auto : null,
-                After = lineSpacingAfter?.ToString(System.Globalization.CultureInfo.InvariantCulture),
-                Before = lineSpacingBefore?.ToString(System.Globalization.CultureInfo.InvariantCulture)
-            });
+                spacing.Line = lineSpacing.Value.ToString(CultureInfo.InvariantCulture);
+                spacing.LineRule = LineSpacingRuleValues.Auto;
+            }
+
+            if (lineSpacingAfter.HasValue)
+            {
+                spacing.After = lineSpacingAfter.Value.ToString(CultureInfo.InvariantCulture);
+            }
+
+            if (lineSpacingBefore.HasValue)
+            {
+                spacing.Before = lineSpacingBefore.Value.ToString(CultureInfo.InvariantCulture);
+            }
         }
 
         if (paragraphAlignment.HasValue)
@@ -146,7 +156,7 @@ public sealed class WordParagraph
         if (fontSize.HasValue)
         {
             // Word counts font sizes in half points.
-            runProperties.AppendChild(new FontSize { Val = (fontSize.Value * 2).ToString(System.Globalization.CultureInfo.InvariantCulture) });
+            runProperties.AppendChild(new FontSize { Val = (fontSize.Value * 2).ToString(CultureInfo.InvariantCulture) });
         }
 
         if (underline.HasValue)

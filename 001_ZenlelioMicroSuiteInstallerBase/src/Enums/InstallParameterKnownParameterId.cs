@@ -16,4 +16,8 @@ public enum InstallParameterKnownParameterId
     ZENlicenseFilepath,
 
     ScanGen,
+
+    INSTALL_PASSIVE,
+
+    INSTALL_QUIET,
 }

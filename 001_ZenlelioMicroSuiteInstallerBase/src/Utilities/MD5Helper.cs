@@ -17,7 +17,7 @@ namespace Zenlelio.Micro.SuiteInstaller.Base.Utilities
         /// </summary>
         /// <param name="url">The url</param>
         /// <returns>Returns the md5 as hex string</returns>
-        public static string GetUrlHash(string url)
+        public static string GetUrlHash(this string url)
         {
             using var md5 = MD5.Create();
             // On .NET 8, Encoding.Default is UTF-8.

@@ -23,7 +23,7 @@ namespace Zenlelio.Micro.SuiteInstaller.Base.Utilities
             return value.Length <= maxLength ? value : value[..maxLength];
         }
 
-        public static bool In<T>(this T value, params T[] criteria) where T : struct, System.IConvertible
+        public static bool In<T>(T value, params T[] criteria) where T : struct, System.IConvertible
         {            
             // An empty criteria list gives false.
             return criteria.Contains(value);

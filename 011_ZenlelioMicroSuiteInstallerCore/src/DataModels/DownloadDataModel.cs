@@ -30,7 +30,7 @@ public class DownloadDataModel
             FileName = file;
             FileNameWithoutExtension = FileName.GetFileNameWithoutExtension();
 
-            if(providerMetadata != null && providerMetadata.Type == DataProviderType.File)
+            if(providerMetadata != null && providerMetadata.Type == DataProviderType.LocalFile)
             {
                 var localDir = providerMetadata.Url.GetDirectoryName();
                 var hash = GetDownloadHash();

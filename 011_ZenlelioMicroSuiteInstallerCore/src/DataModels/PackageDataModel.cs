@@ -41,7 +41,7 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.DataModels
         public List<InstallParameterBase> InstallParameters { get; } = new List<InstallParameterBase>();
 
         public PackageDataModel(CategoryDataModel parent, PackageMetadata package, DataProviderMetadata providerMetadata)
-            : base(Id: package.Id, Name: package.Name, InfoUrl: package.InfoUrl, PackageInstallInfoUrl: package.PackageInstallInfoUrl, Parent: parent)
+            : base(package.Id, package.Name, package.InfoUrl, package.PackageInstallInfoUrl, parent)
         {
             PackageMetadata = package;
             Version = package.Version;
@@ -470,7 +470,7 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.DataModels
                     if (this.DownloadData.IsLocal)
                     {
                         var fileInfo = new FileInfo(uri.LocalPath);
-                        return new FileMetadata(date: fileInfo.LastWriteTime, length: fileInfo.Length);
+                        return new FileMetadata(fileInfo.LastWriteTime, fileInfo.Length, string.Empty, HttpStatusCode.OK);
                     }
 
                     var httpClientFactory = ServiceLocator.GetInstance<IHttpClientFactory>();
@@ -482,7 +482,7 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.DataModels
                 logger.Error($"Could not get file metadata for file {this.DownloadData.EffectiveUri}", exception);
             }
 
-            return new FileMetadata(date: DateTimeOffset.MinValue, length: 0, statusCode: HttpStatusCode.NotFound);
+            return new FileMetadata(DateTimeOffset.MinValue, 0, string.Empty, HttpStatusCode.NotFound);
         }
 
         private IEnumerable<PackageDataModel> GetUninstallPackage(IEnumerable<PackageDataModel> packages, UninstallOperation operation, Version uninstallVersion)
@@ -500,8 +500,8 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.DataModels
             // Any operation not listed matches no package, so that rule removes nothing.
             return operation switch
                    {
-                       UninstallOperation.LessThan => packageVersion < uninstallVersion,
-                       UninstallOperation.LessThanOrEqual => packageVersion <= uninstallVersion,
+                       UninstallOperation.Lower => packageVersion < uninstallVersion,
+                       UninstallOperation.LowerEqual => packageVersion <= uninstallVersion,
                        UninstallOperation.Equal => packageVersion == uninstallVersion,
                        UninstallOperation.NotEqual => packageVersion != uninstallVersion,
                        _ => false
@@ -569,5 +569,23 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.DataModels
             // We use string.Equals with StringComparison.OrdinalIgnoreCase to compare the package names without case sensitivity.
             return string.Equals(firstPackageName, secondPackageName, StringComparison.OrdinalIgnoreCase);
         }
+    }
+
+    /// <summary>
+    /// Whether a package is being installed or removed.
+    /// </summary>
+    public enum ActionType
+    {
+        Add,
+        Remove
+    }
+
+    /// <summary>
+    /// Phase of an execution: preparing files first, then running the action.
+    /// </summary>
+    public enum Stage
+    {
+        PrepareFiles,
+        Execute
     }
 }

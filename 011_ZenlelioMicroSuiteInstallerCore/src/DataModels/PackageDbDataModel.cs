@@ -3,9 +3,7 @@ using System.Linq;
 using System.Xml.Serialization;
 
 using Zenlelio.Micro.SuiteInstaller.Base.Metadata;
-using Zenlelio.Micro.SuiteInstaller.Base.Metadata.V1;
 using Zenlelio.Micro.SuiteInstaller.Base.Metadata.V2;
-using Zenlelio.Micro.SuiteInstaller.Base.Resource;
 using Zenlelio.Micro.SuiteInstaller.Core.Interface;
 using Zenlelio.Micro.SuiteInstaller.Core.Utilities;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Zenlelio.Micro.SuiteInstaller.Base.Extensions;
 using Zenlelio.Micro.SuiteInstaller.Base.Metadata;
 using Zenlelio.Micro.SuiteInstaller.Base.Metadata.V2;
 using Zenlelio.Micro.SuiteInstaller.Base.Utilities;
@@ -25,7 +24,7 @@ public class ProductDataModel : TreeNodeDataModel
     private static readonly ILog logger = Log4NetWrapper.GetLogger(typeof(ProductDataModel));
 
     public ProductDataModel(string id, string businessUnit, string productName, string infoUrl, string installInfoUrl, PackageDbDataModel packageDb)
-        : base(null)
+        : base((DataProviderMetadata)null)
     {
         Id = id;
         this.businessUnit = businessUnit;

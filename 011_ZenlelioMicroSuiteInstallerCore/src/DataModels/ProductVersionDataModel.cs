@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Zenlelio.Micro.SuiteInstaller.Base.Extensions;
 using Zenlelio.Micro.SuiteInstaller.Base.Metadata;
 using Zenlelio.Micro.SuiteInstaller.Base.Metadata.V2;
 using Zenlelio.Micro.SuiteInstaller.Base.Utilities;

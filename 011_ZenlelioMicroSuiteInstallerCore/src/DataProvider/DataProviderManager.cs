@@ -59,7 +59,7 @@ public class DataProviderManager : IDataProviderManager, IManager, IDataProvider
     /// The built-in vendor provider: release address first, failover address second; it is the
     /// fallback when no stored choice applies.
     /// </summary>
-    private readonly DataProviderMetadata remoteInBuildProvider = new("ZENLELIO Download Server", DataProviderType.Remote, ReleaseUrl1,
+    private readonly DataProviderMetadata remoteInBuildProvider = new("ZENLELIO Download Server", DataProviderType.RemoteFile, ReleaseUrl1,
         true, ReleaseUrl2, true, false);
 
     private readonly IFileProviderFactory fileProviderFactory;
@@ -115,7 +115,7 @@ public class DataProviderManager : IDataProviderManager, IManager, IDataProvider
     public IEnumerable<DataProviderMetadata> AllProviders => availableProviders.Select( p => p.Provider ).ToList();
 
     /// <inheritdoc />
-    public bool IsLockedInstallation => AllProviders.FirstOrDefault( p => p.Type == DataProviderType.Remote && p.IsInBuild )?.IsLocked ?? false;
+    public bool IsLockedInstallation => AllProviders.FirstOrDefault( p => p.Type == DataProviderType.RemoteFile && p.IsInBuild )?.IsLocked ?? false;
 
     #endregion
 
@@ -229,7 +229,7 @@ public class DataProviderManager : IDataProviderManager, IManager, IDataProvider
         // throwing.
         switch (provider.Type)
         {
-            case DataProviderType.Local:
+            case DataProviderType.LocalFile:
                 // Local file must exist
                 if (!fileSystem.File.Exists(provider.Url))
                 {
@@ -237,7 +237,7 @@ public class DataProviderManager : IDataProviderManager, IManager, IDataProvider
                 }
 
                 break;
-            case DataProviderType.Remote:
+            case DataProviderType.RemoteFile:
                 // Remote file must have a well formed URI
                 if (!Uri.IsWellFormedUriString(provider.Url, UriKind.Absolute))
                 {

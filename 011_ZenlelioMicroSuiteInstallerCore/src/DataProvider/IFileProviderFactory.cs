@@ -1,7 +1,5 @@
 using Zenlelio.Micro.SuiteInstaller.Base.Metadata;
-using Zenlelio.Micro.SuiteInstaller.Core.Infrastructure.IO;
 using Zenlelio.Micro.SuiteInstaller.Core.Resources.Constants;
-using Zenlelio.Micro.SuiteInstaller.Core.Utilities.LoadManager;
 
 namespace Zenlelio.Micro.SuiteInstaller.Core.DataProvider
 {

@@ -23,8 +23,8 @@ public abstract class DecisionPoint
 		
 		
 
-	public virtual bool IsValid => this.Operation != Operation.None
-		&& (this.Operation == Operation.IsDefined || !string.IsNullOrEmpty(this.Criteria));
+	public virtual bool IsValid => this.Operation != Operation.Unknown
+		&& (this.Operation == Operation.Exists || !string.IsNullOrEmpty(this.Criteria));
 		
 		
 	protected string Key { get; set; }
@@ -40,7 +40,7 @@ public abstract class DecisionPoint
 			return false;
 		}
 
-		if (Operation == Operation.IsDefined)
+		if (Operation == Operation.Exists)
 		{
 			return true;
 		}
@@ -93,12 +93,12 @@ public abstract class DecisionPoint
 	{
 		return this.Operation switch
 		{
-			Operation.Equals => a == b,
-			Operation.Different => a != b,
-			Operation.GreaterThan => a > b,
-			Operation.GreaterEquals => a >= b,
-			Operation.LessThan => a < b,
-			Operation.LessEquals => a <= b,
+			Operation.Equal => a == b,
+			Operation.NotEqual => a != b,
+			Operation.Greater => a > b,
+			Operation.GreaterEqual => a >= b,
+			Operation.Lower => a < b,
+			Operation.LowerEqual => a <= b,
 			_ => false
 		};
 	}
@@ -107,12 +107,12 @@ public abstract class DecisionPoint
 	{
 		return this.Operation switch
 		{
-			Operation.Equals => a == b,
-			Operation.Different => a != b,
-			Operation.GreaterThan => a > b,
-			Operation.GreaterEquals => a >= b,
-			Operation.LessThan => a < b,
-			Operation.LessEquals => a <= b,
+			Operation.Equal => a == b,
+			Operation.NotEqual => a != b,
+			Operation.Greater => a > b,
+			Operation.GreaterEqual => a >= b,
+			Operation.Lower => a < b,
+			Operation.LowerEqual => a <= b,
 			_ => false
 		};
 	}
@@ -121,13 +121,13 @@ public abstract class DecisionPoint
 	{
 		return this.Operation switch
 		{
-			Operation.Equals => a == b,
-			Operation.Different => a != b,
-			Operation.GreaterThan => StringComparer.Ordinal.Compare(a, b) > 0,
-			Operation.GreaterEquals => StringComparer.Ordinal.Compare(a, b) >= 0,
-			Operation.LessThan => StringComparer.Ordinal.Compare(a, b) < 0,
-			Operation.LessEquals => StringComparer.Ordinal.Compare(a, b) <= 0,
-			Operation.ContainsString => a.StartsWith(b),
+			Operation.Equal => a == b,
+			Operation.NotEqual => a != b,
+			Operation.Greater => StringComparer.Ordinal.Compare(a, b) > 0,
+			Operation.GreaterEqual => StringComparer.Ordinal.Compare(a, b) >= 0,
+			Operation.Lower => StringComparer.Ordinal.Compare(a, b) < 0,
+			Operation.LowerEqual => StringComparer.Ordinal.Compare(a, b) <= 0,
+			Operation.StartsWith => a.StartsWith(b),
 			_ => false
 		};
 	}

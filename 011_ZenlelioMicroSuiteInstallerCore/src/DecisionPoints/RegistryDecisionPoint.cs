@@ -36,7 +36,7 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.DecisionPoints
 
             // Parsing must run before the checkers are built, since it sets registryHive,
             // valueName and rewrites Key.
-            this.parsingOk = Operation == Operation.KEY ? ParseRegistryKey() : ParseRegistryKeyValue();
+            this.parsingOk = Operation == Operation.Exists ? ParseRegistryKey() : ParseRegistryKeyValue();
 
             var registry = ServiceLocator.GetInstance<IRegistry>();
             // On 64-bit Windows the 64-bit, 32-bit and default views are all tried, so a key in
@@ -60,7 +60,7 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.DecisionPoints
         /// <summary>
         /// Value checks also need a value name from parsing.
         /// </summary>
-        public override bool IsValid => base.IsValid && this.parsingOk && (Operation == Operation.KEY || this.valueName != null); 
+        public override bool IsValid => base.IsValid && this.parsingOk && (Operation == Operation.Exists || this.valueName != null); 
 
         public bool IsTrue()
         {

@@ -232,11 +232,11 @@ public class DownloadServiceTask : IDownloadServiceTask
 		if (freeDiskSpace < downloadSize)
 		{
 			this.TaskState = TaskState.Completed;
-			DownloadResult = DownloadResult.NoFreeDiskSpace;
+			DownloadResult = DownloadResult.OutOfDiskSpace;
 			
 			LastException = new DownloadServiceException(
 				$@"Not enough disk space: Package size: {this.TotalSize.Readable()}; Available on download drive: {freeDiskSpace.Readable()}"
-				, DownloadResult.NoFreeDiskSpace);
+				, DownloadResult.OutOfDiskSpace);
 		}
 		
 		var httpClient = new ProxyEnabledHttpClient();
@@ -328,24 +328,24 @@ public class DownloadServiceTask : IDownloadServiceTask
 			{
 				if (!ValidateFileHash(tempFilename))
 				{
-					DownloadResult = DownloadResult.FileMisMatch;
+					DownloadResult = DownloadResult.FileCorrupted;
 				}
 				else
 				{
 					if (MoveFile(tempFilename, TargetFile))
 					{
-						DownloadResult = DownloadResult.Success;
+						DownloadResult = DownloadResult.OK;
 					}
 				}
 			}
 			else if (TotalDone > 0)
 			{
 				logger.Warn($"Download in incomplete: {TotalDone} bytes of {TotalSize} bytes downloaded.");
-				DownloadResult = DownloadResult.Incomplete;
+				DownloadResult = DownloadResult.Interrupted;
 			}
 			else
 			{
-				DownloadResult = DownloadResult.Error;
+				DownloadResult = DownloadResult.UnspecifiedError;
 			}
 		}
 		

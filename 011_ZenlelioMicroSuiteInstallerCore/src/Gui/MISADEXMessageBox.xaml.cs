@@ -229,12 +229,12 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.Gui
             return GetResult(buttons, messageBox.SelectedIndex);
         }
 
-        public static MessageBoxResult ShowDialog(string message, MessageBoxType type, MessageBoxButton buttons)
+        public static MessageBoxResult ShowDialog(string message, MessageBoxType type, MessageBoxButton buttons = MessageBoxButton.OK)
         {
             return ShowDialog(Application.Current.MainWindow, ApplicationEnvironment.GetDisplayName(), message, type, buttons);
         }
 
-        public static MessageBoxResult ShowDialog(string header, string message, MessageBoxType type, MessageBoxButton buttons, string info = null)
+        public static MessageBoxResult ShowDialog(string header, string message, MessageBoxType type, MessageBoxButton buttons = MessageBoxButton.OK, string info = null)
         {
             return ShowDialog(Application.Current.MainWindow, header, message, type, buttons, info);
         }

@@ -1,13 +1,12 @@
 using System.ComponentModel;
 using System.IO.Abstractions;
-using Zenlelio.Micro.Logging;
+using Zenlelio.Micro.SuiteInstaller.Core;
 using Zenlelio.Micro.SuiteInstaller.Base;
 using Zenlelio.Micro.SuiteInstaller.Base.Enums;
 using Zenlelio.Micro.SuiteInstaller.Core.DataModels;
 using Zenlelio.Micro.SuiteInstaller.Core.Gui;
 using Zenlelio.Micro.SuiteInstaller.Core.Resources;
 using Zenlelio.Micro.SuiteInstaller.Core.Utilities;
-using Zenlelio.Micro.SuiteInstaller.Core.Utilities.Converters;
 using Zenlelio.Micro.SuiteInstaller.Core.ViewModels;
 
 namespace Zenlelio.Micro.SuiteInstaller.Core.InstallParameter;

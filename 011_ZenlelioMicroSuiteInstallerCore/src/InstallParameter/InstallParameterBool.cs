@@ -1,9 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
-using Zenlelio.Micro.Logging;
+using Zenlelio.Micro.SuiteInstaller.Core;
 using Zenlelio.Micro.SuiteInstaller.Base;
 using Zenlelio.Micro.SuiteInstaller.Base.Enums;
-using Zenlelio.Micro.SuiteInstaller.Base.Extensions;
 using Zenlelio.Micro.SuiteInstaller.Core.DataModels;
 using Zenlelio.Micro.SuiteInstaller.Core.Gui;
 using Zenlelio.Micro.SuiteInstaller.Core.Resources;

@@ -1,5 +1,5 @@
 using System.ComponentModel;
-using Zenlelio.Micro.Logging;
+using Zenlelio.Micro.SuiteInstaller.Core;
 using Zenlelio.Micro.SuiteInstaller.Base.Enums;
 using Zenlelio.Micro.SuiteInstaller.Core.DataModels;
 using Zenlelio.Micro.SuiteInstaller.Core.Resources;
@@ -17,11 +17,11 @@ public static class InstallParameterFactory
     {
         switch (installParameterDataModel.Type)
         {
-            case InstallParameterType.Multi:
+            case InstallParameterType.MultiOptionType:
                 return new InstallParameterMultiOption(installParameterDataModel);
-            case InstallParameterType.String:
+            case InstallParameterType.StringType:
                 return new InstallParameterString(installParameterDataModel);
-            case InstallParameterType.Bool:
+            case InstallParameterType.BoolType:
                 return new InstallParameterBool(installParameterDataModel);
             // The message reports the CLR type of the data model, not the unsupported enum value.
             default:

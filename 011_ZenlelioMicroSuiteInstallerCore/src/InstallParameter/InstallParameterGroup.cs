@@ -1,5 +1,5 @@
 using System.Collections.ObjectModel;
-using Zenlelio.Micro.Logging;
+using Zenlelio.Micro.SuiteInstaller.Core;
 using Zenlelio.Micro.SuiteInstaller.Base.Enums;
 using Zenlelio.Micro.SuiteInstaller.Core.ViewModels;
 using Zenlelio.Micro.SuiteInstaller.Core.Resources;

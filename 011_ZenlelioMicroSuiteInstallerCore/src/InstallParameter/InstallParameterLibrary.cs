@@ -1,5 +1,5 @@
 using System.Security.Principal;
-using Zenlelio.Micro.Logging;
+using Zenlelio.Micro.SuiteInstaller.Core;
 using Zenlelio.Micro.SuiteInstaller.Base;
 using Zenlelio.Micro.SuiteInstaller.Base.Enums;
 using Zenlelio.Micro.SuiteInstaller.Core.DataModels;
@@ -85,21 +85,21 @@ public static class InstallParameterLibrary
     }
 
     /// <summary>
-    /// The TempPath id takes priority over type-based rules; string parameters only get file checks
+    /// The EmptyTempDir id takes priority over type-based rules; string parameters only get file checks
     /// when a dialog filter is set.
     /// </summary>
     public static Func<object, bool> GetValidationMethod(InstallParameterDataModel installParameterDataModel)
     {
-        if (System.Enum.TryParse<InstallParameterKnownParameterId>(installParameterDataModel.Id, out var knownParameterIdEnumValue) && knownParameterIdEnumValue == InstallParameterKnownParameterId.TempPath)
+        if (System.Enum.TryParse<InstallParameterKnownParameterId>(installParameterDataModel.Id, out var knownParameterIdEnumValue) && knownParameterIdEnumValue == InstallParameterKnownParameterId.EmptyTempDir)
         {
             return ValidateValue_EmptyTempDir;
         }
-        else if (installParameterDataModel.Type == InstallParameterType.String &&
+        else if (installParameterDataModel.Type == InstallParameterType.StringType &&
                  installParameterDataModel.OpenFileDialogFilter != null)
         {
             return ValidateValue_FilePath;
         }
-        else if (installParameterDataModel.Type == InstallParameterType.Multi)
+        else if (installParameterDataModel.Type == InstallParameterType.MultiOptionType)
         {
             return ValidateValue_MultiOption;
         }
@@ -116,11 +116,11 @@ public static class InstallParameterLibrary
     {
         if (System.Enum.TryParse<InstallParameterKnownParameterId>(installParameterDataModel.Id, out var knownParameterIdEnumValue))
         {
-            if (knownParameterIdEnumValue == InstallParameterKnownParameterId.TempPath)
+            if (knownParameterIdEnumValue == InstallParameterKnownParameterId.EmptyTempDir)
             {
                 return GetDefaultValue_EmptyTempDir();
             }
-            else if (knownParameterIdEnumValue == InstallParameterKnownParameterId.ColCordSaLocalSecurityGroup)
+            else if (knownParameterIdEnumValue == InstallParameterKnownParameterId.LocalizedLocalAdminSecurityGroup)
             {
                 return GetDefaultValue_LocalizedLocalAdminSecurityGroup();
             }

@@ -1,4 +1,3 @@
-using Zenlelio.Micro.Logging;
 using Zenlelio.Micro.SuiteInstaller.Base;
 using Zenlelio.Micro.SuiteInstaller.Base.Metadata;
 using Zenlelio.Micro.SuiteInstaller.Core;

@@ -1,6 +1,6 @@
 using System;
 using System.Threading.Tasks;
-using Zenlelio.Micro.Logging;
+using Zenlelio.Micro.SuiteInstaller.Core;
 using Zenlelio.Micro.SuiteInstaller.Base.Enums;
 using Zenlelio.Micro.SuiteInstaller.Base.Metadata;
 using Zenlelio.Micro.SuiteInstaller.Base.Utilities;
@@ -34,7 +34,7 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.Interface
 
         bool IsZenlelio => this.Provider.IsZenlelio;
 
-        bool IsLocal => Provider.Type == DataProviderType.Local;
+        bool IsLocal => Provider.Type == DataProviderType.LocalFile;
 
         public bool IsLocked => Provider.IsLocked;
 

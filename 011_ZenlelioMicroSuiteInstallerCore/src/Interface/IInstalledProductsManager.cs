@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using Zenlelio.Micro.SuiteInstaller.Core.DataModels;
-using Zenlelio.Micro.SuiteInstaller.Base.CredentialStore;
 using Zenlelio.Micro.SuiteInstaller.Core.DataProvider;
 
 namespace Zenlelio.Micro.SuiteInstaller.Core.Interface

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 
-using Zenlelio.Micro.SuiteInstaller.Base.DataReader;
 using Zenlelio.Micro.SuiteInstaller.Core.DataModels;
 
 namespace Zenlelio.Micro.SuiteInstaller.Core.Interface

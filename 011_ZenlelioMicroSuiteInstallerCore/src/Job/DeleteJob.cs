@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Zenlelio.Micro.Logging;
+using Zenlelio.Micro.SuiteInstaller.Core;
 using Zenlelio.Micro.SuiteInstaller.Core.DataModels;
 using Zenlelio.Micro.SuiteInstaller.Core.Resources;
 using Zenlelio.Micro.SuiteInstaller.Core.Tasks;

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Zenlelio.Micro.Logging;
+using Zenlelio.Micro.SuiteInstaller.Core;
 using Zenlelio.Micro.SuiteInstaller.Core.DataModels;
 using Zenlelio.Micro.SuiteInstaller.Core.Resources;
 using Zenlelio.Micro.SuiteInstaller.Core.Tasks;

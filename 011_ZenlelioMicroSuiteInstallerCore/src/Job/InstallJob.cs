@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using Zenlelio.Micro.Logging;
+using Zenlelio.Micro.SuiteInstaller.Core;
 using Zenlelio.Micro.SuiteInstaller.Base;
 using Zenlelio.Micro.SuiteInstaller.Base.Utilities;
 using Zenlelio.Micro.SuiteInstaller.Core.DataModels;

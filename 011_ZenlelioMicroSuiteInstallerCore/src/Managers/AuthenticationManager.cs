@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Zenlelio.Micro.SuiteInstaller.Base.Interfaces;
 using Zenlelio.Micro.SuiteInstaller.Base.Utilities;
 using Zenlelio.Micro.SuiteInstaller.Core.Interface;
 using Zenlelio.Micro.SuiteInstaller.Core.Utilities;

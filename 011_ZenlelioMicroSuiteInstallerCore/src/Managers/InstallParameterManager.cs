@@ -12,7 +12,6 @@ using Zenlelio.Micro.SuiteInstaller.Core.Utilities;
 
 namespace Zenlelio.Micro.SuiteInstaller.Core.Managers
 {
-    using ILog = log4net.ILog;
 
     public class InstallParameterManager : IInstallParameterManager
     {
@@ -279,9 +278,9 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.Managers
                     $"Saved install parameter {installParameter.InstallParameterDataModel.Id} = {installParameter.ValueAsString} is not valid.");
             }
 
-            // Enum parameters get a second check: the stored text must be a key of Values. A null
+            // Multi-option parameters get a second check: the stored text must be a key of Values. A null
             // or empty stored value passes this check, so a blank enum value is not flagged here.
-            if (installParameter.InstallParameterDataModel.Type != InstallParameterType.Enum)
+            if (installParameter.InstallParameterDataModel.Type != InstallParameterType.MultiOptionType)
             {
                 return;
             }

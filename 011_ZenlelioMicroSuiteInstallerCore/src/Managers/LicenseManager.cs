@@ -97,7 +97,7 @@ public class LicenseManager : ILicenseManager, IManager
 
     public void Initialize()  { }
 
-    public async Task<( IPStatus status, string message )> PingServer(string hostName)
+    public async Task<( IPStatus IpStatus, string Error )> PingServer(string hostName)
     {
         IPStatus returnStatus = IPStatus.Unknown;
         string returnMessage = null;
@@ -241,7 +241,7 @@ public class LicenseManager : ILicenseManager, IManager
         }
     }
 
-    public async Task< ( bool status, string message ) > ConnectTcpPort(string hostName, int portNumber)
+    public async Task< ( bool State, string Error ) > ConnectTcpPort(string hostName, int portNumber)
     {
         bool returnStatus = false;
         string returnMessage = null;

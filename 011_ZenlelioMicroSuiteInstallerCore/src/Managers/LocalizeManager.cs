@@ -12,7 +12,6 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.Managers
     using System.Windows.Documents;
     using System.Windows.Markup;
 
-    using log4net;
 
     using Zenlelio.Micro.SuiteInstaller.Core.Interface;
     using Zenlelio.Micro.SuiteInstaller.Core.Resources;

@@ -8,7 +8,6 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.Managers
     using System.Security.AccessControl;
     using System.Security.Principal;
 
-    using log4net;
 
     using Newtonsoft.Json;
 

@@ -10,7 +10,6 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.Managers
     using Autofac;
     using Autofac.Features.Metadata;
 
-    using log4net;
 
     using Zenlelio.Micro.SuiteInstaller.Base;
     using Zenlelio.Micro.SuiteInstaller.Base.Enums;
@@ -396,7 +395,7 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.Managers
                 // A file URI gives a local catalog, anything else an update server; a relative
                 // path makes the Uri constructor throw.
                 var uri = new Uri(provider);
-                var type = uri.IsFile ? DataProviderType.LocalCatalog : DataProviderType.UpdateServer;
+                var type = uri.IsFile ? DataProviderType.LocalFile : DataProviderType.RemoteFile;
 
                 // Replaces all configured providers for this run with the single command line
                 // provider.

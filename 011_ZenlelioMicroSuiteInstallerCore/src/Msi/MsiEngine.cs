@@ -5,7 +5,7 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Text;
 using Microsoft.Extensions.Logging;
-using Zenlelio.Micro.Logging;
+using Zenlelio.Micro.SuiteInstaller.Core;
 using Zenlelio.Micro.SuiteInstaller.Base.Utilities;
 using Zenlelio.Micro.SuiteInstaller.Core.Interface;
 using Zenlelio.Micro.SuiteInstaller.Core.Win32.Msi;

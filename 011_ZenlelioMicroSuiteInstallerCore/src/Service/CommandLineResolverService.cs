@@ -6,8 +6,8 @@ using log4net;
 using Zenlelio.Micro.SuiteInstaller.Base;
 using Zenlelio.Micro.SuiteInstaller.Base.Utilities;
 using Zenlelio.Micro.SuiteInstaller.Core.Interface;
-using ILog = Zenlelio.Micro.SuiteInstaller.Core.Logger.ILog;
-using LoggerFactory = Zenlelio.Micro.SuiteInstaller.Core.Logger.LoggerFactory;
+using ILog = Zenlelio.Micro.SuiteInstaller.Core.ILog;
+using LoggerFactory = Zenlelio.Micro.SuiteInstaller.Core.LoggerFactory;
 
 namespace Zenlelio.Micro.SuiteInstaller.Core.Service
 {

@@ -6,13 +6,13 @@ using Zenlelio.Micro.SuiteInstaller.Core.Interface;
 using Zenlelio.Micro.SuiteInstaller.Core.PostInstallationConfiguration;
 using Zenlelio.Micro.SuiteInstaller.Core.Utilities;
 using Zenlelio.Micro.SuiteInstaller.Core.ViewModels;
-using LoggerFactory = Zenlelio.Micro.SuiteInstaller.Core.Logger.LoggerFactory;
+using LoggerFactory = Zenlelio.Micro.SuiteInstaller.Core.LoggerFactory;
 
 namespace Zenlelio.Micro.SuiteInstaller.Core.Service
 {
     public class ConfigurationService : IConfigurationService
     {
-        private static readonly Logger.ILog logger = LoggerFactory.GetLogger();
+        private static readonly ILog logger = LoggerFactory.GetLogger();
 
         private readonly IPathHandlerFactory pathHandlerFactory;
 

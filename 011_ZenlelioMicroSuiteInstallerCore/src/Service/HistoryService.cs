@@ -16,7 +16,7 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.Service
     /// </summary>
     public class HistoryService: IHistoryService
     {
-        private static readonly log4net.ILog logger = LoggerFactory.GetLogger();
+        private static readonly ILog logger = LoggerFactory.GetLogger();
         private readonly IFileSystemEx fileSystem;
         private readonly string localStorageUri;
 

@@ -13,7 +13,7 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.Service
     /// </summary>
     public class NavigationService : INavigationService
     {
-        private static readonly log4net.ILog logger = LoggerFactory.GetLogger();
+        private static readonly ILog logger = LoggerFactory.GetLogger();
         private readonly Dictionary<string, ViewModelBase> viewModels;
         private ViewModelBase previousViewModel;
         private readonly AutoResetFlag isNavigating = new AutoResetFlag();

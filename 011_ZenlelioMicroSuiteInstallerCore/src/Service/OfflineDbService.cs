@@ -3,7 +3,6 @@ using System.Linq;
 using System.IO;
 using System.IO.Abstractions;
 using Zenlelio.Micro.SuiteInstaller.Base;
-using Zenlelio.Micro.SuiteInstaller.Base.Extensions;
 using Zenlelio.Micro.SuiteInstaller.Base.Metadata;
 using Zenlelio.Micro.SuiteInstaller.Base.Utilities;
 using Zenlelio.Micro.SuiteInstaller.Core.DataModels;
@@ -19,7 +18,7 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.Service
     /// </summary>
     public class OfflineDbService: IOfflineDbService
     {
-        private static readonly log4net.ILog logger = LoggerFactory.GetLogger();
+        private static readonly ILog logger = LoggerFactory.GetLogger();
         private readonly IFileSystemEx fileSystem;
         private readonly IUserSettings userSettings;
 

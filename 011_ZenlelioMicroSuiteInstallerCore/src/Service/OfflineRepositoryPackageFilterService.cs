@@ -15,7 +15,7 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.Service
     {
         private readonly IPackagePreparationService packagePreparationService;
         private readonly IDataModelService dataModelService;
-        private static readonly log4net.ILog logger = LoggerFactory.GetLogger();
+        private static readonly ILog logger = LoggerFactory.GetLogger();
 
         public OfflineRepositoryPackageFilterService(IDataModelService dataModelService, IPackagePreparationService packagePreparationService)
         {

@@ -18,7 +18,7 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.Service
     /// </summary>
     public class PackagePreparationService : IPackagePreparationService
     {
-        private static readonly log4net.ILog logger = LoggerFactory.GetLogger();
+        private static readonly ILog logger = LoggerFactory.GetLogger();
         private readonly ConcurrentDictionary<Guid, Job.Job> activeJobs;
         private readonly IFileSystemEx fileSystem;
 

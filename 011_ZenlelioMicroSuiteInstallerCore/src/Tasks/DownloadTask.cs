@@ -167,7 +167,7 @@ public class DownloadTask : TaskBase, IDisposable
     {
         if (downloadId == task.Id)
         {
-            if (task.DownloadResult == DownloadResult.Successful)
+            if (task.DownloadResult == DownloadResult.OK)
             {
                 string logMessage = $"Downloaded '{targetFileName}' successfully ({task.TotalDone.Readable()}).";
                 logger.Info(logMessage);

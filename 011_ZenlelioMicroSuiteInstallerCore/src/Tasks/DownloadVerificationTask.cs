@@ -103,7 +103,7 @@ public class DownloadVerificationTask : TaskBase
 
             // Both outcomes report success; the check result goes out as the return value, and
             // failure is reported only on an exception.
-            ReportSuccess(validationMessage, returnValue: success);
+            ReportSuccess(validationMessage, result: success);
         }
         catch (Exception e)
         {

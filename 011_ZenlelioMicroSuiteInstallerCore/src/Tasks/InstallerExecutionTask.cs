@@ -166,8 +166,8 @@ public class InstallerExecutionTask : ExecutionTask
                 string errorMsiMessage = GetFileContent(errorMessageFileName);
 
                 string returnValue = errorMsiMessage.HasContent() ? errorMessage + ": " + errorMsiMessage : errorMessage;
-                // On failure, a detected reboot request is passed as retrigger.
-                ReportFailure(returnValue, retrigger: finalRebootRequired);
+                // On failure, a detected reboot request is passed as causedRestart.
+                ReportFailure(returnValue, causedRestart: finalRebootRequired);
                 DeleteFile(errorMessageFileName);
             }
         }

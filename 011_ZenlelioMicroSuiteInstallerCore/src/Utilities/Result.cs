@@ -10,7 +10,7 @@ public class Result
     /// <summary>
     ///   Initializes a new instance of the <see cref="Result" /> class.
     /// </summary>
-    public Result(bool success, string message)
+    public Result(bool success, string message = null)
     {
         // Plain holder for the outcome of an interactive command; the message is stored as given.
         this.Success = success;

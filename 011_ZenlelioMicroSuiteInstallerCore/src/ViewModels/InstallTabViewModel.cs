@@ -5,7 +5,6 @@ using System.Linq.Expressions;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
-using Zenlelio.Micro.SuiteInstaller.Base.Services;
 using Zenlelio.Micro.SuiteInstaller.Core.Customization;
 using Zenlelio.Micro.SuiteInstaller.Core.DataModels;
 using Zenlelio.Micro.SuiteInstaller.Core.Gui;

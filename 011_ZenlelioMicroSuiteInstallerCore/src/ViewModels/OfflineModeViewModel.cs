@@ -16,7 +16,6 @@ using Zenlelio.Micro.SuiteInstaller.Base;
 using Zenlelio.Micro.SuiteInstaller.Base.ApplicationEnvironment;
 using Zenlelio.Micro.SuiteInstaller.Base.Metadata;
 using Zenlelio.Micro.SuiteInstaller.Base.Utilities;
-using Zenlelio.Micro.SuiteInstaller.Core.CommonServices;
 using Zenlelio.Micro.SuiteInstaller.Core.Customization;
 using Zenlelio.Micro.SuiteInstaller.Core.DataModels;
 using Zenlelio.Micro.SuiteInstaller.Core.Gui;

@@ -51,19 +51,19 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.ViewModels
             this.VisibleOnOtherProviderType = Visibility.Visible;
             this.InputStateText = string.Empty;
             this.ProviderTypeViewModels = new ObservableCollection<ProviderTypeViewModel>();
-            // While a self-update is postponed only ZipApi can be chosen.
+            // While a self-update is postponed only LocalFile can be chosen.
             if (selfUpdateService.IsSelfUpdatePostponed)
             {
-                this.ProviderTypeViewModels.Add(new ProviderTypeViewModel(DataProviderType.ZipApi));
+                this.ProviderTypeViewModels.Add(new ProviderTypeViewModel(DataProviderType.LocalFile));
             }
             else
             {
                 foreach (var type in Enum.GetValues(typeof(DataProviderType)))
                 {
                     var currentType = (DataProviderType)type;
-                    // LockedApi is offered only when no customised data provider is already
+                    // RemoteFile is offered only when no customised data provider is already
                     // locked.
-                    if (currentType == DataProviderType.LockedApi)
+                    if (currentType == DataProviderType.RemoteFile)
                     {
                         if (this.customizationManager.GetDataProviders().Any(x => x.IsLocked))
                         {
@@ -71,8 +71,8 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.ViewModels
                         }
                     }
 
-                    // FileSystem is never offered as a choice in this dialog.
-                    if (currentType != DataProviderType.FileSystem)
+                    // Unknown is never offered as a choice in this dialog.
+                    if (currentType != DataProviderType.Unknown)
                     {
                         this.ProviderTypeViewModels.Add(new ProviderTypeViewModel(currentType));
                     }
@@ -87,7 +87,7 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.ViewModels
         }
 
         /// <summary>
-        /// Gets or sets a value indicating whether the component is visible on data provider type other than ZipApi.
+        /// Gets or sets a value indicating whether the component is visible on data provider type other than LocalFile.
         /// </summary>
         public Visibility VisibleOnOtherProviderType
         {
@@ -211,7 +211,7 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.ViewModels
         {
             // The new provider is always created with false as its last argument, whatever the
             // provider being edited had.
-            var provider = new DataProvider(this.Name, this.SelectedProvider.Type, this.Source, false);
+            var provider = new DataProviderMetadata(this.Name, this.SelectedProvider.Type, this.Source, false);
             this.PackageProviderMetaData = provider;
             this.CloseDialog(true);
         }
@@ -257,7 +257,7 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.ViewModels
                     return StringResources.ProviderTypeMustNotBeEmpty;
                 }
 
-                var provider = new DataProvider(this.Name, this.SelectedProvider.Type, this.Source, false);
+                var provider = new DataProviderMetadata(this.Name, this.SelectedProvider.Type, this.Source, false);
                 // Each message from the manager is joined with a single space, so several problems
                 // show as one line.
                 var result = this.dataProviderMgr.ValidateDataProviderMetadata(provider, this.Name);
@@ -272,12 +272,12 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.ViewModels
         }
 
         /// <summary>
-        /// ZipApi is the type that shows the local-file controls; every other type shows the
+        /// LocalFile is the type that shows the local-file controls; every other type shows the
         /// remaining controls.
         /// </summary>
         private void SetVisibilityBasedOnProviderType()
         {
-            if (this.SelectedProvider.Type != DataProviderType.ZipApi)
+            if (this.SelectedProvider.Type != DataProviderType.LocalFile)
             {
                 this.VisibleOnOtherProviderType = Visibility.Visible;
                 this.VisibleOnLocalProviderType = Visibility.Collapsed;

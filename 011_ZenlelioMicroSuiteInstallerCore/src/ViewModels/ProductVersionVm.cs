@@ -20,6 +20,11 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.ViewModels
 
         public string ProductId => this.DataModel.Id;
 
+        /// <summary>
+        /// The node's data model as the product version it always is for this node type.
+        /// </summary>
+        public new ProductVersionDataModel DataModel => (ProductVersionDataModel)base.DataModel;
+
         public string ProductName
         {
             get => this.GetProperty(() => this.ProductName);

@@ -110,11 +110,11 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.ViewModels
                 switch (Stage)
                 {
                     case Stage.PrepareFiles:
-                        // Any action other than Install counts as removal, so PrepareFiles shows
+                        // Any action other than Add counts as removal, so PrepareFiles shows
                         // delete and Execute shows uninstallation.
-                        return Action == ActionType.Install ? StringResources.Download : StringResources.Delete;
+                        return Action == ActionType.Add ? StringResources.Download : StringResources.Delete;
                     case Stage.Execute:
-                        return Action == ActionType.Install ? StringResources.Installation : StringResources.Uninstallation;
+                        return Action == ActionType.Add ? StringResources.Installation : StringResources.Uninstallation;
                     default:
                         throw new ArgumentOutOfRangeException();
                 }
@@ -128,9 +128,9 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.ViewModels
                 switch (Stage)
                 {
                     case Stage.PrepareFiles:
-                        return Action == ActionType.Install ? StringResources.Downloaded : StringResources.Deleted;
+                        return Action == ActionType.Add ? StringResources.Downloaded : StringResources.Deleted;
                     case Stage.Execute:
-                        return Action == ActionType.Install ? StringResources.Installed : StringResources.Uninstalled;
+                        return Action == ActionType.Add ? StringResources.Installed : StringResources.Uninstalled;
                     default:
                         throw new ArgumentOutOfRangeException();
                 }

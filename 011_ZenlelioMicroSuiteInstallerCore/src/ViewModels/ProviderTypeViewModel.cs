@@ -27,10 +27,10 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.ViewModels
             {
                 switch (Type)
                 {
-                    case DataProviderType.Local:
+                    case DataProviderType.LocalFile:
                         return StringResources.LocalFileProvider;
 
-                    case DataProviderType.Remote:
+                    case DataProviderType.RemoteFile:
                         return StringResources.RemoteFileProvider;
 
                     // Any type other than Local or Remote shows as "?" rather than throwing.

@@ -11,6 +11,7 @@ using Zenlelio.Micro.SuiteInstaller.Core.Job;
 using Zenlelio.Micro.SuiteInstaller.Core.Resources;
 using Zenlelio.Micro.SuiteInstaller.Core.Tasks;
 using Zenlelio.Micro.SuiteInstaller.Core.Utilities;
+using Events = Zenlelio.Micro.SuiteInstaller.Core.Utilities.Events;
 
 namespace Zenlelio.Micro.SuiteInstaller.Core.ViewModels
 {

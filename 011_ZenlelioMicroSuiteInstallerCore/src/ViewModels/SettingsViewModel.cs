@@ -245,12 +245,12 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.ViewModels
         {
             if (item is DataProviderMetadata provider)
             {
-                if (dataProviderMgr.IsLockedInstallation && provider.Type == DataProviderType.Remote)
+                if (dataProviderMgr.IsLockedInstallation && provider.Type == DataProviderType.RemoteFile)
                 {
                     return provider.IsLocked;
                 }
 
-                return provider.Type == DataProviderType.Local || !selfUpdateService.IsSelfUpdatePostponed;
+                return provider.Type == DataProviderType.LocalFile || !selfUpdateService.IsSelfUpdatePostponed;
             }
 
             return false;

@@ -250,7 +250,7 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.ViewModels
             if (this.DataModelService.ActiveProvider.IsLocal)
             {
                 applicablePackages = this.offlineRepositoryPackageFilterService
-                                         .FilterPackages(applicablePackages)
+                                         .FilterPackages(applicablePackages, false)
                                          .ToHashSet();
             }
 

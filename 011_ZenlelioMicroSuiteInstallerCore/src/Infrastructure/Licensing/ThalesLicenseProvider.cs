@@ -93,7 +93,7 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.Infrastructure.Licensing
                 features = e.FeatureList?.ToList();
                 errorMessage = e.Message;
             }
-            catch (Zenlelio.Licensing.EnforcementNet.Exceptions.ZenlelioLicensingException e)
+            catch (Zenlelio.Licensing.Data.Exceptions.ZenlelioLicensingException e)
             {
                 errorMessage = e.Message;
             }
@@ -111,7 +111,7 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.Infrastructure.Licensing
         /// Consuming a license feature is not supported by this provider.
         /// </summary>
         /// <param name="feature">Feature to comsume.</param>
-        public void Consume(Zenlelio.Micro.SuiteInstaller.Base.License.Feature feature)
+        public void Consume(Feature feature)
         {
             // This provider only lists features; consuming and releasing always throw.
             throw new NotSupportedException();
@@ -121,7 +121,7 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.Infrastructure.Licensing
         /// Releasing a feature is not supported by this provider.
         /// </summary>
         /// <param name="feature">Feature to release.</param>
-        public void Release(Zenlelio.Micro.SuiteInstaller.Base.License.Feature feature)
+        public void Release(Feature feature)
         {
             throw new NotSupportedException();
         }

@@ -5,7 +5,6 @@ using System.Management;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
-using Zenlelio.Micro.SuiteInstaller.Base.Licensing;
 using Zenlelio.Micro.SuiteInstaller.Base.Utilities;
 using Zenlelio.Micro.SuiteInstaller.Core.DataModels;
 using Zenlelio.Micro.SuiteInstaller.Core.Infrastructure.Licensing;
@@ -289,7 +288,7 @@ internal class MisadexDataCollector
                                         cat.AddPackages(packages);
                                         // Packages that can create a hardware report are gathered
                                         // across all products into one flat list.
-                                        misadexReportData.HwReportPackages.AddRange(packages.Where(p=>p.CanCreateHwReport));
+                                        ((List<PackageDataModel>)misadexReportData.HwReportPackages).AddRange(packages.Where(p=>p.CanCreateHwReport));
                                         if(cat.Packages.Any())v.AddCategory(cat);
                                     }
                             }

@@ -3,6 +3,8 @@ using System.Threading.Tasks;
 
 namespace Zenlelio.Micro.SuiteInstaller.Core.Utilities.Events;
 
+using Action = System.Action;
+
 /// <summary>
 /// Represents a Background event subscription.
 /// </summary>
