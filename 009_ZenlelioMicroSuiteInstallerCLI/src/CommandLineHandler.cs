@@ -34,8 +34,9 @@ namespace Zenlelio.Micro.SuiteInstaller.CLI
             // before the errors are listed.
             result.WithNotParsed(_ => ShowHelp(result));
 
-            // An explicit help request is not treated as a failure and returns Success.
-            if (result.Errors.Any(e => e.Tag == ErrorType.HelpRequestedError))
+            // An explicit help request (verb help or "--help" alone) or "--version" is not treated
+            // as a failure and returns Success; the parser's sentence builder formats neither.
+            if (result.Errors.IsHelp() || result.Errors.IsVersion())
                 return ResultCode.Success;
 
             // Any other parse error is printed and returns CommandLineParseError without running a

@@ -1,5 +1,4 @@
 using Zenlelio.Micro.SuiteInstaller.Core;
-using Zenlelio.Micro.SuiteInstaller.Core.DataServices;
 using Zenlelio.Micro.SuiteInstaller.Core.DataModels;
 using Zenlelio.Micro.SuiteInstaller.Core.Tasks;
 using Zenlelio.Micro.SuiteInstaller.Core.ViewModels;
@@ -171,7 +170,7 @@ namespace Zenlelio.Micro.SuiteInstaller.CLI
                 return ResultCode.CopyCustomizationConfigFailed;
             }
 
-            if (!ExecuteStage(Stage.FilePreparation, packagesToDownload, true, packagesToRemove))
+            if (!ExecuteStage(Stage.PrepareFiles, packagesToDownload, true, packagesToRemove))
             {
                 OutputWriter.WriteError("File preparation stage failed, installation aborted");
                 return ResultCode.FilePreparationStageFailed;

@@ -32,9 +32,9 @@ namespace Zenlelio.Micro.SuiteInstaller.CLI
             UserSettings.SetCommandLineOptions(installOptions.Provider, null);
 
             var eventBus = ServiceLocator.GetInstance<IEventBus>();
-            // The handler is delivered on the UI thread, so the WaitOne in InstallProduct depends
-            // on that thread still pumping events while this thread waits.
-            eventBus.GetEvent<PostInstallationJobCompletionEvent>().Subscribe(OnPostInstallationJobCompletion, ThreadOption.UIThread);
+            // The handler runs on the publishing thread, as in uninstall and update: a console run
+            // has no UI synchronization context, and a UIThread subscription throws there.
+            eventBus.GetEvent<PostInstallationJobCompletionEvent>().Subscribe(OnPostInstallationJobCompletion);
         }
 
         public override string UseCase => StringResources.Install;
@@ -127,7 +127,7 @@ namespace Zenlelio.Micro.SuiteInstaller.CLI
             }
 
             // download files
-            if (!this.ExecuteStage(Stage.Download, packagesToDownload, true, null))
+            if (!this.ExecuteStage(Stage.PrepareFiles, packagesToDownload, true, null))
             {
                 OutputWriter.WriteError("Download stage failed, installation aborted");
                 return ResultCode.FilePreparationStageFailed;
@@ -147,7 +147,7 @@ namespace Zenlelio.Micro.SuiteInstaller.CLI
                 .ToArray();
             // A failed install stage is only reported as a warning; the method still returns
             // Success below.
-            if (!this.ExecuteStage(Stage.Installation, packagesToInstallInOrder, false, null))
+            if (!this.ExecuteStage(Stage.Execute, packagesToInstallInOrder, false, null))
             {
                 OutputWriter.WriteWarning("Install stage finished with warnings or errors.\n");
             }

@@ -69,16 +69,16 @@ namespace Zenlelio.Micro.SuiteInstaller.CLI
 
       if (!string.IsNullOrEmpty(providerUrl))
       {
-        DataProviderType providerType = DataProviderType.Undefined;
+        DataProviderType providerType = DataProviderType.Unknown;
 
         int i = providerUrl.LastIndexOf(':');
         if (i != -1 && Enum.TryParse(providerUrl.Substring(i + 1), ignoreCase: true, out providerType))
           providerUrl = providerUrl.Substring(0, i);
 
         Uri uri = new(providerUrl);
-        // With no explicit type, file URIs use the Local provider and everything else uses Http.
-        if (providerType == DataProviderType.Undefined)
-          providerType = uri.IsFile ? DataProviderType.Local : DataProviderType.Http;
+        // With no explicit type, file URIs use the LocalFile provider and everything else uses RemoteFile.
+        if (providerType == DataProviderType.Unknown)
+          providerType = uri.IsFile ? DataProviderType.LocalFile : DataProviderType.RemoteFile;
 
         // The previous command-line provider is removed first, so repeated runs never register two
         // providers with the same name.
@@ -294,7 +294,7 @@ namespace Zenlelio.Micro.SuiteInstaller.CLI
     {
       switch (currentStage)
       {
-        case Stage.Download:
+        case Stage.PrepareFiles:
           TimeSpan span = DateTime.Now - lastProgressTime;
 
           // Download progress is printed at most once every 15 seconds to limit console noise.
@@ -319,8 +319,8 @@ namespace Zenlelio.Micro.SuiteInstaller.CLI
           }
 
           break;
-        case Stage.RemoveFromOfflineRepository:
-          if (t.Item1 == StageVm.ProgressType.ItemDone)
+        case Stage.Execute:
+          if (t.Item1 == StageVm.ProgressType.Job)
             WriteInfo(t.Item2);
 
           break;

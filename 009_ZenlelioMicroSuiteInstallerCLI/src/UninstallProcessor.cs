@@ -5,7 +5,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Zenlelio.Micro.SuiteInstaller.Base;
 using Zenlelio.Micro.SuiteInstaller.Base.Enums;
-using Zenlelio.Micro.SuiteInstaller.Base.Interface;
 using Zenlelio.Micro.SuiteInstaller.Core;
 using Zenlelio.Micro.SuiteInstaller.Core.DataModels;
 using Zenlelio.Micro.SuiteInstaller.Core.Interface;
@@ -92,9 +91,9 @@ internal class UninstallProcessor : Processor
             return ResultCode.Success;
         }
 
-        // skipDownload is true, so this stage prepares files already present rather than fetching
-        // them.
-        if (!ExecuteStage(Stage.Download, packagesToDownload, skipDownload: true))
+        // All files are prepared at once; a package whose files are already present needs no
+        // download.
+        if (!ExecuteStage(Stage.PrepareFiles, packagesToDownload, kickOffAllPackages: true))
         {
             OutputWriter.WriteError("Download stage failed, installation aborted");
             return ResultCode.FilePreparationStageFailed;
@@ -112,7 +111,7 @@ internal class UninstallProcessor : Processor
                                  .OrderByDescending(p => p.PackageMetadata.PackageType)
                                  .ToArray();
 
-        if (!ExecuteStage(Stage.Uninstall, null, false, packagesToUninstall))
+        if (!ExecuteStage(Stage.Execute, null, false, packagesToUninstall))
         {
             OutputWriter.WriteError("Uninstall stage failed");
             return ResultCode.ExecutionStageFailed;

@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using System.IO.Abstractions;
 using Zenlelio.Micro.SuiteInstaller.Base;
 using Zenlelio.Micro.SuiteInstaller.Base.Metadata;
-using Zenlelio.Micro.SuiteInstaller.Base.Providers;
 using Zenlelio.Micro.SuiteInstaller.Base.Utilities;
 using Zenlelio.Micro.SuiteInstaller.Core;
 using Zenlelio.Micro.SuiteInstaller.Core.Action;
@@ -50,20 +49,21 @@ internal class UpdateProcessor : Processor
 
     public async Task<ResultCode> UpdateProduct()
     {
-        // Authentication is required only for non-local providers, unless the bypass option is
-        // set.
-        if (!DataModelService.ActiveProvider.IsLocal && !AuthenticationManager.IsAuthenticated && !options.BypassZenlelioId)
-        {
-            OutputWriter.WriteError("Not authenticated! You have to authenticate first in ZenlelioMicroscopyInstaller.");
-            return ResultCode.NotAuthenticated;
-        }
-        
         if (!await LoadPackageDb(options.Provider))
         {
             OutputWriter.WriteError("Package database could not be loaded. Aborted");
             return ResultCode.NoPackageDatabase;
         }
 
+        // Authentication is required only for non-local providers, unless the bypass option is
+        // set. As in install, the provider is loaded first, so the check concerns the one given on
+        // the command line.
+        if (!DataModelService.ActiveProvider.IsLocal && !AuthenticationManager.IsAuthenticated && !options.BypassZenlelioId)
+        {
+            OutputWriter.WriteError("Not authenticated! You have to authenticate first in ZenlelioMicroscopyInstaller.");
+            return ResultCode.NotAuthenticated;
+        }
+        
         // When no migration is needed the run stops here with Success and downloads nothing.
         if (!RequiresMigration())
         {
@@ -93,8 +93,8 @@ internal class UpdateProcessor : Processor
             return ResultCode.CopyCustomizationConfigFailed;
         }
 
-        // skipDownload is true, so the files are expected to be present already.
-        if (!ExecuteStage(Stage.Download, misadexPackages, skipDownload: true))
+        // The packages not yet downloaded are all fetched at once.
+        if (!ExecuteStage(Stage.PrepareFiles, misadexPackages, kickOffAllPackages: true))
         {
             OutputWriter.WriteError("Download stage failed, installation aborted");
             return ResultCode.FilePreparationStageFailed;

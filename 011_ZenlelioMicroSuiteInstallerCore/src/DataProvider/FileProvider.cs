@@ -134,11 +134,11 @@ public class FileProvider : IDataProvider
             logger.Info("Deserializing PackageDb V1");
             var products = serializer.DeserializeProductsV1(dataBaseString, packageDb);
             packageDb.Products.AddRange(products);
-            // A V1 read that yields no products is treated as a schema mismatch, yet the empty
-            // database is still returned and later replaces PackageDb with status OK.
+            // A V1 read that yields no products is treated as a schema mismatch.
             if (packageDb.Products.Count == 0)
             {
                 HandleError(DataProviderStatus.SchemaMismatch);
+                return null;
             }
 
             return packageDb;

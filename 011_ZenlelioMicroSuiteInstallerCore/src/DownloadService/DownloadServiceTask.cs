@@ -134,6 +134,14 @@ public class DownloadServiceTask : IDownloadServiceTask
 
 	public void Start()
 	{
+		// PrepareTaskAsync may already have completed the task with its error result (e.g. FileNotFound)
+		if (this.TaskState == TaskState.Completed)
+		{
+			downloadService.ReportTaskCompleted(this);
+			this.Completed.Release();
+			return;
+		}
+
 		SessionStartSize = TotalDone;
 		StartTime = DateTime.Now;
 		this.TaskState = TaskState.Active;

@@ -41,8 +41,7 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.Job
         /// </summary>
         public override Result CheckSuccessCriteria()
         {
-            // The error file name is taken from InstallData, not UninstallData.
-            string uninstallErrorMessageContent = ProgressAndErrorFileManager.GetFileContent(this.Package?.InstallData?.ErrorMessageFileName, (IFileSystemEx)this.FileSystem);
+            string uninstallErrorMessageContent = ProgressAndErrorFileManager.GetFileContent(this.Package?.UninstallData?.ErrorMessageFileName, (IFileSystemEx)this.FileSystem);
             var errorMessage = StringResources.PackageStillInstalled + " " + uninstallErrorMessageContent;
             if (this.Package?.IsInstalled == true)
             {

@@ -20,7 +20,7 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.Managers
     /// <summary>
     /// The localize manager.
     /// </summary>
-    public class LocalizeManager : ILocalizeManager
+    public class LocalizeManager : ILocalizeManager, INotifyPropertyChanged
     {
         /// <summary>
         /// The logger.

@@ -383,9 +383,9 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.Managers
 
         public void SetCommandLineOptions(string provider, string downloadFolder = null)
         {
-            // This stores a reference, not a copy, so the changes below also reach the saved
-            // object.
-            this.savedUserSettings = this.userSettings;
+            // A copy is saved, so the changes below do not reach it and ClearCommandLineOptions
+            // brings the settings back.
+            this.savedUserSettings = Newtonsoft.Json.JsonConvert.DeserializeObject<UserSettings>(Newtonsoft.Json.JsonConvert.SerializeObject(this.userSettings));
 
             // Offline mode is on only when a download folder is passed, whatever the constructor
             // argument was.

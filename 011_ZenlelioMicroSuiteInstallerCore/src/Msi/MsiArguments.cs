@@ -28,7 +28,7 @@ public class MsiArguments
             var commandLineArg = commandLineArgs[argIdx];
             string value = null;
             // A following token that does not start with '/' becomes this argument's value, but it
-            // is still also parsed as its own argument in the next pass.
+            // is still also parsed as its own argument in the next pass (except a log file name).
             if (commandLineArgs.Length > argIdx + 1)
             {
                 var nextArgument = commandLineArgs[argIdx + 1];
@@ -40,9 +40,9 @@ public class MsiArguments
 
             var argument = new InstallArgument(commandLineArg, value);
             var key = argument.Key.ToLowerInvariant();
-            // Dispatch uses only the first character, so any key that starts with q, l, i, x or
-            // '{' never reaches the named cases below.
-            switch (key[0])
+            // Dispatch uses only the first character of a switch ('/') or a package key ('{'), so
+            // any switch that starts with q, l, i or x never reaches the named cases below.
+            switch (commandLineArg[0] is '/' or '{' ? key[0] : '\0')
             {
                 case 'q':
                     uiLevel = GetUiLevel(argument.WithoutPrefix);
@@ -51,6 +51,7 @@ public class MsiArguments
                 case 'l':
                     LogFile = argument.Value;
                     arguments.Add(argument);
+                    argIdx += value != null ? 1 : 0;
                     continue;
                 case 'i':
                 case 'x':

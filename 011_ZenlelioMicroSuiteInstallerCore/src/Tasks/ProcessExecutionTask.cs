@@ -44,7 +44,7 @@ public class ProcessExecutionTask : ExecutionTask
         // Null parameters become empty so the msiexec argument string and logging never contain a
         // literal null.
         this.commandLineParameters = commandLineParameters ?? string.Empty;
-        this.progressLogFile = progressLogFile;
+        this.progressLogFile = NormalizeFilePath(workingDirectory, progressLogFile);
         this.rebootCode = rebootCode;
         this.useShellExecute = useShellExecute;
         this.successExitCodes = successExitCodes;

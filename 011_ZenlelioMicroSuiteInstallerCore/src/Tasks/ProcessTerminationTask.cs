@@ -44,10 +44,6 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.Tasks
                     dialogResult = ShowTerminationDialog();
                 }
                 while (dialogResult == MessageBoxResult.Yes);
-
-                // This success, together with the one from TerminateProcesses, means the task
-                // publishes completion twice.
-                ReportSuccess(string.Empty);
             }
             catch (Exception ex)
             {

@@ -152,7 +152,7 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.Tasks
             }
             catch (Exception ex)
             {
-                string downloadMutexFile = $"{zipFilePath.GetFileNameWithoutExtension()}.downloadMutex";
+                string downloadMutexFile = fileSystem.Path.ChangeExtension(zipFilePath, "downloadMutex");
                 fileSystem.DeleteFile(downloadMutexFile);
 
                 // Every failure, including a rejected entry path, is reported as a task failure

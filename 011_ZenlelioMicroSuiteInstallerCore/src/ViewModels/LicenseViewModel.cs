@@ -255,9 +255,9 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.ViewModels
                 // not on the returned list; an empty error list counts as success.
                 licenseServerTestResult.Message = string.Join(';', licenseManager.Errors!);
                 licenseServerTestResult.Result = !licenseManager.Errors!.Any();
-                // Only remote features served by the host under test are shown; the comparison is
-                // exact and case sensitive against the host parsed from the string.
-                Features = [.. features.Where(f => !f.IsLocal && f.LicenseSource.Equals(hostName))];
+                // Only remote features served by the server under test are shown; their source is
+                // the server string they were fetched with.
+                Features = [.. features.Where(f => !f.IsLocal && f.LicenseSource.Equals(LicenseServerUrl))];
             }
             catch (Exception ex)
             {

@@ -122,6 +122,7 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.ViewModels
             ShowSettingsCommand = new RelayCommand(_ => this.navigationService.NavigateTo(SettingsViewModel.Id));
             DownloadCommand = new RelayCommand(_ => Execute(), _ => CanExecute());
             SpecifyDownloadTargetCommand = new RelayCommand(_ => QueryDownloadFolder());
+            InfoCommand = new RelayCommand(_ => ExternalCommands.OpenOfflineModeHelpPage());
             CreateCommandLineCommand = new RelayCommand(CreateCommandLine, _ => this.CanExecute());
             SkipVerificationCommand = new RelayCommand(_ => verifyDownloadableProductsTokenSource?.Cancel());
 

@@ -206,7 +206,7 @@ public sealed class StageVm : ViewModelBase
         foreach (var progressItem in this.ProgressItems.Where(item => item.ProgressState == ProgressState.NotStarted))
         {
             progressItem.Progress = 0.0;
-            progressItem.ProgressState = ProgressState.NotStarted;
+            progressItem.ProgressState = ProgressState.InProgress;
 
             this.ReportProgress(ProgressType.Job, $"Invoke {this.stage} of item '{progressItem.DisplayName}'...");
             this.InvokeJob(progressItem);
@@ -358,12 +358,9 @@ public sealed class StageVm : ViewModelBase
 
             case ProgressState.InProgress:
             default:
-                // Without the parentheses, && binds tighter than ||. So this starts the next step
-                // after every non-final completion in any stage but Execute. In Execute, it does
-                // so only when kick-off ran one job at a time (false), which lets the controller
-                // drive the next single job.
-                if (this.kickOffJob.HasValue && this.kickOffJob.Value == false ||
-                    this.stage != Stage.Execute)
+                // Only when kick-off ran one job at a time (false) does a non-final completion let
+                // the controller drive the next single job; jobs kicked off together run on.
+                if (this.kickOffJob.HasValue && this.kickOffJob.Value == false)
                 {
                     this.progressController.StartNextStep();
                 }

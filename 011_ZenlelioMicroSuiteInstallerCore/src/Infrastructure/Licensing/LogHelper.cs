@@ -14,7 +14,8 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.Infrastructure.Licensing
 
         public LogHelper(Type type)
         {
-            logger = ServiceLocator.GetInstance<ILoggingService>().GetLogger(type);
+            // Falls back to log4net as LoggerFactory does, for a use before the container is set.
+            logger = (ServiceLocator.TryGetInstance<ILoggingService>() ?? new Log4NetLoggingService()).GetLogger(type);
         }
 
         public void LogMessage(string message, LogType logType)

@@ -1,0 +1,392 @@
+using System.Globalization;
+using System.IO.Abstractions;
+using System.Net;
+using System.Net.Sockets;
+using System.Security.Cryptography;
+using Autofac;
+using DotNetWindowsRegistry;
+using Microsoft.Win32;
+using Zenlelio.Micro.SuiteInstaller.Base;
+using Zenlelio.Micro.SuiteInstaller.Base.Enums;
+using Zenlelio.Micro.SuiteInstaller.Base.Metadata;
+using Zenlelio.Micro.SuiteInstaller.Base.Metadata.V2;
+using Zenlelio.Micro.SuiteInstaller.Base.Settings;
+using Zenlelio.Micro.SuiteInstaller.Core.DataModels;
+using Zenlelio.Micro.SuiteInstaller.Core.DataProvider;
+using Zenlelio.Micro.SuiteInstaller.Core.Interface;
+using Zenlelio.Micro.SuiteInstaller.Core.Job;
+using Zenlelio.Micro.SuiteInstaller.Core.Managers;
+using Zenlelio.Micro.SuiteInstaller.Core.PostInstallationConfiguration;
+using Zenlelio.Micro.SuiteInstaller.Core.Service;
+using Zenlelio.Micro.SuiteInstaller.Core.Utilities;
+using Zenlelio.Micro.SuiteInstaller.Core.Utilities.Events;
+using Zenlelio.Micro.SuiteInstaller.Core.ViewModels;
+using Zenlelio.Micro.SuiteInstaller.Core.Win32;
+using CoreTasks = Zenlelio.Micro.SuiteInstaller.Core.Tasks;
+
+namespace Zenlelio.Tests.CoreExecution;
+
+// The service locator is one static container, so these tests run alone, never beside others.
+[CollectionDefinition("CoreExecution", DisableParallelization = true)]
+public class CoreExecutionCollection
+{
+}
+
+/// <summary>
+/// The services the jobs resolve, registered as StartupHandler registers them. Windows hosts go
+/// through the interfaces the code has: a registry in memory, a file system whose download drive
+/// has a drive letter, user settings in memory (SettingsManager reads WPF window settings).
+/// </summary>
+internal static class CoreHost
+{
+    public static readonly string Root = Directory.CreateTempSubdirectory("coreexec").FullName;
+    public static readonly TestUserSettings Settings = new(Root);
+    public static readonly MemoryRegistry Registry = new();
+    public static readonly TestDataModelService DataModel = new();
+    private static readonly IContainer Container = Build();
+
+    public static T Get<T>() where T : notnull
+    {
+        ServiceLocator.SetContainer(Container);
+        return Container.Resolve<T>();
+    }
+
+    private static IContainer Build()
+    {
+        var b = new ContainerBuilder();
+        b.RegisterType<DriveLetterFileSystem>().As<IFileSystem>().As<IFileSystemEx>();
+        b.RegisterInstance(Registry).As<IRegistry>();
+        b.RegisterType<ProcessEx>().As<IProcess>();
+        b.RegisterType<ProxyEnabledHttpClient>();
+        b.RegisterInstance(Settings).As<IUserSettings>();
+        b.RegisterInstance(DataModel).As<IDataModelService>();
+        b.RegisterType<PersistenceManager>().WithParameter("rootDir", Root).WithParameter("programName", "ZenlelioMicroscopyInstaller")
+         .As<IPersistenceManager>().SingleInstance();
+        b.RegisterType<InstalledProductsManager>().As<IInstalledProductsManager>().SingleInstance().OnActivated(e => e.Instance.Initialize());
+        b.RegisterType<InstallParameterManager>().As<IInstallParameterManager>().SingleInstance().OnActivated(e => e.Instance.Initialize());
+        b.RegisterType<HistoryService>().As<IHistoryService>().SingleInstance();
+        b.RegisterType<PackagePreparationService>().As<IPackagePreparationService>().SingleInstance();
+        b.RegisterType<ConfigurationService>().As<IConfigurationService>().SingleInstance();
+        b.RegisterType<CommandLineResolverService>().As<ICommandLineResolverService>().SingleInstance();
+        b.RegisterType<ProgressItemStateService>().As<IProgressItemStateService>().SingleInstance();
+        b.RegisterType<OfflineDbService>().As<IOfflineDbService>().SingleInstance().PropertiesAutowired();
+        b.RegisterType<CoreTasks.TaskFactory>().As<ITaskFactory>();
+        b.RegisterType<PathHandlerFactory>().As<IPathHandlerFactory>();
+        b.RegisterType<HttpClientFactory>().As<IHttpClientFactory>();
+        b.RegisterType<EventBus>().As<IEventBus>().SingleInstance();
+        b.RegisterType<WindowsRestartHelper>().As<IWindowsRestartHelper>().SingleInstance();
+        b.RegisterType<RebootService>().As<IRebootService>().SingleInstance();
+        b.RegisterType<Zenlelio.Micro.SuiteInstaller.Core.DownloadService.DownloadService>().As<IDownloadService>().SingleInstance();
+        b.RegisterType<DownloadCacheService>().As<IDownloadCacheService>().SingleInstance();
+        b.RegisterType<FixedResultMsiEngine>().As<IMsiEngine>().SingleInstance();
+        return b.Build();
+    }
+
+    /// <summary>Package metadata; installed while the marker file exists.</summary>
+    public static PackageMetadata Meta(string id, string? url = null, long size = 1, string version = "1.0", string? marker = null)
+    {
+        var metadata = new PackageMetadata(id, version)
+        {
+            Name = id, DownloadUrl = url ?? $"http://127.0.0.1/{id}/{version}/pkg.bin", FileSize = size, PackageType = PackageType.Optional,
+        };
+        metadata.InstallationDecisionPoint.Children.Add(new DecisionPointMetadata("FileDecisionPoint", marker ?? Path.Combine(Root, "never")));
+        return metadata;
+    }
+
+    /// <summary>The packages in one product and category, built as the package database builds them.</summary>
+    public static IList<PackageDataModel> Packages(params PackageMetadata[] packages) => Db(packages).AllPackages.ToList();
+
+    public static PackageDbDataModel Db(params PackageMetadata[] packages)
+    {
+        var category = new CategoryMetadata("cat", "Category");
+        packages.ToList().ForEach(category.AddPackage);
+        var product = new ProductMetadata("product." + Guid.NewGuid().ToString("N"), "BU", "Product", new Version(1, 0), null, null, null, null);
+        product.Categories.Add(category);
+        return new PackageDbDataModel(new PackageDbMetadata(product));
+    }
+
+    public static PackageDataModel Package(string id, string? url = null, long size = 1, string? marker = null) => Packages(Meta(id, url, size, marker: marker)).Single();
+
+    /// <summary>Makes the command a shell script in dir, run as the package's setup program.</summary>
+    public static void Script(ExecutionMetadata execution, string dir, string name, string body, params int[] successExitCodes)
+    {
+        Directory.CreateDirectory(dir);
+        string path = Path.Combine(dir, name);
+        File.WriteAllText(path, "#!/bin/sh\n" + body + "\n");
+        File.SetUnixFileMode(path, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+        execution.Command = name;
+        execution.UseShellExecute = false;
+        execution.SuccessExitCodes = successExitCodes;
+    }
+
+    /// <summary>Invokes the job and waits for its JobCompletionEvent; progress events are collected.</summary>
+    public static JobResult Run(Job job, List<double>? progress = null)
+    {
+        var events = Get<IEventBus>();
+        var done = new TaskCompletionSource<JobResult>();
+        using var p = events.GetEvent<JobProgressEvent>().Subscribe(i => { if (progress != null) lock (progress) progress.Add(i.ProgressInfo.Progress); }, ThreadOption.PublisherThread, true, i => i.Job == job);
+        using var c = events.GetEvent<JobCompletionEvent>().Subscribe(r => done.TrySetResult(r), ThreadOption.PublisherThread, true, r => r.Job == job);
+        job.Invoke();
+        Assert.True(done.Task.Wait(TimeSpan.FromSeconds(60)), job + " did not complete");
+        return done.Task.Result;
+    }
+
+    /// <summary>Invokes one task and waits for its TaskCompletionEvent.</summary>
+    public static CoreTasks.ResultInfo Run(CoreTasks.TaskBase task)
+    {
+        var done = new TaskCompletionSource<CoreTasks.ResultInfo>();
+        using var c = Get<IEventBus>().GetEvent<TaskCompletionEvent>().Subscribe(r => done.TrySetResult(r.Result), ThreadOption.PublisherThread, true, r => r.Task == task);
+        task.Invoke();
+        Assert.True(done.Task.Wait(TimeSpan.FromSeconds(60)), task + " did not complete");
+        return done.Task.Result;
+    }
+
+    /// <summary>Runs a stage's items the way the CLI's Processor drives a StageVm.</summary>
+    public static StageVm RunStage(Stage stage, IEnumerable<PackageDataModel> add, IEnumerable<PackageDataModel>? remove = null, bool all = true)
+    {
+        var driver = new StageDriver();
+        driver.Stage = new StageVm(stage, driver, Get<IProgressItemStateService>(), Settings.CurrentDownloadDirectory, add, remove);
+        if (driver.Stage.KickOff(all))
+        {
+            Assert.True(driver.Finished.Wait(TimeSpan.FromSeconds(60)), stage + " stage did not finish");
+        }
+
+        return driver.Stage;
+    }
+
+    private sealed class StageDriver : IProgressController
+    {
+        public readonly ManualResetEventSlim Finished = new();
+        public StageVm Stage = null!;
+        public string UseCase => "Test";
+        public void StartNextStep() { if (!Stage.KickOff(false)) FinalizeProgress(); }
+        public void FinalizeProgress() => Finished.Set();
+        public void SaveApplicationState() { }
+    }
+}
+
+/// <summary>Serves files on 127.0.0.1 with HEAD and ranged GET; a path it does not hold answers 404, any "/fault/..." 500.</summary>
+internal sealed class FileServer : IDisposable
+{
+    private readonly HttpListener listener = new();
+    public readonly Dictionary<string, byte[]> Files = new();
+    public readonly Dictionary<string, string> ContentMd5 = new();
+    public int ChunkDelayMs;
+
+    public FileServer()
+    {
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        Port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        listener.Prefixes.Add($"http://127.0.0.1:{Port}/");
+        listener.Start();
+        _ = Task.Run(Serve);
+    }
+
+    public int Port { get; }
+
+    public string Url(string path) => $"http://127.0.0.1:{Port}/{path}";
+
+    public string Add(string path, byte[] content)
+    {
+        Files["/" + path] = content;
+        return Url(path);
+    }
+
+    public void Dispose() => listener.Close();
+
+    private async Task Serve()
+    {
+        while (listener.IsListening)
+        {
+            HttpListenerContext context;
+            try { context = await listener.GetContextAsync(); }
+            catch (Exception) { return; }
+            _ = Task.Run(() => Answer(context));
+        }
+    }
+
+    private void Answer(HttpListenerContext context)
+    {
+        using var response = context.Response;
+        string path = context.Request.Url!.AbsolutePath;
+        if (path.StartsWith("/fault/") || !Files.TryGetValue(path, out byte[]? content))
+        {
+            response.StatusCode = path.StartsWith("/fault/") ? 500 : 404;
+            return;
+        }
+
+        if (ContentMd5.TryGetValue(path, out string? md5))
+        {
+            response.AddHeader("Content-MD5", md5);
+        }
+
+        long from = 0, to = content.Length - 1;
+        string? range = context.Request.Headers["Range"];
+        if (range != null)
+        {
+            string[] parts = range["bytes=".Length..].Split('-');
+            from = long.Parse(parts[0]);
+            to = Math.Min(to, long.Parse(parts[1]));
+            response.StatusCode = 206;
+            response.AddHeader("Content-Range", $"bytes {from}-{to}/{content.Length}");
+            Thread.Sleep(ChunkDelayMs);
+        }
+
+        response.ContentLength64 = to - from + 1;
+        if (context.Request.HttpMethod != "HEAD")
+        {
+            response.OutputStream.Write(content, (int)from, (int)(to - from + 1));
+        }
+    }
+
+    public static string Md5Base64(byte[] data) => Convert.ToBase64String(MD5.HashData(data));
+}
+
+/// <summary>The download drive as Windows shows it: a drive-letter root, here with the free space of this machine's root.</summary>
+internal sealed class DriveLetterFileSystem : FileSystemEx
+{
+    public DriveLetterFileSystem()
+    {
+        Path = new LetterRootPath(this);
+        DriveInfo = new RootDrives(this);
+    }
+
+    public override IPath Path { get; }
+
+    public override IDriveInfoFactory DriveInfo { get; }
+
+    private sealed class LetterRootPath(IFileSystem fileSystem) : PathWrapper(fileSystem)
+    {
+        public override string GetPathRoot(string? path) => @"C:\";
+    }
+
+    private sealed class RootDrives(IFileSystem fileSystem) : IDriveInfoFactory
+    {
+        public IFileSystem FileSystem { get; } = fileSystem;
+        public IDriveInfo[] GetDrives() => [New(@"C:\")];
+        public IDriveInfo New(string driveName) => new DriveInfoWrapper(FileSystem, new DriveInfo("/"));
+        public IDriveInfo FromDriveName(string driveName) => New(driveName);
+        public IDriveInfo? Wrap(DriveInfo? driveInfo) => driveInfo == null ? null : new DriveInfoWrapper(FileSystem, driveInfo);
+    }
+}
+
+/// <summary>The Windows registry, in memory (views are not told apart).</summary>
+internal sealed class MemoryRegistry : IRegistry
+{
+    private readonly Dictionary<RegistryHive, MemoryKey> hives = new();
+
+    public IRegistryKey OpenBaseKey(RegistryHive hKey, RegistryView view)
+    {
+        lock (hives)
+        {
+            return hives.TryGetValue(hKey, out MemoryKey? key) ? key : hives[hKey] = new MemoryKey();
+        }
+    }
+
+    public sealed class MemoryKey : IRegistryKey
+    {
+        private readonly Dictionary<string, MemoryKey> subKeys = new(StringComparer.OrdinalIgnoreCase);
+        private readonly Dictionary<string, object> values = new(StringComparer.OrdinalIgnoreCase);
+
+        public IRegistryKey? OpenSubKey(string name) => Walk(name, false);
+        public IRegistryKey? CreateSubKey(string subkey) => Walk(subkey, true);
+        public IRegistryKey? CreateSubKey(string subkey, RegistryKeyPermissionCheck permissionCheck) => Walk(subkey, true);
+        public object? GetValue(string? name) => values.GetValueOrDefault(name ?? "");
+        public string[] GetValueNames() => values.Keys.ToArray();
+        public void SetValue(string? name, object value) => values[name ?? ""] = value;
+        public void SetValue(string? name, object value, RegistryValueKind valueKind) => SetValue(name, value);
+        public void Dispose() { }
+
+        private MemoryKey? Walk(string path, bool create)
+        {
+            MemoryKey key = this;
+            foreach (string part in path.Split('\\'))
+            {
+                if (!key.subKeys.TryGetValue(part, out MemoryKey? next))
+                {
+                    if (!create) return null;
+                    key.subKeys[part] = next = new MemoryKey();
+                }
+
+                key = next;
+            }
+
+            return key;
+        }
+    }
+}
+
+/// <summary>User settings in memory, with the folders of PersistenceManager under the test root.</summary>
+internal sealed class TestUserSettings(string root) : IUserSettings
+{
+    public CultureInfo ActiveCulture { get; set; } = CultureInfo.InvariantCulture;
+    public string ActiveProvider { get; set; } = "";
+    public IEnumerable<DataProviderMetadata> ConfiguredProviders { get; set; } = [];
+    public bool OfflineMode { get; set; }
+    public string OfflineRootFolder { get; set; } = Path.Combine(root, "Offline");
+    public string CurrentDownloadDirectory => DownloadDirectory;
+    public string InstallationsDirectory => Path.Combine(root, "Installations");
+    public string DownloadDirectory => Path.Combine(root, "Downloads");
+    public bool ApplyProductFilter { get; set; }
+    public bool ShowPrerequisitePackages { get; set; }
+    public bool ShowOutOfSupportProducts { get; set; }
+    public bool ExpertMode { get; set; }
+    public string AuthenticationToken { get; set; } = "";
+    public string LastLoginDate { get; set; } = "";
+    public long? LastBootUpTickCount { get; set; }
+    public string AcceptedEulaFileHash { get; set; } = "";
+    public WindowSettings WindowSettings { get; set; }
+    public NetworkCredential ProxyCredentials { get; set; } = null!;
+    public void ResetToFactoryDefault() { }
+    public void ResetUserSettingsToFactoryDefault(string userSettingsFileName) { }
+    public void SetCommandLineOptions(string provider, string? downloadFolder = null) { }
+    public void ClearCommandLineOptions() { }
+}
+
+/// <summary>The data model service with the package database a test sets.</summary>
+internal sealed class TestDataModelService : IDataModelService
+{
+    public PackageDbDataModel PackageDb { get; set; } = null!;
+    public ProductDataModel OwnProduct => PackageDb?.OwnProduct!;
+    public IList<ProductDataModel> ProviderProducts => PackageDb?.Products ?? [];
+    public PackageDataModel FindProviderPackage(string packageId, Version version) =>
+        ProviderProducts.SelectMany(p => p.AllPackages).FirstOrDefault(p => p.Id == packageId && p.Version == version)!;
+    public IDataProvider ActiveProvider => null!;
+    public DataProviderStatus ProviderStatus => default;
+    public bool ProviderHasError => false;
+    public string ErrorMessage => "";
+    public string ErrorMessageDescription => "";
+    public bool IsUpdatingProviderProducts => false;
+    public IEnumerable<ProductDataModel> InstalledProducts => [];
+    public IEnumerable<ProductDataModel> AllProducts => ProviderProducts;
+    public bool IsSharedComponent(PackageDataModel package) => false;
+}
+
+/// <summary>msi.dll stands behind MsiEngine; this engine answers with the code a test sets.</summary>
+internal sealed class FixedResultMsiEngine : IMsiEngine
+{
+    public Zenlelio.Micro.Win32.WindowsInstaller.MsiError Result;
+    public readonly List<string> Calls = new();
+    public event EventHandler<double>? MsiProgress;
+    public List<string> InstallationLog { get; } = new();
+    public Zenlelio.Micro.Win32.WindowsInstaller.MsiError InstallPackage(string packagePath, string parameters) => Record("install " + packagePath + " " + parameters);
+    public Zenlelio.Micro.Win32.WindowsInstaller.MsiError UninstallPackage(string packagePath, string parameters) => Record("uninstall " + packagePath + " " + parameters);
+    public string GetProductCodeByUpgradeCode(string upgradeCode) => "{PRODUCT-OF-" + upgradeCode + "}";
+    public bool IsProductInstalled(string productCode) => false;
+    public string GetProductInfo(string productCode, string propertyName) => null!;
+    public bool IsInstalledByUpgradeCode(string upgradeCode) => false;
+    public string GetInstalledVersion(string productCode) => null!;
+    public string GetInstalledVersionByUpgradeCode(string upgradeCode) => null!;
+    public string GetInstalledProductInfo(string productCode, string propertyName) => null!;
+    public string GetInstalledProductInfoByUpgradeCode(string upgradeCode, string propertyName) => null!;
+    public IEnumerable<string> EnumRelatedProducts(string upgradeCode) => [];
+
+    private Zenlelio.Micro.Win32.WindowsInstaller.MsiError Record(string call)
+    {
+        Calls.Add(call);
+        MsiProgress?.Invoke(this, 0.5);
+        return Result;
+    }
+}
