@@ -35,7 +35,8 @@ public class CoreExecutionCollection
 /// <summary>
 /// The services the jobs resolve, registered as StartupHandler registers them. Windows hosts go
 /// through the interfaces the code has: a registry in memory, a file system whose download drive
-/// has a drive letter, user settings in memory (SettingsManager reads WPF window settings).
+/// has a drive letter, user settings in memory (SettingsManager reads WPF window settings), an MSI
+/// engine answering a set code (msi.dll), the package database a test sets.
 /// </summary>
 internal static class CoreHost
 {
@@ -45,14 +46,18 @@ internal static class CoreHost
     public static readonly TestDataModelService DataModel = new();
     private static readonly IContainer Container = Build();
 
+    /// <summary>Hands this container to the service locator, as the programs do at start.</summary>
+    public static void Use() => ServiceLocator.SetContainer(Container);
+
     public static T Get<T>() where T : notnull
     {
-        ServiceLocator.SetContainer(Container);
+        Use();
         return Container.Resolve<T>();
     }
 
     private static IContainer Build()
     {
+        AppDomain.CurrentDomain.ProcessExit += (_, _) => Directory.Delete(Root, true);
         var b = new ContainerBuilder();
         b.RegisterType<DriveLetterFileSystem>().As<IFileSystem>().As<IFileSystemEx>();
         b.RegisterInstance(Registry).As<IRegistry>();

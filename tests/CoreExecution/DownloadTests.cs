@@ -11,6 +11,8 @@ namespace Zenlelio.Tests.CoreExecution;
 [Collection("CoreExecution")]
 public class DownloadTests
 {
+    public DownloadTests() => CoreHost.Use();
+
     private static string Dir => CoreHost.Settings.CurrentDownloadDirectory;
 
     [Fact]

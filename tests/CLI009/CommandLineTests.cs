@@ -1,0 +1,284 @@
+using System.Globalization;
+using Autofac;
+using DotNetWindowsRegistry;
+using Zenlelio.Micro.SuiteInstaller.Base;
+using Zenlelio.Micro.SuiteInstaller.Base.Enums;
+using Zenlelio.Micro.SuiteInstaller.Base.Metadata;
+using Zenlelio.Micro.SuiteInstaller.Base.Metadata.V2;
+using Zenlelio.Micro.SuiteInstaller.Base.Settings;
+using Zenlelio.Micro.SuiteInstaller.CLI;
+using Zenlelio.Micro.SuiteInstaller.Core;
+using Zenlelio.Micro.SuiteInstaller.Core.Customization;
+using Zenlelio.Micro.SuiteInstaller.Core.DataModels;
+using Zenlelio.Micro.SuiteInstaller.Core.DataProvider;
+using Zenlelio.Micro.SuiteInstaller.Core.Interface;
+using Zenlelio.Micro.SuiteInstaller.Core.Managers;
+using Zenlelio.Micro.SuiteInstaller.Core.Service;
+using Zenlelio.Micro.SuiteInstaller.Core.Utilities;
+using Zenlelio.Micro.SuiteInstaller.Core.Utilities.Events;
+using Zenlelio.Micro.SuiteInstaller.Core.Win32;
+using Zenlelio.Tests.CoreData;
+using NetworkCredential = System.Net.NetworkCredential;
+
+namespace Zenlelio.Tests.CLI009;
+
+// The service locator is one static container, so these tests run alone, never beside others.
+[CollectionDefinition("CLI009", DisableParallelization = true)]
+public class CommandLineCollection
+{
+}
+
+[Collection("CLI009")]
+public sealed class CommandLineTests : IDisposable
+{
+    private readonly string root = Directory.CreateTempSubdirectory("cli009_").FullName;
+    private readonly TestUserSettings settings;
+
+    public CommandLineTests()
+    {
+        settings = new TestUserSettings(root);
+        ServiceLocator.SetContainer(BuildContainer(root, settings));
+    }
+
+    public void Dispose() => Directory.Delete(root, true);
+
+    // Main hands the arguments to CLIBootstrapper.ProcessCommandLine, as here.
+    private static ResultCode Run(params string[] args) => new CLIBootstrapper().ProcessCommandLine(args).GetAwaiter().GetResult();
+
+    [Fact]
+    public void Help_is_a_success()
+    {
+        Assert.Equal(ResultCode.Success, Run("--help"));
+    }
+
+    [Theory]
+    [InlineData("frobnicate")]
+    [InlineData("install", "--provider", "db.json")]
+    public void Unknown_verb_and_missing_required_option_are_parse_errors(params string[] args)
+    {
+        Assert.Equal(ResultCode.CommandLineParseError, Run(args));
+    }
+
+    [Theory]
+    [InlineData(ResultCode.ProductVersionNotFound, "install", "-p", "ZENgreen")]
+    [InlineData(ResultCode.PackageNotFound, "install", "-p", "ZENblue", "-c", "zb.unknown")]
+    public void Install_stops_before_any_download_when_product_or_package_is_not_in_the_database(ResultCode expected, params string[] args)
+    {
+        // Past these checks install downloads and runs Windows Installer: followed in the code.
+        string db = WriteDatabase();
+
+        Assert.Equal(expected, Run([.. args, "--provider", db]));
+    }
+
+    [Fact]
+    public void Verify_checks_every_downloaded_package_folder()
+    {
+        string downloads = Path.Combine(root, "offline");
+        string file = WriteDownload(Path.Combine(downloads, "pkg1", "setup.msi"));
+        WriteDownload(Path.Combine(downloads, "pkg2", "setup.msi"));
+
+        Assert.Equal(ResultCode.Success, Run("verify", "-d", downloads));
+
+        File.AppendAllText(file, "changed");
+        Assert.Equal(ResultCode.FilePreparationStageFailed, Run("verify", "-d", downloads));
+        Assert.Equal(ResultCode.FilePreparationStageFailed, Run("verify", "-d", Path.Combine(root, "missing")));
+    }
+
+    [Fact]
+    public void Product_and_package_ids_take_an_optional_version()
+    {
+        var steps = new SharedSteps();
+
+        Assert.Equal(("ZENblue", new Version(3, 7)), steps.Split("ZENblue:3.7"));
+        Assert.Equal(("ZENblue", (Version)null), steps.Split("ZENblue"));
+        Assert.Equal(("ZENblue", (Version)null), steps.Split("ZENblue:latest"));
+        Assert.Equal((":3.7", (Version)null), steps.Split(":3.7"));
+    }
+
+    [Fact]
+    public void Product_version_is_the_named_one_or_the_latest()
+    {
+        var steps = new SharedSteps();
+        Assert.True(steps.Load(WriteDatabase()).GetAwaiter().GetResult());
+
+        Assert.Equal(new Version(3, 7), steps.Product("ZENblue").Version);
+        Assert.Equal(new Version(3, 6), steps.Product("zenBLUE:3.6").Version);
+        Assert.Null(steps.Product("ZENblue:3.8"));
+        Assert.Null(steps.Product("ZENgreen"));
+    }
+
+    [Fact]
+    public void Packages_are_found_by_id_and_version_or_the_highest_version()
+    {
+        var steps = new SharedSteps();
+        steps.Load(WriteDatabase()).GetAwaiter().GetResult();
+        ProductVersionDataModel productVersion = steps.Product("ZENblue");
+
+        Assert.Equal(new Version(1, 1), steps.Find(productVersion, "zb.tools").Version);
+        Assert.Equal(new Version(1, 0), steps.Find(productVersion, "zb.tools:1.0").Version);
+        Assert.Null(steps.Find(productVersion, "zb.tools:2.0"));
+        Assert.Null(steps.Find(productVersion, "zb.unknown"));
+    }
+
+    [Fact]
+    public void Selection_is_the_named_packages_all_packages_or_the_default_ones()
+    {
+        var steps = new SharedSteps();
+        steps.Load(WriteDatabase()).GetAwaiter().GetResult();
+        ProductVersionDataModel productVersion = steps.Product("ZENblue");
+
+        var found = new HashSet<string>();
+        var named = steps.Select(productVersion, ["zb.manuals", "zb.tools:1.0", "zb.unknown"], found, false);
+        Assert.Equal(["zb.manuals 1.0", "zb.tools 1.0"], named.Select(p => $"{p.Id} {p.Version}"));
+        Assert.Equal(["zb.manuals", "zb.tools:1.0"], found.Order());
+
+        Assert.Equal(6, steps.Select(productVersion, ["zb.manuals"], new HashSet<string>(), true).Count);
+
+        // Base, mandatory and default-selected packages, the highest version of each id; from a
+        // package database file, only those in its offline repository.
+        string repository = ServiceLocator.GetInstance<IOfflineRepositoryPackageFilterService>().GetLocalProviderDownloadDirectory();
+        foreach (PackageDataModel package in productVersion.AllPackages.Where(p => p.Id != "zb.help"))
+            WriteDownload(package.GetTargetPath(repository));
+        var defaults = steps.Select(productVersion, [], new HashSet<string>(), false);
+        Assert.Equal(["zb.core 3.7", "zb.runtime 2.0", "zb.tools 1.1"], defaults.Select(p => $"{p.Id} {p.Version}").Order());
+    }
+
+    [Fact]
+    public void Downloaded_packages_are_verified_against_their_folder_hash()
+    {
+        var steps = new SharedSteps();
+        steps.Load(WriteDatabase()).GetAwaiter().GetResult();
+        var packages = steps.Select(steps.Product("ZENblue"), ["zb.core", "zb.tools"], new HashSet<string>(), false);
+        string[] files = packages.Select(p => WriteDownload(p.GetTargetPath(settings.CurrentDownloadDirectory))).ToArray();
+
+        Assert.True(steps.Verify(packages, false));
+
+        File.AppendAllText(files[0], "changed");
+        Assert.False(steps.Verify(packages, false));
+        Assert.True(steps.Verify(packages, true));
+    }
+
+    /// <summary>
+    /// A downloaded package as the download jobs leave it: the file, and beside it a
+    /// .downloadMutex whose second line is the hash of the folder.
+    /// </summary>
+    private static string WriteDownload(string file)
+    {
+        string directory = Directory.CreateDirectory(Path.GetDirectoryName(file)!).FullName;
+        File.WriteAllText(file, "package " + directory);
+        string hash = new FileSystemEx().GetDirectoryHash(directory, ["*.downloadMutex", "Thumbs.db", "desktop.ini"]);
+        File.WriteAllLines(Path.ChangeExtension(file, ".downloadMutex"), ["Downloaded", hash]);
+        return file;
+    }
+
+    /// <summary>
+    /// A package database file with ZENblue 3.6 and 3.7, none of its packages installed (the
+    /// Core data tests' builders).
+    /// </summary>
+    private string WriteDatabase()
+    {
+        string never = Path.Combine(root, "never");
+        PackageMetadata help = Db.Package("zb.help", "1.0", never, PackageType.Optional);
+        help.DefaultSelectionState = true;
+        string json = Db.Json(
+            Db.Product("ZENblue", "3.6", Db.Package("zb.core", "3.6", never, PackageType.Base)),
+            Db.Product("ZENblue", "3.7",
+                Db.Package("zb.core", "3.7", never, PackageType.Base),
+                Db.Package("zb.runtime", "2.0", never, PackageType.Prerequisite),
+                Db.Package("zb.tools", "1.0", never),
+                Db.Package("zb.tools", "1.1", never),
+                Db.Package("zb.manuals", "1.0", never, PackageType.Optional),
+                help));
+        return Db.Write(Path.Combine(root, "db", "packageDb.json"), json);
+    }
+
+    /// <summary>
+    /// The services the processors resolve, registered as CLIBootstrapper.RegisterComponents
+    /// registers them, but for the user settings: SettingsManager and PersistenceManager.Initialize
+    /// read WindowSettings, whose state is WPF's WindowState, and WPF is not where the tests run.
+    /// The processors use the persistence manager's folders only.
+    /// </summary>
+    private static IContainer BuildContainer(string rootDir, IUserSettings userSettings)
+    {
+        var builder = new ContainerBuilder();
+        builder.RegisterType<FileSystemEx>().As<System.IO.Abstractions.IFileSystem>().As<IFileSystemEx>();
+        builder.RegisterType<WindowsRegistry>().As<IRegistry>();
+        builder.RegisterInstance(userSettings).As<IUserSettings>();
+        builder.RegisterType<PersistenceManager>().WithParameter("rootDir", rootDir).WithParameter("programName", "MISADEX")
+               .As<IPersistenceManager>().SingleInstance();
+        builder.RegisterType<DataProviderManager>().As<IDataProviderManager>().As<IDataProviderManagerMaintenance>()
+               .SingleInstance().OnActivated(e => e.Instance.Initialize());
+        builder.RegisterType<InstalledProductsManager>().As<IInstalledProductsManager>().SingleInstance().OnActivated(e => e.Instance.Initialize());
+        builder.RegisterType<LocalizeManager>().As<ILocalizeManager>().SingleInstance().OnActivated(e => e.Instance.Initialize());
+        builder.RegisterType<CustomizationManager>().As<ICustomizationManager>().SingleInstance().OnActivated(e => e.Instance.Initialize());
+        builder.RegisterType<AuthenticationManager>().As<IAuthenticationManager>().SingleInstance().OnActivated(e => e.Instance.Initialize());
+        builder.RegisterType<Log4NetLoggingService>().As<ILoggingService>().SingleInstance();
+        builder.RegisterType<HistoryService>().As<IHistoryService>().SingleInstance();
+        builder.RegisterType<PackagePreparationService>().As<IPackagePreparationService>().SingleInstance();
+        builder.RegisterType<DataModelService>().As<IDataModelService>().SingleInstance();
+        builder.RegisterType<ProgressItemStateService>().As<IProgressItemStateService>().SingleInstance();
+        builder.RegisterType<OfflineRepositoryPackageFilterService>().As<IOfflineRepositoryPackageFilterService>().SingleInstance();
+        builder.RegisterType<FileLoaderFactory>().As<IFileLoaderFactory>();
+        builder.RegisterType<FileProviderFactory>().As<IFileProviderFactory>();
+        builder.RegisterType<HttpClientFactory>().As<IHttpClientFactory>();
+        builder.RegisterType<WindowsRestartHelper>().As<IWindowsRestartHelper>().SingleInstance();
+        builder.RegisterType<RebootService>().As<IRebootService>().SingleInstance();
+        builder.RegisterType<EventBus>().As<IEventBus>().InstancePerLifetimeScope();
+        return builder.Build();
+    }
+
+    /// <summary>
+    /// Runs the steps the verbs' processors share, as the verbs call them.
+    /// </summary>
+    private sealed class SharedSteps : Processor
+    {
+        public override string UseCase => "Test";
+
+        public Task<bool> Load(string provider) => LoadPackageDb(provider);
+
+        public ProductVersionDataModel Product(string productWithVersion) => GetProductVersion(productWithVersion);
+
+        public PackageDataModel Find(ProductVersionDataModel productVersion, string packageWithVersion) => FindPackage(productVersion, packageWithVersion);
+
+        public IList<PackageDataModel> Select(ProductVersionDataModel productVersion, IEnumerable<string> packages, HashSet<string> found, bool all)
+            => GetSelectedPackages(productVersion, packages, found, all);
+
+        public bool Verify(IList<PackageDataModel> packages, bool skip) => VerifyPackages(packages, skip);
+
+        public (string, Version) Split(string idVersion)
+        {
+            SeperateIdAndVersion(idVersion, out string id, out Version version);
+            return (id, version);
+        }
+    }
+
+    /// <summary>
+    /// The user settings as the processors read them. WindowSettings keeps no initializer: its
+    /// type names WPF's WindowState.
+    /// </summary>
+    private sealed class TestUserSettings(string root) : IUserSettings
+    {
+        public CultureInfo ActiveCulture { get; set; }
+        public string ActiveProvider { get; set; }
+        public IEnumerable<DataProviderMetadata> ConfiguredProviders { get; set; } = [];
+        public bool OfflineMode => false;
+        public string OfflineRootFolder { get; set; }
+        public string CurrentDownloadDirectory => DownloadDirectory;
+        public string InstallationsDirectory => Path.Combine(root, "Installations");
+        public string DownloadDirectory => Path.Combine(root, "Downloads");
+        public bool ApplyProductFilter { get; set; }
+        public bool ShowPrerequisitePackages { get; set; }
+        public bool ShowOutOfSupportProducts { get; set; }
+        public bool ExpertMode { get; set; }
+        public string AuthenticationToken { get; set; }
+        public string LastLoginDate { get; set; }
+        public long? LastBootUpTickCount { get; set; }
+        public string AcceptedEulaFileHash { get; set; }
+        public WindowSettings WindowSettings { get; set; }
+        public NetworkCredential ProxyCredentials { get; set; }
+        public void ResetToFactoryDefault() { }
+        public void ResetUserSettingsToFactoryDefault(string userSettingsFileName) { }
+        public void SetCommandLineOptions(string provider, string downloadFolder = null) { }
+        public void ClearCommandLineOptions() { }
+    }
+}
