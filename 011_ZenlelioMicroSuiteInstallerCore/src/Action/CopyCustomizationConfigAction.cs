@@ -44,7 +44,7 @@ public class CopyCustomizationConfigAction : ActionBase
             string fromPath = fileSystem.Path.Combine(settings.OfflineRootFolder, "Configuration");
             string sourceFile = fileSystem.Path.Combine(fromPath, configFileNameWithExt);
             // Fixed folder under Program Files, resolved per machine.
-            string destination = fileSystem.Path.Combine(PathExtension.GetFolder(Environment.SpecialFolder.ProgramFiles), $@"Carl Zenlelio\MicroscopyInstaller");
+            string destination = fileSystem.Path.Combine(PathExtension.GetFolder(Environment.SpecialFolder.ProgramFiles), $@"Selmenex Zenlelio\MicroscopyInstaller");
             string targetFile = fileSystem.Path.Combine(destination, configFileNameWithExt);
 
             // The service gets target first, then source.
