@@ -1,24 +1,10 @@
-using System.Globalization;
-using Autofac;
-using DotNetWindowsRegistry;
 using Zenlelio.Micro.SuiteInstaller.Base;
 using Zenlelio.Micro.SuiteInstaller.Base.Enums;
-using Zenlelio.Micro.SuiteInstaller.Base.Metadata;
 using Zenlelio.Micro.SuiteInstaller.Base.Metadata.V2;
-using Zenlelio.Micro.SuiteInstaller.Base.Settings;
 using Zenlelio.Micro.SuiteInstaller.CLI;
-using Zenlelio.Micro.SuiteInstaller.Core;
-using Zenlelio.Micro.SuiteInstaller.Core.Customization;
 using Zenlelio.Micro.SuiteInstaller.Core.DataModels;
-using Zenlelio.Micro.SuiteInstaller.Core.DataProvider;
 using Zenlelio.Micro.SuiteInstaller.Core.Interface;
-using Zenlelio.Micro.SuiteInstaller.Core.Managers;
-using Zenlelio.Micro.SuiteInstaller.Core.Service;
 using Zenlelio.Micro.SuiteInstaller.Core.Utilities;
-using Zenlelio.Micro.SuiteInstaller.Core.Utilities.Events;
-using Zenlelio.Micro.SuiteInstaller.Core.Win32;
-using Zenlelio.Tests.CoreData;
-using NetworkCredential = System.Net.NetworkCredential;
 
 namespace Zenlelio.Tests.CLI009;
 
@@ -31,16 +17,11 @@ public class CommandLineCollection
 [Collection("CLI009")]
 public sealed class CommandLineTests : IDisposable
 {
-    private readonly string root = Directory.CreateTempSubdirectory("cli009_").FullName;
-    private readonly TestUserSettings settings;
+    // The services the processors resolve, registered as CLIBootstrapper.RegisterComponents
+    // registers them (program name MISADEX), the user settings in memory.
+    private readonly CoreData.CoreData core = new("MISADEX");
 
-    public CommandLineTests()
-    {
-        settings = new TestUserSettings(root);
-        ServiceLocator.SetContainer(BuildContainer(root, settings));
-    }
-
-    public void Dispose() => Directory.Delete(root, true);
+    public void Dispose() => core.Dispose();
 
     // Main hands the arguments to CLIBootstrapper.ProcessCommandLine, as here.
     private static ResultCode Run(params string[] args) => new CLIBootstrapper().ProcessCommandLine(args).GetAwaiter().GetResult();
@@ -73,7 +54,7 @@ public sealed class CommandLineTests : IDisposable
     [Fact]
     public void Verify_checks_every_downloaded_package_folder()
     {
-        string downloads = Path.Combine(root, "offline");
+        string downloads = Path.Combine(core.Root, "offline");
         string file = WriteDownload(Path.Combine(downloads, "pkg1", "setup.msi"));
         WriteDownload(Path.Combine(downloads, "pkg2", "setup.msi"));
 
@@ -81,7 +62,7 @@ public sealed class CommandLineTests : IDisposable
 
         File.AppendAllText(file, "changed");
         Assert.Equal(ResultCode.FilePreparationStageFailed, Run("verify", "-d", downloads));
-        Assert.Equal(ResultCode.FilePreparationStageFailed, Run("verify", "-d", Path.Combine(root, "missing")));
+        Assert.Equal(ResultCode.FilePreparationStageFailed, Run("verify", "-d", Path.Combine(core.Root, "missing")));
     }
 
     [Fact]
@@ -149,7 +130,7 @@ public sealed class CommandLineTests : IDisposable
         var steps = new SharedSteps();
         steps.Load(WriteDatabase()).GetAwaiter().GetResult();
         var packages = steps.Select(steps.Product("ZENblue"), ["zb.core", "zb.tools"], new HashSet<string>(), false);
-        string[] files = packages.Select(p => WriteDownload(p.GetTargetPath(settings.CurrentDownloadDirectory))).ToArray();
+        string[] files = packages.Select(p => WriteDownload(p.GetTargetPath(core.Settings.CurrentDownloadDirectory))).ToArray();
 
         Assert.True(steps.Verify(packages, false));
 
@@ -177,7 +158,7 @@ public sealed class CommandLineTests : IDisposable
     /// </summary>
     private string WriteDatabase()
     {
-        string never = Path.Combine(root, "never");
+        string never = Path.Combine(core.Root, "never");
         PackageMetadata help = Db.Package("zb.help", "1.0", never, PackageType.Optional);
         help.DefaultSelectionState = true;
         string json = Db.Json(
@@ -189,42 +170,7 @@ public sealed class CommandLineTests : IDisposable
                 Db.Package("zb.tools", "1.1", never),
                 Db.Package("zb.manuals", "1.0", never, PackageType.Optional),
                 help));
-        return Db.Write(Path.Combine(root, "db", "packageDb.json"), json);
-    }
-
-    /// <summary>
-    /// The services the processors resolve, registered as CLIBootstrapper.RegisterComponents
-    /// registers them, but for the user settings: SettingsManager and PersistenceManager.Initialize
-    /// read WindowSettings, whose state is WPF's WindowState, and WPF is not where the tests run.
-    /// The processors use the persistence manager's folders only.
-    /// </summary>
-    private static IContainer BuildContainer(string rootDir, IUserSettings userSettings)
-    {
-        var builder = new ContainerBuilder();
-        builder.RegisterType<FileSystemEx>().As<System.IO.Abstractions.IFileSystem>().As<IFileSystemEx>();
-        builder.RegisterType<WindowsRegistry>().As<IRegistry>();
-        builder.RegisterInstance(userSettings).As<IUserSettings>();
-        builder.RegisterType<PersistenceManager>().WithParameter("rootDir", rootDir).WithParameter("programName", "MISADEX")
-               .As<IPersistenceManager>().SingleInstance();
-        builder.RegisterType<DataProviderManager>().As<IDataProviderManager>().As<IDataProviderManagerMaintenance>()
-               .SingleInstance().OnActivated(e => e.Instance.Initialize());
-        builder.RegisterType<InstalledProductsManager>().As<IInstalledProductsManager>().SingleInstance().OnActivated(e => e.Instance.Initialize());
-        builder.RegisterType<LocalizeManager>().As<ILocalizeManager>().SingleInstance().OnActivated(e => e.Instance.Initialize());
-        builder.RegisterType<CustomizationManager>().As<ICustomizationManager>().SingleInstance().OnActivated(e => e.Instance.Initialize());
-        builder.RegisterType<AuthenticationManager>().As<IAuthenticationManager>().SingleInstance().OnActivated(e => e.Instance.Initialize());
-        builder.RegisterType<Log4NetLoggingService>().As<ILoggingService>().SingleInstance();
-        builder.RegisterType<HistoryService>().As<IHistoryService>().SingleInstance();
-        builder.RegisterType<PackagePreparationService>().As<IPackagePreparationService>().SingleInstance();
-        builder.RegisterType<DataModelService>().As<IDataModelService>().SingleInstance();
-        builder.RegisterType<ProgressItemStateService>().As<IProgressItemStateService>().SingleInstance();
-        builder.RegisterType<OfflineRepositoryPackageFilterService>().As<IOfflineRepositoryPackageFilterService>().SingleInstance();
-        builder.RegisterType<FileLoaderFactory>().As<IFileLoaderFactory>();
-        builder.RegisterType<FileProviderFactory>().As<IFileProviderFactory>();
-        builder.RegisterType<HttpClientFactory>().As<IHttpClientFactory>();
-        builder.RegisterType<WindowsRestartHelper>().As<IWindowsRestartHelper>().SingleInstance();
-        builder.RegisterType<RebootService>().As<IRebootService>().SingleInstance();
-        builder.RegisterType<EventBus>().As<IEventBus>().InstancePerLifetimeScope();
-        return builder.Build();
+        return Db.Write(Path.Combine(core.Root, "db", "packageDb.json"), json);
     }
 
     /// <summary>
@@ -250,35 +196,5 @@ public sealed class CommandLineTests : IDisposable
             SeperateIdAndVersion(idVersion, out string id, out Version version);
             return (id, version);
         }
-    }
-
-    /// <summary>
-    /// The user settings as the processors read them. WindowSettings keeps no initializer: its
-    /// type names WPF's WindowState.
-    /// </summary>
-    private sealed class TestUserSettings(string root) : IUserSettings
-    {
-        public CultureInfo ActiveCulture { get; set; }
-        public string ActiveProvider { get; set; }
-        public IEnumerable<DataProviderMetadata> ConfiguredProviders { get; set; } = [];
-        public bool OfflineMode => false;
-        public string OfflineRootFolder { get; set; }
-        public string CurrentDownloadDirectory => DownloadDirectory;
-        public string InstallationsDirectory => Path.Combine(root, "Installations");
-        public string DownloadDirectory => Path.Combine(root, "Downloads");
-        public bool ApplyProductFilter { get; set; }
-        public bool ShowPrerequisitePackages { get; set; }
-        public bool ShowOutOfSupportProducts { get; set; }
-        public bool ExpertMode { get; set; }
-        public string AuthenticationToken { get; set; }
-        public string LastLoginDate { get; set; }
-        public long? LastBootUpTickCount { get; set; }
-        public string AcceptedEulaFileHash { get; set; }
-        public WindowSettings WindowSettings { get; set; }
-        public NetworkCredential ProxyCredentials { get; set; }
-        public void ResetToFactoryDefault() { }
-        public void ResetUserSettingsToFactoryDefault(string userSettingsFileName) { }
-        public void SetCommandLineOptions(string provider, string downloadFolder = null) { }
-        public void ClearCommandLineOptions() { }
     }
 }

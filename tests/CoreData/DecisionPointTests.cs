@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using Microsoft.Win32;
 using Zenlelio.Micro.SuiteInstaller.Base.Enums;
 using Zenlelio.Micro.SuiteInstaller.Base.Metadata.V2;
 using Zenlelio.Micro.SuiteInstaller.Core.DecisionPoints;
@@ -36,7 +37,7 @@ public class DecisionPointTests
         using var core = new CoreData();
         string file = Db.Write(Path.Combine(core.Root, "app.exe"), "12345");
         Environment.SetEnvironmentVariable("ZENLELIO_TEST_VERSION", "3.1.2");
-        core.Registry.Keys[@"CurrentUser\Software\Zen"] = new() { ["Version"] = "2.5" };
+        core.Registry.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Default).CreateSubKey(@"Software\Zen")!.SetValue("Version", "2.5");
         core.Msi.Installed["{UPGRADE}"] = "4.0.1";
         // Program Files is empty here, so the runtimes are looked for under dotnet\shared beside the test.
         string runtime = "Zenlelio.Test.App" + Guid.NewGuid().ToString("N");

@@ -1,27 +1,20 @@
-using System.Globalization;
 using System.IO.Abstractions;
 using System.Net;
 using System.Net.Sockets;
 using System.Security.Cryptography;
 using Autofac;
-using DotNetWindowsRegistry;
-using Microsoft.Win32;
 using Zenlelio.Micro.SuiteInstaller.Base;
 using Zenlelio.Micro.SuiteInstaller.Base.Enums;
-using Zenlelio.Micro.SuiteInstaller.Base.Metadata;
 using Zenlelio.Micro.SuiteInstaller.Base.Metadata.V2;
-using Zenlelio.Micro.SuiteInstaller.Base.Settings;
 using Zenlelio.Micro.SuiteInstaller.Core.DataModels;
 using Zenlelio.Micro.SuiteInstaller.Core.DataProvider;
 using Zenlelio.Micro.SuiteInstaller.Core.Interface;
 using Zenlelio.Micro.SuiteInstaller.Core.Job;
-using Zenlelio.Micro.SuiteInstaller.Core.Managers;
 using Zenlelio.Micro.SuiteInstaller.Core.PostInstallationConfiguration;
 using Zenlelio.Micro.SuiteInstaller.Core.Service;
 using Zenlelio.Micro.SuiteInstaller.Core.Utilities;
 using Zenlelio.Micro.SuiteInstaller.Core.Utilities.Events;
 using Zenlelio.Micro.SuiteInstaller.Core.ViewModels;
-using Zenlelio.Micro.SuiteInstaller.Core.Win32;
 using CoreTasks = Zenlelio.Micro.SuiteInstaller.Core.Tasks;
 
 namespace Zenlelio.Tests.CoreExecution;
@@ -43,6 +36,7 @@ internal static class CoreHost
     public static readonly string Root = Directory.CreateTempSubdirectory("coreexec").FullName;
     public static readonly TestUserSettings Settings = new(Root);
     public static readonly MemoryRegistry Registry = new();
+    public static readonly MemoryMsiEngine Msi = new();
     public static readonly TestDataModelService DataModel = new();
     private static readonly IContainer Container = Build();
 
@@ -58,57 +52,33 @@ internal static class CoreHost
     private static IContainer Build()
     {
         AppDomain.CurrentDomain.ProcessExit += (_, _) => Directory.Delete(Root, true);
-        var b = new ContainerBuilder();
+        var b = CoreServices.Builder(Root, "ZenlelioMicroscopyInstaller", Settings, Registry, Msi);
         b.RegisterType<DriveLetterFileSystem>().As<IFileSystem>().As<IFileSystemEx>();
-        b.RegisterInstance(Registry).As<IRegistry>();
         b.RegisterType<ProcessEx>().As<IProcess>();
         b.RegisterType<ProxyEnabledHttpClient>();
-        b.RegisterInstance(Settings).As<IUserSettings>();
         b.RegisterInstance(DataModel).As<IDataModelService>();
-        b.RegisterType<PersistenceManager>().WithParameter("rootDir", Root).WithParameter("programName", "ZenlelioMicroscopyInstaller")
-         .As<IPersistenceManager>().SingleInstance();
-        b.RegisterType<InstalledProductsManager>().As<IInstalledProductsManager>().SingleInstance().OnActivated(e => e.Instance.Initialize());
-        b.RegisterType<InstallParameterManager>().As<IInstallParameterManager>().SingleInstance().OnActivated(e => e.Instance.Initialize());
-        b.RegisterType<HistoryService>().As<IHistoryService>().SingleInstance();
-        b.RegisterType<PackagePreparationService>().As<IPackagePreparationService>().SingleInstance();
         b.RegisterType<ConfigurationService>().As<IConfigurationService>().SingleInstance();
         b.RegisterType<CommandLineResolverService>().As<ICommandLineResolverService>().SingleInstance();
-        b.RegisterType<ProgressItemStateService>().As<IProgressItemStateService>().SingleInstance();
-        b.RegisterType<OfflineDbService>().As<IOfflineDbService>().SingleInstance().PropertiesAutowired();
         b.RegisterType<CoreTasks.TaskFactory>().As<ITaskFactory>();
         b.RegisterType<PathHandlerFactory>().As<IPathHandlerFactory>();
-        b.RegisterType<HttpClientFactory>().As<IHttpClientFactory>();
-        b.RegisterType<EventBus>().As<IEventBus>().SingleInstance();
-        b.RegisterType<WindowsRestartHelper>().As<IWindowsRestartHelper>().SingleInstance();
-        b.RegisterType<RebootService>().As<IRebootService>().SingleInstance();
         b.RegisterType<Zenlelio.Micro.SuiteInstaller.Core.DownloadService.DownloadService>().As<IDownloadService>().SingleInstance();
         b.RegisterType<DownloadCacheService>().As<IDownloadCacheService>().SingleInstance();
-        b.RegisterType<FixedResultMsiEngine>().As<IMsiEngine>().SingleInstance();
         return b.Build();
     }
 
     /// <summary>Package metadata; installed while the marker file exists.</summary>
     public static PackageMetadata Meta(string id, string? url = null, long size = 1, string version = "1.0", string? marker = null)
     {
-        var metadata = new PackageMetadata(id, version)
-        {
-            Name = id, DownloadUrl = url ?? $"http://127.0.0.1/{id}/{version}/pkg.bin", FileSize = size, PackageType = PackageType.Optional,
-        };
-        metadata.InstallationDecisionPoint.Children.Add(new DecisionPointMetadata("FileDecisionPoint", marker ?? Path.Combine(Root, "never")));
+        var metadata = Tests.Db.Package(id, version, marker ?? Path.Combine(Root, "never"), PackageType.Optional);
+        (metadata.DownloadUrl, metadata.FileSize) = (url ?? $"http://127.0.0.1/{id}/{version}/pkg.bin", size);
         return metadata;
     }
 
     /// <summary>The packages in one product and category, built as the package database builds them.</summary>
     public static IList<PackageDataModel> Packages(params PackageMetadata[] packages) => Db(packages).AllPackages.ToList();
 
-    public static PackageDbDataModel Db(params PackageMetadata[] packages)
-    {
-        var category = new CategoryMetadata("cat", "Category");
-        packages.ToList().ForEach(category.AddPackage);
-        var product = new ProductMetadata("product." + Guid.NewGuid().ToString("N"), "BU", "Product", new Version(1, 0), null, null, null, null);
-        product.Categories.Add(category);
-        return new PackageDbDataModel(new PackageDbMetadata(product));
-    }
+    public static PackageDbDataModel Db(params PackageMetadata[] packages) =>
+        new(new PackageDbMetadata(Tests.Db.Product("product." + Guid.NewGuid().ToString("N"), "1.0", packages)));
 
     public static PackageDataModel Package(string id, string? url = null, long size = 1, string? marker = null) => Packages(Meta(id, url, size, marker: marker)).Single();
 
@@ -277,79 +247,6 @@ internal sealed class DriveLetterFileSystem : FileSystemEx
     }
 }
 
-/// <summary>The Windows registry, in memory (views are not told apart).</summary>
-internal sealed class MemoryRegistry : IRegistry
-{
-    private readonly Dictionary<RegistryHive, MemoryKey> hives = new();
-
-    public IRegistryKey OpenBaseKey(RegistryHive hKey, RegistryView view)
-    {
-        lock (hives)
-        {
-            return hives.TryGetValue(hKey, out MemoryKey? key) ? key : hives[hKey] = new MemoryKey();
-        }
-    }
-
-    public sealed class MemoryKey : IRegistryKey
-    {
-        private readonly Dictionary<string, MemoryKey> subKeys = new(StringComparer.OrdinalIgnoreCase);
-        private readonly Dictionary<string, object> values = new(StringComparer.OrdinalIgnoreCase);
-
-        public IRegistryKey? OpenSubKey(string name) => Walk(name, false);
-        public IRegistryKey? CreateSubKey(string subkey) => Walk(subkey, true);
-        public IRegistryKey? CreateSubKey(string subkey, RegistryKeyPermissionCheck permissionCheck) => Walk(subkey, true);
-        public object? GetValue(string? name) => values.GetValueOrDefault(name ?? "");
-        public string[] GetValueNames() => values.Keys.ToArray();
-        public void SetValue(string? name, object value) => values[name ?? ""] = value;
-        public void SetValue(string? name, object value, RegistryValueKind valueKind) => SetValue(name, value);
-        public void Dispose() { }
-
-        private MemoryKey? Walk(string path, bool create)
-        {
-            MemoryKey key = this;
-            foreach (string part in path.Split('\\'))
-            {
-                if (!key.subKeys.TryGetValue(part, out MemoryKey? next))
-                {
-                    if (!create) return null;
-                    key.subKeys[part] = next = new MemoryKey();
-                }
-
-                key = next;
-            }
-
-            return key;
-        }
-    }
-}
-
-/// <summary>User settings in memory, with the folders of PersistenceManager under the test root.</summary>
-internal sealed class TestUserSettings(string root) : IUserSettings
-{
-    public CultureInfo ActiveCulture { get; set; } = CultureInfo.InvariantCulture;
-    public string ActiveProvider { get; set; } = "";
-    public IEnumerable<DataProviderMetadata> ConfiguredProviders { get; set; } = [];
-    public bool OfflineMode { get; set; }
-    public string OfflineRootFolder { get; set; } = Path.Combine(root, "Offline");
-    public string CurrentDownloadDirectory => DownloadDirectory;
-    public string InstallationsDirectory => Path.Combine(root, "Installations");
-    public string DownloadDirectory => Path.Combine(root, "Downloads");
-    public bool ApplyProductFilter { get; set; }
-    public bool ShowPrerequisitePackages { get; set; }
-    public bool ShowOutOfSupportProducts { get; set; }
-    public bool ExpertMode { get; set; }
-    public string AuthenticationToken { get; set; } = "";
-    public string LastLoginDate { get; set; } = "";
-    public long? LastBootUpTickCount { get; set; }
-    public string AcceptedEulaFileHash { get; set; } = "";
-    public WindowSettings WindowSettings { get; set; }
-    public NetworkCredential ProxyCredentials { get; set; } = null!;
-    public void ResetToFactoryDefault() { }
-    public void ResetUserSettingsToFactoryDefault(string userSettingsFileName) { }
-    public void SetCommandLineOptions(string provider, string? downloadFolder = null) { }
-    public void ClearCommandLineOptions() { }
-}
-
 /// <summary>The data model service with the package database a test sets.</summary>
 internal sealed class TestDataModelService : IDataModelService
 {
@@ -367,31 +264,4 @@ internal sealed class TestDataModelService : IDataModelService
     public IEnumerable<ProductDataModel> InstalledProducts => [];
     public IEnumerable<ProductDataModel> AllProducts => ProviderProducts;
     public bool IsSharedComponent(PackageDataModel package) => false;
-}
-
-/// <summary>msi.dll stands behind MsiEngine; this engine answers with the code a test sets.</summary>
-internal sealed class FixedResultMsiEngine : IMsiEngine
-{
-    public Zenlelio.Micro.Win32.WindowsInstaller.MsiError Result;
-    public readonly List<string> Calls = new();
-    public event EventHandler<double>? MsiProgress;
-    public List<string> InstallationLog { get; } = new();
-    public Zenlelio.Micro.Win32.WindowsInstaller.MsiError InstallPackage(string packagePath, string parameters) => Record("install " + packagePath + " " + parameters);
-    public Zenlelio.Micro.Win32.WindowsInstaller.MsiError UninstallPackage(string packagePath, string parameters) => Record("uninstall " + packagePath + " " + parameters);
-    public string GetProductCodeByUpgradeCode(string upgradeCode) => "{PRODUCT-OF-" + upgradeCode + "}";
-    public bool IsProductInstalled(string productCode) => false;
-    public string GetProductInfo(string productCode, string propertyName) => null!;
-    public bool IsInstalledByUpgradeCode(string upgradeCode) => false;
-    public string GetInstalledVersion(string productCode) => null!;
-    public string GetInstalledVersionByUpgradeCode(string upgradeCode) => null!;
-    public string GetInstalledProductInfo(string productCode, string propertyName) => null!;
-    public string GetInstalledProductInfoByUpgradeCode(string upgradeCode, string propertyName) => null!;
-    public IEnumerable<string> EnumRelatedProducts(string upgradeCode) => [];
-
-    private Zenlelio.Micro.Win32.WindowsInstaller.MsiError Record(string call)
-    {
-        Calls.Add(call);
-        MsiProgress?.Invoke(this, 0.5);
-        return Result;
-    }
 }

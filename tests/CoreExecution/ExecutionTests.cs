@@ -123,7 +123,7 @@ public class ExecutionTests
     [Fact]
     public void Msi_package_runs_through_the_msi_engine_and_maps_its_result()
     {
-        var engine = (FixedResultMsiEngine)CoreHost.Get<IMsiEngine>();
+        var engine = (MemoryMsiEngine)CoreHost.Get<IMsiEngine>();
         var factory = CoreHost.Get<ITaskFactory>();
         string folder = NewFolder("msi");
         engine.Result = MsiError.SucessRebootRequired;

@@ -9,7 +9,6 @@ using Zenlelio.Micro.SuiteInstaller.Core.Interface;
 using Zenlelio.Micro.SuiteInstaller.Core.Managers;
 using Zenlelio.Micro.SuiteInstaller.Core.Utilities.Events;
 using Zenlelio.Micro.SuiteInstaller.Core.ViewModels;
-using Zenlelio.Tests.CoreExecution;
 
 namespace Zenlelio.Tests.CoreLicensing;
 

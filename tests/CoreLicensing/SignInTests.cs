@@ -1,7 +1,6 @@
 using System.IdentityModel.Tokens.Jwt;
 using System.Security.Claims;
 using Newtonsoft.Json.Linq;
-using Zenlelio.Tests.CoreExecution;
 using AuthenticationManager = Zenlelio.Micro.SuiteInstaller.Core.Managers.AuthenticationManager;
 
 namespace Zenlelio.Tests.CoreLicensing;
