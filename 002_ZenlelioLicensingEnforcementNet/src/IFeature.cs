@@ -8,23 +8,15 @@ namespace Zenlelio.Licensing.EnforcementNet
         void Consume(ushort timeoutSeconds = 0);
         void Release();
 
-        int Index { get; }
         string Name { get; }
         string Version { get; }
         string Startdate { get; }
         string Expirydate { get; }
-        string Source { get; }
         string LicenseMode { get; }
         int Consumed { get; }
         int NumLicenses { get; }
-        string FeatureDisplayName { get; }
-        string ProductName { get; }
-        string ProductVersion { get; }
         string ProductKey { get; }
         string ActivationId { get; }
-        string LockCriteria { get; }
-        string EntitlementId { get; }
-        bool IsActive { get; }
     }
 
     /// <summary>

@@ -7,10 +7,7 @@ public class Hasp
 {
     public Hasp(HaspFeature feature)
     {
-        Feature = feature;
     }
-
-    public HaspFeature Feature { get; }
 
     /// <summary>Queries the attached keys; none is attached, so info is left empty.</summary>
     public static HaspStatus GetInfo(string scope, string format, string vendorCode, ref string info)

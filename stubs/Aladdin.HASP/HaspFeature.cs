@@ -6,8 +6,5 @@ public readonly struct HaspFeature
 {
     public HaspFeature(int feature)
     {
-        Feature = feature;
     }
-
-    public int Feature { get; }
 }

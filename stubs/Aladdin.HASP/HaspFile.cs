@@ -12,10 +12,7 @@ public class HaspFile
 {
     public HaspFile(HaspFileId fileId, Hasp hasp)
     {
-        FileId = fileId;
     }
-
-    public HaspFileId FileId { get; }
 
     public HaspStatus Read(byte[] buffer, int offset, int length)
     {

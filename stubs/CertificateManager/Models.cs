@@ -19,7 +19,7 @@ public class BasicConstraints
 /// <summary>Subject alternative name extension; DNS names only.</summary>
 public class SubjectAlternativeName
 {
-    public List<string> DnsName { get; set; } = new();
+    public List<string> DnsName { get; set; }
 }
 
 /// <summary>Subject name of the certificate.</summary>
@@ -38,9 +38,9 @@ public class ValidityPeriod
 /// <summary>RSA key size, signature padding and hash of a new certificate.</summary>
 public class RsaConfiguration
 {
-    public int KeySize { get; set; } = 2048;
+    public int KeySize { get; set; }
 
-    public RSASignaturePadding RSASignaturePadding { get; set; } = RSASignaturePadding.Pkcs1;
+    public RSASignaturePadding RSASignaturePadding { get; set; }
 
-    public HashAlgorithmName HashAlgorithmName { get; set; } = HashAlgorithmName.SHA256;
+    public HashAlgorithmName HashAlgorithmName { get; set; }
 }

@@ -1,6 +1,5 @@
 // Stand-in for the SVG document class of the ClipArtViewer SVG library (not served here): reads
 // SVG markup for SVGRender, with the members 007's IconToBrushConverter calls.
-using System.Globalization;
 using System.Windows;
 using System.Xml;
 using System.Xml.Linq;
@@ -44,10 +43,15 @@ namespace ClipArtViewer
                 return null;
             }
 
-            var numbers = SVGRender.ParseNumbers((string?)root.Attribute("viewBox"));
-            var viewBox = numbers.Length == 4 && numbers[2] >= 0 && numbers[3] >= 0
-                ? new Rect(numbers[0], numbers[1], numbers[2], numbers[3])
-                : Rect.Empty;
+            // WPF reads the four numbers, separated by spaces or commas, as SVG writes them.
+            var viewBox = Rect.Empty;
+            try
+            {
+                viewBox = Rect.Parse((string?)root.Attribute("viewBox") ?? "Empty");
+            }
+            catch (Exception ex) when (ex is FormatException or ArgumentException or InvalidOperationException)
+            {
+            }
             return new SVG(root, viewBox);
         }
     }

@@ -10,7 +10,7 @@ public class WindowsRegistryKey : IRegistryKey
 
     public WindowsRegistryKey(RegistryKey key)
     {
-        this.key = key ?? throw new ArgumentNullException(nameof(key));
+        this.key = key;
     }
 
     public IRegistryKey? OpenSubKey(string name) => Wrap(key.OpenSubKey(name));

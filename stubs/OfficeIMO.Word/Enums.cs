@@ -1,12 +1,10 @@
 // Stand-in for the enums of the OfficeIMO.Word package (not served here) that Core's report uses.
 namespace OfficeIMO.Word;
 
-/// <summary>Capitals of a run: none, all capitals or small capitals.</summary>
+/// <summary>Capitals of a run; the report asks for none.</summary>
 public enum CapsStyle
 {
-    None,
-    Caps,
-    SmallCaps
+    None
 }
 
 /// <summary>Page size of the document's section.</summary>

@@ -12,7 +12,6 @@ public sealed class WordParagraph
     private readonly Paragraph paragraph;
     private bool bold;
     private bool italic;
-    private CapsStyle capsStyle;
     private ImageSharpColor? color;
     private bool doubleStrike;
     private bool pageBreakBefore;
@@ -44,7 +43,8 @@ public sealed class WordParagraph
 
     public bool Italic { get => italic; set => Set(ref italic, value); }
 
-    public CapsStyle CapsStyle { get => capsStyle; set => Set(ref capsStyle, value); }
+    /// <summary>None, the only style there is, writes no capitals property.</summary>
+    public CapsStyle CapsStyle { get; set; }
 
     public ImageSharpColor Color { get => color ?? ImageSharpColor.Black; set => Set(ref color, value); }
 
@@ -131,15 +131,6 @@ public sealed class WordParagraph
         if (italic)
         {
             runProperties.AppendChild(new Italic());
-        }
-
-        if (capsStyle == CapsStyle.Caps)
-        {
-            runProperties.AppendChild(new Caps());
-        }
-        else if (capsStyle == CapsStyle.SmallCaps)
-        {
-            runProperties.AppendChild(new SmallCaps());
         }
 
         if (doubleStrike)

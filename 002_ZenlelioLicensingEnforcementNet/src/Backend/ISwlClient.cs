@@ -15,8 +15,6 @@ namespace Zenlelio.Licensing.EnforcementNet.Backend
 
         Task<HttpResponseMessage> SendAsync(HttpRequestMessage message);
 
-        HttpResponseMessage Send(HttpRequestMessage message);
-
 
         /// <summary>
         /// Base address, timeout, function key (authorization) and API version of a client.

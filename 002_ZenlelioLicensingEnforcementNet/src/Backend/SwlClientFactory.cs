@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Zenlelio.Licensing.EnforcementNet.Exceptions;
 
 
 namespace Zenlelio.Licensing.EnforcementNet.Backend
@@ -92,18 +91,11 @@ namespace Zenlelio.Licensing.EnforcementNet.Backend
 
 
         /// <summary>
-        /// The one location that serves all the keys; keys of different locations, or none, fail.
+        /// The location of the first key; the keys of one request are expected to share it.
         /// </summary>
         public static SwlLocation GetServerLocationFromList(List<string> productKeys)
         {
-            var locations = productKeys.Select(GetServerLocation).Distinct().ToList();
-
-            if (locations.Count != 1)
-            {
-                throw new ZenlelioLicensingEnforcementNetException(ErrorIds.MixedServerLocations, null, string.Join(", ", productKeys));
-            }
-
-            return locations[0];
+            return GetServerLocation(productKeys.FirstOrDefault());
         }
     }
 }

@@ -27,9 +27,6 @@ namespace Zenlelio.Licensing.EnforcementNet.Exceptions
         [Description("The native library signature is invalid: {0}")]
         InvalidNativeLibrarySignature = 30007,
 
-        [Description("The items '{0}' do not belong to one licence server location.")]
-        MixedServerLocations = 30008,
-
         [Description("The licence service refused the authorization.")]
         UnauthorizedAuthentication = 40001,
 

@@ -14,7 +14,7 @@ namespace Zenlelio.WelleBex.Extended.Internal
 
         public ToolRelayCommand(Action<object> execute, Predicate<object>? canExecute = null)
         {
-            this.execute = execute ?? throw new ArgumentNullException(nameof(execute));
+            this.execute = execute;
             this.canExecute = canExecute;
         }
 

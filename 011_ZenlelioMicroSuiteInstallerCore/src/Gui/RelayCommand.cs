@@ -16,7 +16,7 @@ public class RelayCommand : ICommand
     /// </summary>
     public RelayCommand(Action<object?> execute, Predicate<object?>? canExecute = null)
     {
-        this.execute = execute ?? throw new ArgumentNullException(nameof(execute));
+        this.execute = execute;
         this.canExecute = canExecute;
     }
 
@@ -26,7 +26,6 @@ public class RelayCommand : ICommand
     public RelayCommand(System.Action execute, Func<bool>? canExecute = null)
         : this(_ => execute(), canExecute == null ? null : _ => canExecute())
     {
-        ArgumentNullException.ThrowIfNull(execute);
     }
 
     public event EventHandler? CanExecuteChanged

@@ -26,16 +26,16 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.Infrastructure.Licensing
 
         private static readonly ILog logger = LoggerFactory.GetLogger();
         private readonly IHaspApi haspApi;
-        private readonly string vendorCode;
 
         /// <summary>
-        /// The vendor code opens the vendor's dongles; none is registered in the container, so the
-        /// program's reader gets an empty one.
+        /// The vendor code opens the vendor's dongles; the program has none to give, so the reader
+        /// asks with an empty one.
         /// </summary>
-        public HaspKeyReader(IHaspApi haspApi, string vendorCode = "")
+        private const string VendorCode = "";
+
+        public HaspKeyReader(IHaspApi haspApi)
         {
-            this.haspApi = haspApi ?? throw new ArgumentNullException(nameof(haspApi));
-            this.vendorCode = vendorCode ?? string.Empty;
+            this.haspApi = haspApi;
         }
 
         public string[] GetKeys()
@@ -83,7 +83,7 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.Infrastructure.Licensing
         /// </summary>
         public string GetMaintenanceDate(string haspId)
         {
-            return haspApi.ReadMaintenanceDate(vendorCode, haspId);
+            return haspApi.ReadMaintenanceDate(VendorCode, haspId);
         }
 
         /// <summary>
@@ -92,7 +92,7 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.Infrastructure.Licensing
         private XElement Query(string scope, string format)
         {
             var info = string.Empty;
-            var status = haspApi.GetInfo(scope, format, vendorCode, ref info);
+            var status = haspApi.GetInfo(scope, format, VendorCode, ref info);
             if (status != HaspStatus.StatusOk)
             {
                 logger.Info($"HASP info query answered {status}.");

@@ -16,8 +16,6 @@ public class DelegateReference : IDelegateReference
 
     public DelegateReference(Delegate @delegate, bool keepReferenceAlive)
     {
-        ArgumentNullException.ThrowIfNull(@delegate);
-
         method = @delegate.Method;
         delegateType = @delegate.GetType();
         if (keepReferenceAlive || @delegate.Target == null)

@@ -13,11 +13,6 @@ public class EventSubscription : IEventSubscription
 
     public EventSubscription(IDelegateReference actionReference)
     {
-        if (actionReference?.Target is not System.Action)
-        {
-            throw new ArgumentException("The action reference must point to an Action.", nameof(actionReference));
-        }
-
         this.actionReference = actionReference;
     }
 
@@ -60,16 +55,6 @@ public class EventSubscription<TPayload> : IEventSubscription
 
     public EventSubscription(IDelegateReference actionReference, IDelegateReference filterReference)
     {
-        if (actionReference?.Target is not Action<TPayload>)
-        {
-            throw new ArgumentException($"The action reference must point to an Action<{typeof(TPayload).Name}>.", nameof(actionReference));
-        }
-
-        if (filterReference?.Target is not Predicate<TPayload>)
-        {
-            throw new ArgumentException($"The filter reference must point to a Predicate<{typeof(TPayload).Name}>.", nameof(filterReference));
-        }
-
         this.actionReference = actionReference;
         this.filterReference = filterReference;
     }

@@ -43,21 +43,14 @@ public static class NativeMethods
 }
 
 /// <summary>
-/// One UI level (0 to 5), to which the flags from 0x20 upward may be added.
+/// UI level of msi.dll's own interface.
 /// </summary>
-[Flags]
 public enum InstallUIOptions
 {
-    NoChange = 0,
-    Default = 1,
+    /// <summary>
+    /// No interface at all.
+    /// </summary>
     Silent = 2,
-    Basic = 3,
-    Reduced = 4,
-    Full = 5,
-    HideCancel = 0x20,
-    ProgressOnly = 0x40,
-    EndDialog = 0x80,
-    SourceResolutionOnly = 0x100,
 }
 
 /// <summary>
@@ -65,11 +58,6 @@ public enum InstallUIOptions
 /// </summary>
 public enum MsiInstallState
 {
-    InvalidArg = -2,
-    Unknown = -1,
-    Advertised = 1,
-    Absent = 2,
-
     /// <summary>
     /// Installed for this user or the machine.
     /// </summary>

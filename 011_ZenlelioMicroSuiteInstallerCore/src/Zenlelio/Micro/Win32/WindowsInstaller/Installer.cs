@@ -77,34 +77,15 @@ namespace Zenlelio.Micro.Win32.WindowsInstaller
     public delegate MessageResult ExternalUIHandler(InstallMessage messageType, string message, MessageButtons buttons, MessageIcon icon, MessageDefaultButton defaultButton);
 
     /// <summary>
-    /// Filter bits for SetExternalUI: one bit per message kind.
+    /// Filter bits for SetExternalUI: bit n stands for the message kind n of InstallMessage.
     /// </summary>
     [Flags]
     public enum InstallLogModes
     {
-        None = 0,
-        FatalExit = 1 << 0,
-        Error = 1 << 1,
-        Warning = 1 << 2,
-        User = 1 << 3,
-        Info = 1 << 4,
-        FilesInUse = 1 << 5,
-        ResolveSource = 1 << 6,
-        OutOfDiskSpace = 1 << 7,
-        ActionStart = 1 << 8,
-        ActionData = 1 << 9,
-        Progress = 1 << 10,
-        CommonData = 1 << 11,
-        Initialize = 1 << 12,
-        Terminate = 1 << 13,
-        ShowDialog = 1 << 14,
-        RMFilesInUse = 1 << 25,
-
         /// <summary>
-        /// Every message kind an external user interface handles.
+        /// Every message kind from FatalExit (bit 0) to ShowDialog (bit 14).
         /// </summary>
-        ExternalUI = FatalExit | Error | Warning | User | Info | FilesInUse | ResolveSource | OutOfDiskSpace |
-                     ActionStart | ActionData | Progress | CommonData | Initialize | Terminate | ShowDialog,
+        ExternalUI = (1 << 15) - 1,
     }
 
     /// <summary>
@@ -127,42 +108,27 @@ namespace Zenlelio.Micro.Win32.WindowsInstaller
         Initialize = 0x0C000000,
         Terminate = 0x0D000000,
         ShowDialog = 0x0E000000,
-        RMFilesInUse = 0x19000000,
     }
 
     /// <summary>
-    /// Bits 0x0F of the native message type.
+    /// Bits 0x0F of the native message type; the engine reads none of them.
     /// </summary>
     public enum MessageButtons
     {
-        OK = 0,
-        OKCancel = 1,
-        AbortRetryIgnore = 2,
-        YesNoCancel = 3,
-        YesNo = 4,
-        RetryCancel = 5,
     }
 
     /// <summary>
-    /// Bits 0xF0 of the native message type.
+    /// Bits 0xF0 of the native message type; the engine reads none of them.
     /// </summary>
     public enum MessageIcon
     {
-        None = 0,
-        Error = 16,
-        Question = 32,
-        Warning = 48,
-        Information = 64,
     }
 
     /// <summary>
-    /// Bits 0xF00 of the native message type.
+    /// Bits 0xF00 of the native message type; the engine reads none of them.
     /// </summary>
     public enum MessageDefaultButton
     {
-        Button1 = 0,
-        Button2 = 256,
-        Button3 = 512,
     }
 
     /// <summary>
@@ -173,11 +139,5 @@ namespace Zenlelio.Micro.Win32.WindowsInstaller
         Error = -1,
         None = 0,
         OK = 1,
-        Cancel = 2,
-        Abort = 3,
-        Retry = 4,
-        Ignore = 5,
-        Yes = 6,
-        No = 7,
     }
 }
