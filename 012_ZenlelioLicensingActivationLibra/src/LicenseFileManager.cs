@@ -107,7 +107,7 @@ namespace Zenlelio.Licensing.ActivationLibrary
 
                     if (containsLicense.Any())
                     {
-                        var fileNames = allLicenseInfos.Select(info => info.FileName);
+                        var fileNames = containsLicense.Select(info => info.FileName);
                         CreateLogMessage("License file " + string.Join(", ", fileNames) + " with content: " + fileContent, LogType.Debug);
                         containsLicense.ForEach(file => { file.RemoveLicenses(featuresToRemove); });
                     }

@@ -66,7 +66,8 @@ public class OfflineAndParameterTests
     public void Install_parameters_resolve_into_the_command_line_and_saved_values_come_back_locked()
     {
         using var core = new CoreData();
-        var package = Db.Package("blue.core", "1.0", "/none", PackageType.Base);
+        // Installed, as it is when InstallJob saves its parameters.
+        var package = Db.Package("blue.core", "1.0", Db.Write(Path.Combine(core.Root, "blue.core.marker"), ""), PackageType.Base);
         package.InstallData = new ExecutionMetadata("setup.exe", "/dir=$(Dir)$ MODE=$(Mode)$ $(Sim)$ $(INSTALL_QUIET)$");
         var product = Db.Product("ZENblue", "1.0", package);
         product.InstallParameters =

@@ -32,8 +32,7 @@ public class CategoryDataModel : TreeNodeDataModel
     }
 
     /// <summary>
-    /// Packages from metadata are added directly and skip the language filter that AddPackage
-    /// applies.
+    /// Packages from metadata pass the same language filter as AddPackage.
     /// </summary>
     public CategoryDataModel(ProductVersionDataModel parent, CategoryMetadata cat, DataProviderMetadata providerMetadata = null)
        : base(cat.Id, cat.Name, cat.InfoUrl, cat.CategoryInstallInfoUrl, parent)
@@ -44,7 +43,7 @@ public class CategoryDataModel : TreeNodeDataModel
         foreach(var package in cat.Packages)
         {
             var packageDataModel = new PackageDataModel(this, package, providerMetadata);
-            packages.Add(packageDataModel);
+            AddPackage(packageDataModel);
         }
     }
 

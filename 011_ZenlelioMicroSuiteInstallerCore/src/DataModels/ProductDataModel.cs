@@ -103,9 +103,8 @@ public class ProductDataModel : TreeNodeDataModel
                     return null;
                 }
 
-                // Takes the version of the first installed package of any kind. That may not be
-                // the base package that made IsInstalled true.
-                return AllPackages.First(p => p.IsInstalled).Category.ProductVersion.Version;
+                // Takes the version of the installed base package that made IsInstalled true.
+                return AllPackages.First(p => p.IsBasePackage && p.IsInstalled).Category.ProductVersion.Version;
             }
         }
 

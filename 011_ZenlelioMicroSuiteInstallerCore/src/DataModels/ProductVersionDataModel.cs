@@ -254,10 +254,10 @@ public class ProductVersionDataModel : TreeNodeDataModel
         /// <returns>Metadata instance</returns>
         public ProductMetadata ToProductMetaData()
         {
-            // The product info URL comes from the parent product, while every other field comes
-            // from this version.
+            // The product name and info URL come from the parent product, while every other field
+            // comes from this version.
             ProductMetadata productMetadata = new ProductMetadata(
-                Id, Product.BusinessUnit, Name, Version, Parent.InfoUrl, InstallInfoUrl, MinimumWinOSVersion, MaximumWinOSVersion);
+                Id, Product.BusinessUnit, Product.Name, Version, Parent.InfoUrl, InstallInfoUrl, MinimumWinOSVersion, MaximumWinOSVersion);
 
             if (LicenseActivationTool != null)
             {

@@ -309,14 +309,13 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.Managers
 
         private void RemoveInstallParametersOfUninstalledPackages(ProductVersionDataModel productVersion)
         {
-            // The filter keeps a data-model version when any saved version of any product differs
-            // from it. For example, saved versions {1.0, 2.0} match every version of this product.
-            // Versions are taken from productVersion.Product for every saved product, so the same
-            // packages can appear more than once. Repeated removal does no harm, because removal
-            // is skipped once nothing matches.
+            // The filter keeps a data-model version that has saved parameters. Versions are taken
+            // from productVersion.Product for every saved product, so the same packages can appear
+            // more than once. Repeated removal does no harm, because removal is skipped once
+            // nothing matches.
             var uninstalledPackages = InstalledProductsWithParameters.Products
                 .SelectMany(product => productVersion.Product.Versions
-                    .Where(pv => product.Versions.Any(p => p.Version != pv.Version))
+                    .Where(pv => product.Versions.Any(p => p.Version == pv.Version))
                     .SelectMany(p => p.AllPackages)
                     .Where(package => !package.IsInstalled))
                 .ToList();

@@ -160,9 +160,7 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.Managers
         public void ApplyLastUsedCulture(bool raiseCultureChanged = true)
         {
             CultureInfo lastUsedCulture = this.userSettings.ActiveCulture;
-            // Always passes false, so the raiseCultureChanged argument has no effect here and no
-            // change event or telemetry is raised.
-            this.SetCulture(lastUsedCulture, false);
+            this.SetCulture(lastUsedCulture, raiseCultureChanged);
         }
 
         /// <inheritdoc />

@@ -114,9 +114,7 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.Utilities
 
             string resFileName = CreateFilename(filename);
 
-            // OpenOrCreate does not truncate, so a shorter resource leaves old trailing bytes from
-            // an earlier, longer file.
-            using (var writeStream = new FileStream(resFileName, FileMode.OpenOrCreate))
+            using (var writeStream = new FileStream(resFileName, FileMode.Create))
             {
                 resource.CopyTo(writeStream);
                 writeStream.Flush();    // Copy to file and close it, so timestamp gets written
@@ -182,9 +180,8 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.Utilities
 
             try
             {
-                // OpenWrite does not truncate an existing file, and if a write throws, the handle
-                // is only closed when the object is finalized.
-                Stream file = File.OpenWrite(fullPath);
+                // If a write throws, the handle is only closed when the object is finalized.
+                Stream file = File.Create(fullPath);
 
                 var buffer = new byte[1024];
                 int cnt;
