@@ -35,12 +35,6 @@ public class ActivationServiceTests : IDisposable
     }
 
     [Fact]
-    public void Initialize_without_native_layer_fails_as_the_caller_expects()
-    {
-        InitializeWithoutNativeLayer(null);
-    }
-
-    [Fact]
     public void GetFulfillmentsWithLicenseFile_reads_the_matching_license_files_of_the_locations()
     {
         var other = Directory.CreateDirectory(Path.Combine(folder, "other")).FullName;

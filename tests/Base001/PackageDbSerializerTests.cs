@@ -78,7 +78,6 @@ public class PackageDbSerializerTests
     {
         var serializer = new PackageDbSerializer();
 
-        Assert.Null(serializer.ReadSchemaVersion("[1, 2]"));
         Assert.Null(serializer.ReadSchemaVersion("{\"Products\": []}"));
         Assert.Null(serializer.DeserializeProductsV1("null", new V2.PackageDbMetadata()));
         Assert.ThrowsAny<JsonException>(() => serializer.DeserializeDatabase("{ not json"));

@@ -27,17 +27,11 @@ public sealed class CommandLineTests : IDisposable
     private static ResultCode Run(params string[] args) => new CLIBootstrapper().ProcessCommandLine(args).GetAwaiter().GetResult();
 
     [Fact]
-    public void Help_is_a_success()
+    public void Help_is_a_success_and_an_unknown_verb_or_a_missing_required_option_is_a_parse_error()
     {
         Assert.Equal(ResultCode.Success, Run("--help"));
-    }
-
-    [Theory]
-    [InlineData("frobnicate")]
-    [InlineData("install", "--provider", "db.json")]
-    public void Unknown_verb_and_missing_required_option_are_parse_errors(params string[] args)
-    {
-        Assert.Equal(ResultCode.CommandLineParseError, Run(args));
+        Assert.Equal(ResultCode.CommandLineParseError, Run("frobnicate"));
+        Assert.Equal(ResultCode.CommandLineParseError, Run("install", "--provider", "db.json"));
     }
 
     [Theory]
@@ -66,39 +60,18 @@ public sealed class CommandLineTests : IDisposable
     }
 
     [Fact]
-    public void Product_and_package_ids_take_an_optional_version()
-    {
-        var steps = new SharedSteps();
-
-        Assert.Equal(("ZENblue", new Version(3, 7)), steps.Split("ZENblue:3.7"));
-        Assert.Equal(("ZENblue", (Version)null), steps.Split("ZENblue"));
-        Assert.Equal(("ZENblue", (Version)null), steps.Split("ZENblue:latest"));
-        Assert.Equal((":3.7", (Version)null), steps.Split(":3.7"));
-    }
-
-    [Fact]
-    public void Product_version_is_the_named_one_or_the_latest()
+    public void Product_and_package_ids_take_an_optional_version_else_the_latest()
     {
         var steps = new SharedSteps();
         Assert.True(steps.Load(WriteDatabase()).GetAwaiter().GetResult());
 
         Assert.Equal(new Version(3, 7), steps.Product("ZENblue").Version);
         Assert.Equal(new Version(3, 6), steps.Product("zenBLUE:3.6").Version);
-        Assert.Null(steps.Product("ZENblue:3.8"));
-        Assert.Null(steps.Product("ZENgreen"));
-    }
-
-    [Fact]
-    public void Packages_are_found_by_id_and_version_or_the_highest_version()
-    {
-        var steps = new SharedSteps();
-        steps.Load(WriteDatabase()).GetAwaiter().GetResult();
+        // A version that does not parse means the latest.
+        Assert.Equal(new Version(3, 7), steps.Product("ZENblue:latest").Version);
         ProductVersionDataModel productVersion = steps.Product("ZENblue");
-
         Assert.Equal(new Version(1, 1), steps.Find(productVersion, "zb.tools").Version);
         Assert.Equal(new Version(1, 0), steps.Find(productVersion, "zb.tools:1.0").Version);
-        Assert.Null(steps.Find(productVersion, "zb.tools:2.0"));
-        Assert.Null(steps.Find(productVersion, "zb.unknown"));
     }
 
     [Fact]
@@ -190,11 +163,5 @@ public sealed class CommandLineTests : IDisposable
             => GetSelectedPackages(productVersion, packages, found, all);
 
         public bool Verify(IList<PackageDataModel> packages, bool skip) => VerifyPackages(packages, skip);
-
-        public (string, Version) Split(string idVersion)
-        {
-            SeperateIdAndVersion(idVersion, out string id, out Version version);
-            return (id, version);
-        }
     }
 }

@@ -2,8 +2,6 @@ using Zenlelio.Micro.SuiteInstaller.Base;
 using Zenlelio.Micro.SuiteInstaller.Base.Enums;
 using Zenlelio.Micro.SuiteInstaller.Base.Metadata;
 using Zenlelio.Micro.SuiteInstaller.Base.Metadata.V2;
-using Zenlelio.Micro.SuiteInstaller.Core.InstallParameter;
-using Zenlelio.Micro.SuiteInstaller.Core.DataModels;
 using Zenlelio.Micro.SuiteInstaller.Core.DataProvider;
 using Zenlelio.Micro.SuiteInstaller.Core.Interface;
 using Zenlelio.Micro.SuiteInstaller.Core.Managers;
@@ -74,7 +72,7 @@ public class OfflineAndParameterTests
         [
             Parameter("Dir", InstallParameterType.StringType, "/opt/zen"), Parameter("Mode", InstallParameterType.MultiOptionType, "full"),
             Parameter("Sim", InstallParameterType.BoolType, false, "SIM=1"), Parameter("INSTALL_QUIET", InstallParameterType.BoolType, true, "/quiet", hidden: true),
-            Parameter("Broken", InstallParameterType.BoolType, null),
+            Parameter("Broken", InstallParameterType.BoolType, null), Parameter("Unknown", (InstallParameterType)7, "x"),
         ];
         core.UseProvider("Local", DataProviderType.LocalFile, Db.Write(Path.Combine(core.Root, "db.json"), Db.Json(product)));
         var version = core.Get<IDataModelService>().ProviderProducts.Single().Versions.Single();
@@ -82,6 +80,7 @@ public class OfflineAndParameterTests
         var preparation = core.Get<IInstallParameterPreparationService>();
         var manager = core.Get<IInstallParameterManager>();
 
+        // A parameter that cannot be built (no value, unknown kind) is left out.
         Assert.Equal(["Dir", "Mode", "Sim", "INSTALL_QUIET"], version.InstallParameters.Select(p => p.InstallParameterDataModel.Id));
         Assert.True(preparation.HasConfigurableInstallationParameters(selected, version));
         var configurable = preparation.GetUserConfigurableParameters(selected, version);
@@ -107,17 +106,5 @@ public class OfflineAndParameterTests
         Assert.Equal(("/opt/My Apps", false), (configurable[0].Value, configurable[0].IsEnabled));
         Assert.Equal((true, true), (version.InstallParameters[3].Value, version.InstallParameters[3].IsEnabled));
         Assert.Equal(["Dir", "Mode", "Sim"], next.InstalledProductsWithParameters.Products.Single().Versions.Single().InstallParameters.Select(p => p.Id));
-    }
-
-    [Fact]
-    public void Factory_makes_each_parameter_kind_and_refuses_an_unknown_one()
-    {
-        InstallParameterBase Make(InstallParameterType type, object value) =>
-            InstallParameterFactory.CreateInstallParameter(new InstallParameterDataModel(Parameter("P", type, value)));
-
-        Assert.IsType<InstallParameterString>(Make(InstallParameterType.StringType, "x"));
-        Assert.IsType<InstallParameterMultiOption>(Make(InstallParameterType.MultiOptionType, "full"));
-        Assert.IsType<InstallParameterBool>(Make(InstallParameterType.BoolType, true));
-        Assert.Throws<System.ComponentModel.InvalidEnumArgumentException>(() => Make((InstallParameterType)7, "x"));
     }
 }

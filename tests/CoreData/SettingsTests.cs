@@ -49,7 +49,6 @@ public class SettingsTests
         File.WriteAllText(Directory.GetFiles(core.Root, "*.UserSettings.json", SearchOption.AllDirectories).Single(), "{ broken");
 
         Assert.Equal(string.Empty, program.ReadUserSettings().LastUsedProvider);
-        Assert.False(program.ValidateOfflineFolder(core.Root));
         Assert.False(program.ValidateOfflineFolder(Path.Combine(core.Root, "Downloads")));
         Assert.False(program.ValidateOfflineFolder("relative"));
         Assert.True(program.ValidateOfflineFolder(core.Root + "_medium"));

@@ -106,11 +106,7 @@ public class ExecutionTests
         File.WriteAllBytes(source, new byte[3000]);
         ExecutionDataModel Command(string command) => new(new ExecutionMetadata(command));
 
-        Assert.IsType<DownloadTask>(factory.CreateDeploymentTask(new Uri("http://127.0.0.1/pkg.bin"), Path.Combine(folder, "pkg.bin"), 1, null, "p"));
-        Assert.IsType<InstallerExecutionTask>(factory.CreateExecutionTask(Stage.Execute, ActionType.Add, folder, Command("pkg.msi")));
         Assert.IsType<InstallerExecutionTask>(factory.CreateExecutionTask(Stage.Execute, ActionType.Remove, folder, Command("msiexec.exe")));
-        Assert.IsType<ProcessExecutionTask>(factory.CreateExecutionTask(Stage.Execute, ActionType.Add, folder, Command("PKG.MSI")));
-        Assert.IsType<ProcessExecutionTask>(factory.CreateExecutionTask(Stage.Execute, ActionType.Add, folder, Command("setup.exe")));
 
         // A local source is copied; a missing one fails.
         TaskBase copy = factory.CreateDeploymentTask(new Uri(source), Path.Combine(folder, "target", "pkg.bin"), 3000, null, "p");

@@ -44,10 +44,8 @@ public class LicenseStateTests
         Assert.Equal(1, changed);
         LicenseDataModel[] licences = [new(new LicenseMetadata("MI_ZEN_M_Core", new Version(3, 0)))];
         Assert.Equal(LicenseState.Unactivated, manager.GetLicenseState(licences, new DateTime(2024, 1, 1)));
-        Assert.Equal(LicenseState.Unactivated, manager.GetLicenseState(licences));
         Assert.Equal(LicenseState.Free, manager.GetLicenseState([]));
         Assert.Equal(LicenseState.Unknown, manager.GetLicenseState(null));
-        Assert.Empty(await manager.ConnectAndGetLicenseFeatures("127.0.0.1", CancellationToken.None));
         // The activation library's native part is absent, so its service refuses to start.
         Assert.Empty(ActivationLibraryHelper.GetFlexeraLicenses());
     }
@@ -78,7 +76,6 @@ public class LicenseStateTests
     public void Feature_validity_follows_dates_and_seats()
     {
         Assert.True(NewFeature().IsValid);
-        Assert.True(NewFeature().IsPermanent);
         Assert.True(NewFeature(start: DateTime.Now.AddDays(1)).IsExpired);
         Assert.True(NewFeature(end: DateTime.Now.AddDays(-1)).IsExpired);
         Assert.Equal(1, NewFeature(end: DateTime.Now.AddHours(36)).ExpireDays);

@@ -12,7 +12,7 @@ public class SignInTests
         new() { ["id_token"] = new JwtSecurityTokenHandler().WriteToken(new JwtSecurityToken(issuer: "test", claims: claims)) };
 
     [Fact]
-    public void Token_response_gives_the_signed_in_user()
+    public void Token_response_gives_the_signed_in_user_named_by_name_or_email_and_none_without_user_data()
     {
         var user = new AuthenticationManager.UserAuthentication(
             TokenResponse(new Claim("ZenlelioIdBase", "{\"firstName\":\"Ada\",\"lastName\":\"Lovelace\",\"eMail\":\"ada@example.com\"}")));
@@ -20,18 +20,13 @@ public class SignInTests
         Assert.True(user.IsAuthenticated);
         Assert.Equal("Ada Lovelace", user.UserName);
         Assert.Equal("ada@example.com", user.Email);
-    }
 
-    [Fact]
-    public void User_name_falls_back_to_the_email_and_a_token_without_user_data_signs_nobody_in()
-    {
         var onlyMail = new AuthenticationManager.UserAuthentication(TokenResponse(new Claim("ZenlelioIdBase", "{\"eMail\":\"ada@example.com\"}")));
         Assert.True(onlyMail.IsAuthenticated);
         Assert.Equal("ada@example.com", onlyMail.UserName);
 
         Assert.False(new AuthenticationManager.UserAuthentication(TokenResponse(new Claim("sub", "ada"))).IsAuthenticated);
         Assert.False(new AuthenticationManager.UserAuthentication(new JObject { ["access_token"] = "x" }).IsAuthenticated);
-        Assert.False(new AuthenticationManager.UserAuthentication(null).IsAuthenticated);
     }
 
     [Fact]

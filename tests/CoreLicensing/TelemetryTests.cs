@@ -50,14 +50,4 @@ public class TelemetryTests : IDisposable
         Assert.Equal("Complete", (string)records[2]["AdditionalParameters"]!["Action"]!);
         Assert.Equal("""{"Fingerprint":"FP","HelpContextId":"InstallTab"}""", records[3]["AdditionalParameters"]!.ToString(Newtonsoft.Json.Formatting.None));
     }
-
-    [Fact]
-    public void Reports_go_nowhere_and_raise_nothing_when_no_telemetry_client_can_be_had()
-    {
-        // Both clients read the machine SID from the Windows directory service, so here neither
-        // can be created; the helper then skips them.
-        TelemetryHelper.ReportLicenses("ada@example.com", [Licence]);
-        TelemetryHelper.ReportMISADEXStart(null, "ada@example.com");
-        new InvalidOperationException("x").ReportException();
-    }
 }

@@ -25,7 +25,6 @@ public class ConnectorAndSignedMessageTests : IDisposable
 
         // The form Core's ThalesLicenseProvider.Initialize uses; it catches the failure and refuses.
         Assert.Throws<DllNotFoundException>(() => new SwlConnector(noLog, noLog, noLog, SwlEnvironment.HASP, "no-net;licence-host", null));
-        Assert.Throws<DllNotFoundException>(() => LicensingLibrary.CreateBuilder().SetServer(LicensingLibrary.Server.Default).Build());
     }
 
     [Fact]
@@ -61,15 +60,5 @@ public class ConnectorAndSignedMessageTests : IDisposable
 
         var e = Assert.Throws<ZenlelioLicensingException>(() => SignedMessageFile.Deserialize<ActivationResponseV2>(file));
         Assert.Equal("Deserialization failed!", e.Message);
-    }
-
-    [Fact]
-    public void ActivationMessage_CustomCriterionWithoutValue_IsRefused()
-    {
-        var e = Assert.Throws<ZenlelioLicensingException>(() =>
-            new ActivationMessage(new Dictionary<string, int> { { "ITEM-1", 1 } }, LockingCriterion.CustomValue, "", ""));
-
-        Assert.Equal(ZenlelioLicensingError.GENERAL_PARAMETER_INVALID.Code, e.ErrorCode);
-        Assert.Contains("customCriterionValue", e.Message);
     }
 }

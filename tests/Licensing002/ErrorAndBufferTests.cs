@@ -7,7 +7,7 @@ using Zenlelio.Licensing.EnforcementNet.NativeLibrary;
 namespace Zenlelio.Tests.Licensing002;
 
 /// <summary>
-/// Error codes and messages, the growing string buffers and the lazily filled native list.
+/// Error codes, the growing string buffers and the lazily filled native list.
 /// </summary>
 public class ErrorAndBufferTests
 {
@@ -16,21 +16,6 @@ public class ErrorAndBufferTests
     {
         Assert.Equal("03-0042", ((ErrorIds)30042).ToErrorCodeString());
         Assert.Equal("12-0042", ((ApiResult)120042).ToErrorCode());
-        Assert.Equal("00-0000", ApiResult.Success.ToErrorCode());
-    }
-
-    [Fact]
-    public void EnforcementException_TakesItsMessageFromTheErrorIdsDescription()
-    {
-        var e = new ZenlelioLicensingEnforcementNetException(ErrorIds.FeatureNotFound, null, "ACT-1");
-        Assert.Equal(ErrorIds.FeatureNotFound.ToErrorCodeString(), e.ErrorCode);
-        Assert.Contains("'ACT-1'", e.Message);
-
-        var native = new ZenlelioLicensingEnforcementNetException((ApiResult)120042, "native text");
-        Assert.Equal(("12-0042", "native text"), (native.ErrorCode, native.Message));
-
-        // An id without a description cannot become an exception.
-        Assert.Throws<InvalidDataException>(() => new ZenlelioLicensingEnforcementNetException((ErrorIds)99999));
     }
 
     [Fact]

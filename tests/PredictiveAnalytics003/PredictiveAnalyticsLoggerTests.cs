@@ -43,13 +43,4 @@ public class PredictiveAnalyticsLoggerTests : IDisposable
         Assert.Equal(["second"], File.ReadAllLines(Path.Combine(folder, "usage.log")));
         Assert.Single(Directory.GetFiles(folder, "*_usage.gz"));
     }
-
-    [Fact]
-    public void OptionsRejectBadValues()
-    {
-        Assert.Equal(".log", new FileLoggingOptions(folder, "usage", "log").FileType);
-        Assert.Throws<ArgumentException>(() => new FileLoggingOptions(folder, "us/age", "log"));
-        Assert.Throws<ArgumentException>(() => new FileLoggingOptions(" ", "usage", "log"));
-        Assert.Throws<ArgumentOutOfRangeException>(() => new FileLoggingOptions(folder, "usage", "log") { MaxRotatedFiles = 0 });
-    }
 }

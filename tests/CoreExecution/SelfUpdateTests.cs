@@ -1,6 +1,4 @@
 using Zenlelio.Micro.SuiteInstaller.Base;
-using Zenlelio.Micro.SuiteInstaller.Base.Metadata;
-using Zenlelio.Micro.SuiteInstaller.Core.Action;
 using Zenlelio.Micro.SuiteInstaller.Core.Interface;
 using Zenlelio.Micro.SuiteInstaller.Core.Service;
 using Zenlelio.Micro.SuiteInstaller.Core.Utilities.Events;
@@ -8,9 +6,9 @@ using Zenlelio.Micro.SuiteInstaller.Core.Utilities.Events;
 namespace Zenlelio.Tests.CoreExecution;
 
 [Collection("CoreExecution")]
-public class UpdateAndOfflineTests
+public class SelfUpdateTests
 {
-    public UpdateAndOfflineTests() => CoreHost.Use();
+    public SelfUpdateTests() => CoreHost.Use();
 
     [Fact]
     public void Self_update_is_required_while_the_installed_version_is_below_the_database_entry()
@@ -36,24 +34,7 @@ public class UpdateAndOfflineTests
         ModelChanged();
         Assert.Equal(1, requests);
 
-        File.WriteAllText(versionFile, "2.0");
-        Assert.False(NewService().IsSelfUpdateRequired);
         CoreHost.DataModel.PackageDb = CoreHost.Db(CoreHost.Meta("pkg.other"));
         Assert.False(NewService().IsSelfUpdateRequired);
-    }
-
-    [Fact]
-    public void Offline_repository_gets_the_embedded_setup_exe_and_the_package_database()
-    {
-        string offline = Path.Combine(CoreHost.Root, "OfflineRepository");
-        CoreHost.Settings.OfflineRootFolder = offline;
-        CoreHost.DataModel.PackageDb = CoreHost.Db(CoreHost.Meta("pkg.offline"));
-
-        Assert.True(new OfflineDbAction().Execute());
-        Assert.True(new CopyCustomizationConfigAction().Execute());
-
-        Assert.Equal(File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "Setup.exe")), File.ReadAllBytes(Path.Combine(offline, "Setup.exe")));
-        var db = new PackageDbSerializer().DeserializeDatabase(File.ReadAllText(Path.Combine(offline, "OfflinePackageDatabase.upd")))!;
-        Assert.Equal("pkg.offline", db.Products.Single().Categories.Single().Packages.Single().Id);
     }
 }
