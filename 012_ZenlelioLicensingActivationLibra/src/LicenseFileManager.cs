@@ -69,11 +69,12 @@ namespace Zenlelio.Licensing.ActivationLibrary
                                 CreateLogMessage($"License consolidation. Change license file {_LicenseFiles[i]}", LogType.Info);
                                 CreateLogMessage($"License file {_LicenseFiles[i]} old content: {File.ReadAllText(_LicenseFiles[i])}", LogType.Debug);
                                 File.WriteAllText(_LicenseFiles[i], fileContent);
-                                // The licenses left in this file are added to the list, so files
-                                // after it are compared against them too.
-                                licenses.AddRange(FeatureParser.GetLicenses(fileContent));
                             }
                         }
+
+                        // The licenses left in this file, changed or not, are added to the list, so
+                        // files after it are compared against them too.
+                        licenses.AddRange(FeatureParser.GetLicenses(fileContent));
                     }
                 }
             }

@@ -93,4 +93,20 @@ public class ActivationServiceTests : IDisposable
         Assert.False(File.Exists(Path.Combine(second, "copy.lic")));
         Assert.Equal(LicenseC, File.ReadAllText(Path.Combine(second, "mixed.lic")));
     }
+
+    [Fact]
+    public void ConsolidateLicenseFiles_compares_later_files_with_an_unchanged_earlier_file_too()
+    {
+        var featB = LicenseA.Substring(LicenseA.IndexOf("INCREMENT featB"));
+        var locations = new[] { "1", "2", "3" }.Select(name => Directory.CreateDirectory(Path.Combine(folder, name)).FullName).ToList();
+        File.WriteAllText(Path.Combine(locations[0], "a.lic"), LicenseA.Replace(featB, ""));
+        File.WriteAllText(Path.Combine(locations[1], "b.lic"), featB);
+        File.WriteAllText(Path.Combine(locations[2], "abc.lic"), LicenseA + LicenseC);
+        InitializeWithoutNativeLayer(string.Join(";", locations));
+
+        service.ConsolidateLicenseFiles();
+
+        Assert.Equal(featB, File.ReadAllText(Path.Combine(locations[1], "b.lic")));
+        Assert.Equal(LicenseC, File.ReadAllText(Path.Combine(locations[2], "abc.lic")));
+    }
 }

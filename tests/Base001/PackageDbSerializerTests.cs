@@ -17,6 +17,7 @@ public class PackageDbSerializerTests
               "Id": "pkg.core", "Version": "1.2.3", "Description": "Core package",
               "FileSize": 1024, "PackageType": "Mandatory", "DownloadUrl": "pkg.core.msi",
               "InstallCommand": "setup.exe", "InstallCommandLineParameters": "/q",
+              "InstallSuccessExitCodes": [0, 3010], "UninstallSuccessExitCodes": [0, 1605], "InstallSuppressParameterLogging": true,
               "Prerequisites": [{ "PackageId": "pkg.runtime", "PackageVersion": "2.0" }],
               "AndInstallationDecisionPoints": [{ "Name": "File", "KeyValuePairs": [{ "Key": "FilePath", "Value": "c:\\app.exe" }] }],
               "OrInstallationDecisionPoints": [
@@ -42,6 +43,9 @@ public class PackageDbSerializerTests
         Assert.Equal("Core package", package.Name);
         Assert.Equal(1024, package.FileSize);
         Assert.Equal("setup.exe", package.InstallData.Command);
+        Assert.Equal([0, 3010], package.InstallData.SuccessExitCodes);
+        Assert.True(package.InstallData.SuppressParameterLogging);
+        Assert.Equal([0, 1605], package.UninstallData.SuccessExitCodes);
         Assert.Equal("pkg.runtime", Assert.Single(package.Prerequisites).PackageId);
         var root = package.InstallationDecisionPoint;
         var file = Assert.IsType<V2.DecisionPointMetadata>(root.Children[0]);

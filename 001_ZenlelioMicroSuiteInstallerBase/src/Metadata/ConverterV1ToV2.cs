@@ -73,11 +73,14 @@ public static class ConverterV1ToV2
             InstallData = new V2.ExecutionMetadata(op.InstallCommand!, op.InstallCommandLineParameters!, op.InstallWorkingDirectory!)
             {
                 RebootCode = op.InstallRebootCode,
+                SuccessExitCodes = op.InstallSuccessExitCodes,
+                SuppressParameterLogging = op.InstallSuppressParameterLogging,
                 ProgressLogFile = op.ProgressLogFile
             },
             UninstallData = new V2.ExecutionMetadata(op.UninstallCommand!, op.UninstallCommandLineParameters!, op.UninstallWorkingDirectory!)
             {
-                RebootCode = op.UninstallRebootCode
+                RebootCode = op.UninstallRebootCode,
+                SuccessExitCodes = op.UninstallSuccessExitCodes
             },
         };
         package.RunningApplicationDetections.AddRange(op.RunningApplicationDetections);
