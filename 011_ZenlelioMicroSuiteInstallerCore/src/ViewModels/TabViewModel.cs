@@ -335,6 +335,14 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.ViewModels
                 // Products whose version filter leaves no versions are not added to the list.
                 if (productViewModel.ProductVersions.Any())
                 {
+                    // A version chosen for the product in the list becomes the tab's selected version.
+                    productViewModel.PropertyChanged += (_, e) =>
+                    {
+                        if (e.PropertyName == nameof(ProductVm.SelectedVersion) && productViewModel.Versions.Contains(SelectedProductVersion))
+                        {
+                            SelectedProductVersion = productViewModel.SelectedVersion;
+                        }
+                    };
                     // Each add is queued to the UI context separately, one per product, in order.
                     SendToSynchronizationContext(() => { Products.Add(productViewModel); });
                 }
