@@ -141,6 +141,12 @@ public class ExtendedProgressBar : ProgressBar {
 
   private DoubleAnimation? processingAnimation;
 
+  // Without it the default style would be ProgressBar's, whose template holds none of the parts
+  // OnApplyTemplate looks up; this points it to the style in Themes/Generic.xaml.
+  static ExtendedProgressBar() {
+    DefaultStyleKeyProperty.OverrideMetadata(typeof(ExtendedProgressBar), new FrameworkPropertyMetadata(typeof(ExtendedProgressBar)));
+  }
+
   /// <summary>
   /// Initializes a new instance of the <see cref="ExtendedProgressBar"/> class.
   /// </summary>
