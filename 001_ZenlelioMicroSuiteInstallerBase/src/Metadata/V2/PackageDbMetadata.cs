@@ -12,7 +12,7 @@ public class PackageDbMetadata
         SchemaVersion = CurrentSchemaVersion;
     }
 
-    public PackageDbMetadata(ProductMetadata product)
+    public PackageDbMetadata(ProductMetadata product) : this()
     {
         Products.Add(product);
     }
