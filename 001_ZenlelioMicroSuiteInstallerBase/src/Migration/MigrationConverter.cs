@@ -33,6 +33,11 @@ public class MigrationConverter : JsonConverter
 
     public override object ReadJson(JsonReader reader, Type objectType, object? existingValue, JsonSerializer serializer)
     {
+        if (reader.TokenType == JsonToken.Null)
+        {
+            return null!;
+        }
+
         JObject load = JObject.Load(reader);
 
         // The first migrator that accepts the type is used; if none does, First throws.
