@@ -55,10 +55,11 @@ namespace Zenlelio.Micro.PredictiveAnalyticsLogger
 
         private void CompressFile(IFileInfo fileToCompress, string destinationFilePath)
         {
+            bool compressed = false;
             using (Stream originalFileStream = fileToCompress.OpenRead())
             {
-                // Hidden files and files already ending in .gz are not copied, but they are still
-                // deleted below.
+                // Hidden files and files already ending in .gz are not copied; they are moved
+                // uncompressed below instead.
                 if (!this.fileSystem.File.GetAttributes(fileToCompress.FullName).HasFlag(FileAttributes.Hidden) &&
                     fileToCompress.Extension != ".gz")
                 {
@@ -67,11 +68,20 @@ namespace Zenlelio.Micro.PredictiveAnalyticsLogger
                     {
                         originalFileStream.CopyTo(compressionStream);
                     }
+
+                    compressed = true;
                 }
             }
 
-            // Deletion waits until the read stream is closed.
-            this.fileSystem.File.Delete(fileToCompress.FullName);
+            // Deletion or move waits until the read stream is closed.
+            if (compressed)
+            {
+                this.fileSystem.File.Delete(fileToCompress.FullName);
+            }
+            else
+            {
+                this.fileSystem.File.Move(fileToCompress.FullName, this.GenerateRotatedFileName(this.Options.FileType, fileToCompress.CreationTimeUtc));
+            }
         }
 
         private void RotateLogFile()
