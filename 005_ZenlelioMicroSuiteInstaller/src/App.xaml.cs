@@ -57,7 +57,7 @@ namespace Zenlelio.Micro.SuiteInstaller
                             downloadOnly = true;
                             break;
                         // The elevated copy receives this switch, so it skips the admin check and
-                        // does not restart again. Other switches are not passed on to it.
+                        // does not restart again. The ID-check bypass switch is passed on as well.
                         case "restartedasadmin":
                             restartedAsAdmin = true;
                             break;
@@ -68,7 +68,7 @@ namespace Zenlelio.Micro.SuiteInstaller
             //No need to restart when downloading only
             if (!downloadOnly && !restartedAsAdmin)
             {
-                RestartMISADEXWithAdminRights();
+                RestartMISADEXWithAdminRights(bypassZenlelioIDCheck);
             }
 
             ApplicationEnvironment.DownloadOnly = downloadOnly;
@@ -78,7 +78,7 @@ namespace Zenlelio.Micro.SuiteInstaller
             _handler.StartUI();
         }
 
-        private void RestartMISADEXWithAdminRights()
+        private void RestartMISADEXWithAdminRights(bool bypassZenlelioIDCheck)
         {
             try
             {
@@ -98,7 +98,7 @@ namespace Zenlelio.Micro.SuiteInstaller
                         FileName = "cmd.exe",
                         UseShellExecute = true,
                         WindowStyle = ProcessWindowStyle.Hidden,
-                        Arguments = "/c powershell -Command \"Start-Sleep -Milliseconds 1500; Start-Process '" + Forms.Application.ExecutablePath.Replace("'", "''") + "' -ArgumentList 'restartedAsAdmin' -Verb runAs\""
+                        Arguments = "/c powershell -Command \"Start-Sleep -Milliseconds 1500; Start-Process '" + Forms.Application.ExecutablePath.Replace("'", "''") + "' -ArgumentList " + (bypassZenlelioIDCheck ? "'restartedAsAdmin','bypassZeissID'" : "'restartedAsAdmin'") + " -Verb runAs\""
                     });
 
                     // If the user declines elevation, nothing keeps running, because this copy has
