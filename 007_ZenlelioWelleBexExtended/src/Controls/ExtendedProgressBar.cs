@@ -153,7 +153,9 @@ public class ExtendedProgressBar : ProgressBar {
   public ExtendedProgressBar() {
     // The template is looked up while the control has no parent yet, so only resources reachable
     // at construction time are found; if none is found the sub bar keeps its default template.
-    SubProgressBar.Template = TryFindResource("subProgressBarTemplate") as ControlTemplate;
+    if (TryFindResource("subProgressBarTemplate") is ControlTemplate subTemplate) {
+      SubProgressBar.Template = subTemplate;
+    }
     SubProgressBar.ValueChanged += SubProgressBar_ValueChanged;
   }
 
@@ -332,6 +334,10 @@ public class ExtendedProgressBar : ProgressBar {
     if (GetTemplateChild("PART_SubProgressBar") is ContentControl contentControl) {
       // The same sub progress bar instance is placed into the template's content host each time a
       // template is applied.
+      if (SubProgressBar.Parent is ContentControl oldHost && !ReferenceEquals(oldHost, contentControl)) {
+        oldHost.Content = null;
+      }
+
       contentControl.Content = SubProgressBar;
     }
 
@@ -378,10 +384,10 @@ public class ExtendedProgressBar : ProgressBar {
 
       // Get sub process progress
       if (Math.Abs(SubProgressMaximum - SubProgressMinimum) > 0.1d) {
-        // The sub value is scaled by the width of the range. With minimum 0, maximum 200 and value
-        // 50 the text is 25 %. A range of 0.1 or less is treated as if the value were already a
-        // percentage.
-        tmpSubValue = (SubProgressBar.Value / Math.Abs(SubProgressMaximum - SubProgressMinimum)) * 100.0d;
+        // The sub value's offset from the minimum is scaled by the width of the range. With minimum
+        // 0, maximum 200 and value 50 the text is 25 %. A range of 0.1 or less is treated as if the
+        // value were already a percentage.
+        tmpSubValue = ((SubProgressBar.Value - SubProgressMinimum) / Math.Abs(SubProgressMaximum - SubProgressMinimum)) * 100.0d;
       } else {
         tmpSubValue = SubProgressBar.Value;
       }
