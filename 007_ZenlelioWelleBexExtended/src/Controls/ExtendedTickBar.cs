@@ -31,7 +31,7 @@ public class ExtendedTickBar : TickBar
     public static readonly DependencyProperty ShowTickValuesProperty = DependencyProperty.Register(nameof (ShowTickValues), typeof (bool), typeof (ExtendedTickBar), (PropertyMetadata) new FrameworkPropertyMetadata((object) false, new PropertyChangedCallback(ShowTickValuesChanged)));
     public static readonly DependencyProperty TickIndentProperty = DependencyProperty.Register(nameof (TickIndent), typeof (double), typeof (ExtendedTickBar), (PropertyMetadata) new FrameworkPropertyMetadata((object) 13.0, FrameworkPropertyMetadataOptions.AffectsRender | FrameworkPropertyMetadataOptions.AffectsMeasure));
     public static readonly DependencyProperty TickLengthProperty = DependencyProperty.Register(nameof (TickLength), typeof (double), typeof (ExtendedTickBar), new PropertyMetadata((object) 3.0));
-    public static readonly DependencyProperty TickValueFormatProperty = DependencyProperty.Register(nameof (TickValueFormat), typeof (string), typeof (ExtendedTickBar), (PropertyMetadata) new FrameworkPropertyMetadata((object) "0"));
+    public static readonly DependencyProperty TickValueFormatProperty = DependencyProperty.Register(nameof (TickValueFormat), typeof (string), typeof (ExtendedTickBar), (PropertyMetadata) new FrameworkPropertyMetadata((object) "{0:0}"));
     public static readonly DependencyProperty TicksWithLabelsProperty = DependencyProperty.Register(nameof (TicksWithLabels), typeof (DoubleCollection), typeof (ExtendedTickBar), (PropertyMetadata) new FrameworkPropertyMetadata((object) null, FrameworkPropertyMetadataOptions.AffectsRender));
 
     public bool ShowTickValues
@@ -350,9 +350,9 @@ public class ExtendedTickBar : TickBar
     {
       if (this.TicksWithLabels == null || this.TicksWithLabels.Count == 0)
         return;
-      // The left limit is half the start X, matching the clamp used for the Minimum label in
-      // OnRender.
-      double num = startPoint.X / 2.0;
+      // The left limit is half the X of the track's left end, matching the clamp used for the
+      // Minimum label in OnRender.
+      double num = Math.Min(startPoint.X, this.ActualWidth - startPoint.X) / 2.0;
       foreach (double tick in (IEnumerable<double>) this.TicksWithLabels)
       {
         if (!double.IsNaN(tick) && !double.IsInfinity(tick) && (tick >= this.Minimum && tick <= this.Maximum))
