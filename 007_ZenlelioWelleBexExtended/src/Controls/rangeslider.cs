@@ -483,8 +483,7 @@ namespace Zenlelio.WelleBex.Extended.Controls
 
         /// <summary>
         /// Converts the pointer position into a slider value using the same thumb-excluding track
-        /// length as the band layout; the result is not offset by Minimum and may lie outside the
-        /// range.
+        /// length as the band layout; the result may lie outside the range.
         /// </summary>
         private double GetValueFromMousePosition(IInputElement inputElement)
         {
@@ -494,7 +493,7 @@ namespace Zenlelio.WelleBex.Extended.Controls
             if (Orientation == Orientation.Horizontal)
             {
                 double ratio = (Maximum - Minimum) / Math.Max(centerThumbTrack.RenderSize.Width - startThumb.RenderSize.Width, 1);
-                value = (point.X - startThumb.RenderSize.Width / 2) * ratio;
+                value = Minimum + (point.X - startThumb.RenderSize.Width / 2) * ratio;
             }
             else
             {
@@ -506,7 +505,7 @@ namespace Zenlelio.WelleBex.Extended.Controls
         }
 
         /// <summary>
-        /// When no tick lies at or above the value, the first tick is returned; with ascending
+        /// When no tick lies at or above the value, the last tick is returned; with ascending
         /// ticks the result never goes below Ticks[0].
         /// </summary>
         private double GetPreviousTickValue(double value)
@@ -515,7 +514,7 @@ namespace Zenlelio.WelleBex.Extended.Controls
 
             if (Ticks != null && Ticks.Count > 0)
             {
-                result = Ticks[0];
+                result = Ticks[Ticks.Count - 1];
                 for (int i = 0; i < Ticks.Count; i++)
                 {
                     if (DoubleUtilitySlim.GreaterThan(Ticks[i], value) || DoubleUtilitySlim.AreClose(Ticks[i], value))
