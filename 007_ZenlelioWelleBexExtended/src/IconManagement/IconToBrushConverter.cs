@@ -95,6 +95,7 @@ namespace Zenlelio.WelleBex.Extended.IconManagement
                 if (iconVisual is Control control && !double.IsNaN(control.Width) && !double.IsNaN(control.Height))
                 {
                     visualBrush.Viewbox = new Rect(0, 0, control.Width, control.Height);
+                    visualBrush.ViewboxUnits = BrushMappingMode.Absolute;
                 }
             }
 
