@@ -72,7 +72,7 @@ namespace Zenlelio.Micro.SuiteInstaller.CLI
         DataProviderType providerType = DataProviderType.Unknown;
 
         int i = providerUrl.LastIndexOf(':');
-        if (i != -1 && Enum.TryParse(providerUrl.Substring(i + 1), ignoreCase: true, out providerType))
+        if (i != -1 && !int.TryParse(providerUrl.Substring(i + 1), out _) && Enum.TryParse(providerUrl.Substring(i + 1), ignoreCase: true, out providerType))
           providerUrl = providerUrl.Substring(0, i);
 
         Uri uri = new(providerUrl);
