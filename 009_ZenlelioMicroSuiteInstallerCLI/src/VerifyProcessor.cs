@@ -74,9 +74,8 @@ internal class VerifyProcessor : Processor
 
             bytesVerified += directorySize;
             // Progress is weighted by directory size. Example: after directories of 30 and 70
-            // bytes out of 100, it shows 30% then 100%. A total of zero throws
-            // DivideByZeroException.
-            var percentComplete = (int)(100 * bytesVerified / sumOfBytesToVerify);
+            // bytes out of 100, it shows 30% then 100%. A total of zero shows 100%.
+            var percentComplete = sumOfBytesToVerify == 0 ? 100 : (int)(100 * bytesVerified / sumOfBytesToVerify);
             OutputWriter.WriteInfo($"{percentComplete}% of the verification is done.\n");
         }
 
