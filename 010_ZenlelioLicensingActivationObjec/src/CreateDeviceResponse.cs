@@ -9,7 +9,7 @@ namespace Zenlelio.Licensing.Activation.Objects
     /// </summary>
     [Serializable]
     [DataContract]
-    public class CreateDeviceResponse : GenericResponse<ActivationResponse>
+    public class CreateDeviceResponse : GenericResponse<CreateDeviceResponse>
     {
         /// <summary>
         /// Initializes a new instance of the <see cref="CreateDeviceResponse"/> class.
