@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
@@ -25,6 +26,12 @@ public class DownloadDataModel
             if(file.IsNullOrEmpty())
             {
                 file = TryToGetAppendedFileNameFromUrl(downloadUrl);
+            }
+
+            file = Path.GetFileName(file.Replace('\\', '/'));
+            if(file == "." || file == "..")
+            {
+                file = string.Empty;
             }
 
             FileName = file;
