@@ -180,9 +180,9 @@ public class DataProviderManager : IDataProviderManager, IManager, IDataProvider
         {
             AddProviderToAvailableList(provider);
 
-            // Persists every available provider's metadata, built-in and custom ones included, not
-            // only the user-added ones.
-            userSettings.ConfiguredProviders = availableProviders.Select( p => p.Provider );
+            // Persists only the user-added providers' metadata; built-in and custom ones are
+            // recreated at startup.
+            userSettings.ConfiguredProviders = availableProviders.Where( p => !p.Provider.IsInBuild && (customRemoteProviders == null || !customRemoteProviders.Any( c => p.IsEqual( c ) )) ).Select( p => p.Provider );
         }
     }
 
@@ -196,7 +196,7 @@ public class DataProviderManager : IDataProviderManager, IManager, IDataProvider
 
             availableProviders.Remove( item );
 
-            userSettings.ConfiguredProviders = availableProviders.Select( p => p.Provider );
+            userSettings.ConfiguredProviders = availableProviders.Where( p => !p.Provider.IsInBuild && (customRemoteProviders == null || !customRemoteProviders.Any( c => p.IsEqual( c ) )) ).Select( p => p.Provider );
 
             // Only when the removed provider was active does a new one get chosen, using the same
             // preference rules as startup.
@@ -376,11 +376,11 @@ public class DataProviderManager : IDataProviderManager, IManager, IDataProvider
         var remoteProvider = availableProviders.FirstOrDefault( p => p.IsBuildIn );
         var provider = userSettings.ActiveProvider;
 
-        // The offline name is honored even when the built-in provider is locked; it may be null if
-        // no provider has that name.
+        // The offline name is honored even when the built-in provider is locked; the built-in
+        // provider is used if no provider has that name.
         if (!string.IsNullOrEmpty(provider) && provider.Equals(OfflineProvider))
         {
-            return GetLastUsedProvider(OfflineProvider)!;
+            return GetLastUsedProvider(OfflineProvider) ?? remoteProvider!;
         }
 
         // A locked built-in provider ignores any stored custom choice and is always returned.
