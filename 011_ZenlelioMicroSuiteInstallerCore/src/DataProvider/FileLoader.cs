@@ -113,8 +113,8 @@ public class FileLoader : IFileLoader
     {
         var content = await ReadWebDataAsync(uri);
 
-        // Up to three attempts in total: errorCount is raised by each failed read and reset only
-        // on success.
+        // Up to three attempts in total: errorCount is raised by each failed read and reset on
+        // success or once the attempts are used up.
         while( LastStatus != DataProviderStatus.OK )
         {
             logger.Warn($@"Read remote file (Status: {LastStatus}, Errors: {errorCount})!");
@@ -127,6 +127,7 @@ public class FileLoader : IFileLoader
             else
             {
                 logger.Error($@"Error in read remote file '{uri}' (Error: {LastStatus})!");
+                errorCount = 0;
                 return string.Empty;
             }
         }
