@@ -119,9 +119,12 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.DecisionPoints
                     // dann ersetze den Platzhalter xy durch das Verzeichnis...
                     var sb = new StringBuilder(_parandir);
                     sb.Replace("%", String.Empty);
-                    // If the name is not a SpecialFolder, TryParse leaves the default value and
-                    // that folder is used anyway.
-                    Enum.TryParse(sb.ToString(), out Environment.SpecialFolder specialFolder);
+                    // If the name is not a SpecialFolder, no path is returned and the point
+                    // is invalid.
+                    if (!Enum.TryParse(sb.ToString(), out Environment.SpecialFolder specialFolder))
+                    {
+                        return null;
+                    }
                     // The rest of the path is appended directly, so it must start with a
                     // separator, e.g. "%ProgramFiles%\App\a.exe".
                     return new Uri(Environment.GetFolderPath(specialFolder) + strippedPath.Remove(0,_parandir.Length));
