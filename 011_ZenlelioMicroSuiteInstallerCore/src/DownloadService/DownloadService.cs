@@ -22,9 +22,18 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.DownloadService
         public event EventHandler<IDownloadServiceTask> TaskCompleted;
 
         /// <summary>
-        /// This concatenates the live collections without locking.
+        /// This returns a snapshot of both collections taken under the lock.
         /// </summary>
-        public IEnumerable<IDownloadServiceTask> Tasks => queuedDownloads.Concat(activeDownloads);
+        public IEnumerable<IDownloadServiceTask> Tasks
+        {
+            get
+            {
+                lock (syncRoot)
+                {
+                    return queuedDownloads.Concat(activeDownloads).ToList();
+                }
+            }
+        }
 
         public double? SessionThroughput { get; private set; }
 
@@ -101,9 +110,11 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.DownloadService
             DownloadServiceTask task = new(this, sourceUri, fileSize, md5Hash, filename);
             await task.PrepareTaskAsync();
 
-            // This path enqueues without taking syncRoot, unlike PrepareDownload, and it does not
-            // raise TaskAdded.
-            queuedDownloads.Enqueue(task);
+            // Unlike PrepareDownload, this path does not raise TaskAdded.
+            lock (syncRoot)
+            {
+                queuedDownloads.Enqueue(task);
+            }
             StartPendingTasks();
             logger.Info($"Download started: {sourceUri}");
             await task.Completed.WaitAsync();
