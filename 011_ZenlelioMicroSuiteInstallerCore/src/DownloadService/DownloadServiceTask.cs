@@ -357,8 +357,11 @@ public class DownloadServiceTask : IDownloadServiceTask
 			}
 		}
 		
-		DeleteFile(tempFilename);
-		DeleteFile(mutexFilename);
+		if (DownloadResult != DownloadResult.Suspended && DownloadResult != DownloadResult.Interrupted)
+		{
+			DeleteFile(tempFilename);
+			DeleteFile(mutexFilename);
+		}
 
 		this.TaskState = TaskState.Completed;
 		this.CompletedTime = DateTime.Now;
