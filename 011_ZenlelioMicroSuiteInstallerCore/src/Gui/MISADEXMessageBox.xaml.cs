@@ -384,13 +384,14 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.Gui
         private void OnKeyDown(object sender, KeyEventArgs e)
         {
             // Each button answers to the first letter of its text. If two texts start with the
-            // same letter, Choose runs for both, and SelectedIndex ends up as the later index.
+            // same letter, only the earlier index is chosen.
             string[] ts = [Text1, Text2, Text3];
             for (int intI = 0; intI < ts.Length; intI++)
             {
                 if (GetKeyFromString(ts[intI]) == e.Key)
                 {
                     Choose(intI);
+                    return;
                 }
             }
         }
