@@ -92,8 +92,8 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.Gui
                 button.ContextMenu.VerticalOffset = GetVerticalOffset(button);
                 button.ContextMenu.PlacementTarget = button;
                 button.ContextMenu.IsOpen = true;
-                // Keeps the menu from closing when the left-button release that opened it arrives.
-                button.ContextMenu.StaysOpen = true;
+                // Lets the menu close on an outside click or when it loses focus.
+                button.ContextMenu.StaysOpen = false;
             }
         }
     }
