@@ -35,8 +35,12 @@ public static class InstallParameterLibrary
     public static bool ValidateValue_EmptyTempDir(object value)
     {
         bool isEmptyDir = false;
-        // A null value throws here; this path does not check for null.
-        var dirPath = value.ToString();
+        // A null or empty value is treated as invalid.
+        var dirPath = value?.ToString();
+        if (string.IsNullOrEmpty(dirPath))
+        {
+            return false;
+        }
         if (FileSystem.Directory.Exists(dirPath))
         {
             var tmpDirInfo = FileSystem.DirectoryInfo.New(dirPath);
