@@ -25,8 +25,8 @@ public class LoggerToLog : ILogger
         {
             case LogLevel.Error:
             case LogLevel.Critical:
-                // Error and Critical log a fixed text and drop the formatted message.
-                this.innerLogger.Error($" {eventId}: Exception caught", exception);
+                // Error and Critical log the formatted message together with the exception.
+                this.innerLogger.Error($" {eventId}: {message}", exception);
                 break;
 
             case LogLevel.Warning:
