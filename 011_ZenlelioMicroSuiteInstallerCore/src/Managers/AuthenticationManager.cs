@@ -193,9 +193,11 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.Managers
         {
             if (listener == null)
             {
+                HttpListener currentListener = null;
                 try
                 {
-                    listener = new HttpListener();
+                    currentListener = new HttpListener();
+                    listener = currentListener;
                     listener.Prefixes.Add(RedirectUri);
                     listener.Start();
 
@@ -231,8 +233,11 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.Managers
                 }
                 finally
                 {
-                    listener?.Stop();
-                    listener = null;
+                    currentListener?.Stop();
+                    if (listener == currentListener)
+                    {
+                        listener = null;
+                    }
                 }
             }
         }
