@@ -33,7 +33,7 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.Managers
         /// Starts unset so callers of WaitUntilInitializationCompleted block until the first
         /// Initialize has loaded the file.
         /// </summary>
-        private readonly AutoResetEvent initializationCompleted = new AutoResetEvent(false);
+        private readonly ManualResetEvent initializationCompleted = new ManualResetEvent(false);
 
         public InstalledProductsManager(IFileSystemEx filesystem, IHistoryService historyService, IUserSettings userSettings)
         {
@@ -84,8 +84,7 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.Managers
 
         /// <summary>
         /// Returns at once once loaded; otherwise blocks until Initialize signals. Because this is
-        /// an AutoResetEvent, one Set releases only one waiter, so concurrent waiters beyond the
-        /// first stay blocked until another Initialize.
+        /// a ManualResetEvent, one Set releases every waiter.
         /// </summary>
         public void WaitUntilInitializationCompleted()
         {
@@ -177,8 +176,8 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.Managers
         {
 
             // Built up front so a new product and its first version share one object graph; it is
-            // only used where no matching entry exists yet.
-            var temp = new ProductVersionDataModel(new ProductDataModel(package.Category.ProductVersion.Product), package.Category.ProductVersion.ToProductMetaData(), null);
+            // only used where no matching entry exists yet, and starts without categories.
+            var temp = new ProductVersionDataModel(new ProductDataModel(package.Category.ProductVersion.Product), package.Category.ProductVersion);
             var productDataModel = InstalledProducts.FirstOrDefault(package.BelongsTo);
             if (productDataModel == null)
             {
@@ -216,9 +215,8 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.Managers
             var categoryMetaData = package.Category;
 
             var category = new CategoryDataModel(categoryMetaData);
-            // A new category is filled with all packages listed in the package's category
-            // metadata, not just the one being installed.
-            category.AddPackages(package.Category.Packages);
+            // A new category starts with only the package being installed.
+            category.AddPackage(package);
             return category;
         }
         private void ReadInstalledProductsFile()
