@@ -67,7 +67,7 @@ public class MsiEngine : IMsiEngine
     {
         if (string.IsNullOrEmpty(upgradeCode))
         {
-            yield return null;
+            yield break;
         }
 
         // created the string buffer with room for the product code and NULL character.
