@@ -123,9 +123,9 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.PostInstallationConfiguration
 
         /// <summary>
         /// Any() stops at the first successful check, so the 32-bit view is read only when the
-        /// 64-bit lookup fails.
+        /// 64-bit lookup fails or yields an empty value.
         /// </summary>
-        private bool DoesRegistryValueExist() => registryCheckers.Any(c => c.Check());
+        private bool DoesRegistryValueExist() => registryCheckers.Any(c => c.Check() && !string.IsNullOrEmpty(c.RegistryValue));
 
         private bool ParseRegistryIdentifier(string path)
         {
