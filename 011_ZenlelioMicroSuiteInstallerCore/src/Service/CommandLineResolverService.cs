@@ -54,7 +54,7 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.Service
                 }
 
                 // Assign the working directory
-                workingDirectory = fileService.Path.GetDirectoryName(uninstallPath) ?? string.Empty;
+                workingDirectory = fileService.Path.GetDirectoryName(command) ?? string.Empty;
 
                 commandLineParameters = parameters.ExpandEnvironmentVariables();
 
