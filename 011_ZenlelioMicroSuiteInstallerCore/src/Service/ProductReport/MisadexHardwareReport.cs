@@ -17,7 +17,7 @@ internal class MisadexHardwareReport
     private readonly CancellationTokenSource cts;
 
     /// <summary>
-    /// Tracks tool paths already started, so a tool shared by several packages runs only once per
+    /// Tracks tool paths and arguments already started, so an identical tool run happens only once per
     /// instance.
     /// </summary>
     private readonly List<string> executedToolPathsAndArgs = new();
@@ -38,11 +38,11 @@ internal class MisadexHardwareReport
         var arguments = $"-x \"{xmlFile}\" -t \"{txtFile}\" -c \"{package.HwReportCreationArguments}\"";
 
         var isExecuted = false;
-        // Only the tool path is checked, not the arguments, so a second package with the same tool
-        // is skipped even if its arguments differ, and its results are not collected.
-        if (!this.executedToolPathsAndArgs.Contains(toolPath))
+        // The tool path and the arguments are checked together, so only an identical run is skipped.
+        var toolPathAndArgs = toolPath + " " + arguments;
+        if (!this.executedToolPathsAndArgs.Contains(toolPathAndArgs))
         {
-            this.executedToolPathsAndArgs.Add(toolPath);
+            this.executedToolPathsAndArgs.Add(toolPathAndArgs);
             isExecuted = await this.ExecuteCommandLineTool(toolPath, arguments);
         }
 
