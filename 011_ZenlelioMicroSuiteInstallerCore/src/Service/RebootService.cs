@@ -2,6 +2,7 @@ using DotNetWindowsRegistry;
 
 using System;
 using System.IO;
+using System.Text;
 
 using Microsoft.Win32;
 
@@ -169,7 +170,7 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.Service
             {
                 @"SOFTWARE\Microsoft\Windows\CurrentVersion\RunOnce",
                 @"SOFTWARE\Microsoft\Windows\CurrentVersion\RunOnceEx",
-                "SYSTEM\\CurrentControlSet\\Session Manager\\FileRenameOperations"
+                "SYSTEM\\CurrentControlSet\\Control\\Session Manager"
             };
             var count = 0;
             foreach (var key in keys)
@@ -204,7 +205,7 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.Service
             // Passing null strips the extension from the first argument, for example
             // "C:\Misadex\Setup.dll" becomes "C:\Misadex\Setup".
             args[0] = Path.ChangeExtension(args[0], null);
-            var commandLine = string.Join(" ", args);
+            var commandLine = string.Join(" ", Array.ConvertAll(args, QuoteArgument));
             RegisterForRunOnce("MISADEX", commandLine);
 
             logger.Info("MISADEX registered for restart: " + commandLine);
@@ -274,6 +275,32 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.Service
             }
 
             return subKey.GetValueNames().Length;
+        }
+
+        private static string QuoteArgument(string arg)
+        {
+            if (arg.Length > 0 && arg.IndexOfAny(new[] { ' ', '\t', '"' }) < 0)
+            {
+                return arg;
+            }
+
+            var sb = new StringBuilder("\"");
+            var backslashes = 0;
+            foreach (var c in arg)
+            {
+                if (c == '\\')
+                {
+                    backslashes++;
+                    continue;
+                }
+
+                sb.Append('\\', c == '"' ? backslashes * 2 + 1 : backslashes);
+                backslashes = 0;
+                sb.Append(c);
+            }
+
+            sb.Append('\\', backslashes * 2).Append('"');
+            return sb.ToString();
         }
 
         private void RegisterForRunOnce(string applicationId, string commandLine)
