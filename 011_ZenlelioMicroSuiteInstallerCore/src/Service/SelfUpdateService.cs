@@ -236,6 +236,7 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.Service
             if (this.progressItemDisplayModel == null || !result.Success)
             {
                 logger.Info($"Download of self update package failed with error: {result.ErrorInfo}. Aborting self update!");
+                this.installationStarted = false;
             }
             else
             {
@@ -243,7 +244,7 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.Service
                 {
                     this.installationStarted = true;
                     logger.Info("Invoke installation of self update after download...");
-                    this.installedProductsManager.InvokeInstall(
+                    this.CurrentUpdateJobId = this.installedProductsManager.InvokeInstall(
                         this.userSettings.DownloadDirectory,
                         this.progressItemDisplayModel.Package);
                 }
