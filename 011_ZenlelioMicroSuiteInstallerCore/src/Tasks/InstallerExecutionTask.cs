@@ -132,9 +132,8 @@ public class InstallerExecutionTask : ExecutionTask
         string actionText = action == ActionType.Add ? "installation" : "deinstallation";
         actionText = actionText + " of package '" + command + "'";
 
-        // Removal arguments are always logged; install arguments are logged only when not
-        // suppressed.
-        if (action == ActionType.Remove || !suppressParameterLogging)
+        // Arguments are logged only when not suppressed.
+        if (!suppressParameterLogging)
         {
             actionText += $" (Args: '{msiArguments}', Directory: '{path}').";
         }
