@@ -143,7 +143,7 @@ public class ProcessExecutionTask : ExecutionTask
 
                 //If the command doesn't have any success exit codes, check if execution was fine on return code zero.
                 //Otherwise only success with one of the predefined success exit codes.                    
-                if (successExitCodes?.Any() == true && !exitCode.In(successExitCodes))
+                if (successExitCodes?.Any() == true ? !exitCode.In(successExitCodes) : exitCode != 0)
                 {
                     var errorFileContent = GetFileContent(errorMessageFileName);
                     var error = errorFileContent.HasContent()
