@@ -95,6 +95,7 @@ public class SelfUpdateExecutionTask : TaskBase
             Process process = new Process();
             process.StartInfo.FileName = "msiexec.exe";
             process.StartInfo.Arguments = $"/i \"{msiPath}\" /le \"{logPath}\" " + string.Join(' ', args);
+            process.StartInfo.UseShellExecute = true;
             logger.Debug("Start installation with " + process.StartInfo.Arguments, nameof(this.InstallMsi));
             process.StartInfo.Verb = "runas";
             process.Start();
