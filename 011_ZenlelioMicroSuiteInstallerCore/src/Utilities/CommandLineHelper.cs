@@ -63,10 +63,10 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.Utilities
                         foreach (InstallParameterBase parameter in installParameters.Values)
                         {
                             // Without a default, the upper-cased id is written as a placeholder
-                            // value the user has to replace, for example "PATH=PATH".
+                            // value the user has to replace, for example PATH="PATH".
                             object value = parameter.DefaultValue ?? parameter.InstallParameterDataModel.Id.ToUpper();
 
-                            stringBuilder.AppendFormat(" {0}={1}", parameter.InstallParameterDataModel.Id, value);
+                            stringBuilder.AppendFormat(" {0}=\"{1}\"", parameter.InstallParameterDataModel.Id, value);
                         }
                     }
                 }
