@@ -1,6 +1,8 @@
 using System.DirectoryServices;
 using System.Reflection;
+using System.Security.Cryptography;
 using System.Security.Principal;
+using System.Text;
 using Zenlelio.Micro.PredictiveAnalyticsLogger;
 using Zenlelio.Micro.SuiteInstaller.Core.Infrastructure.Licensing;
 using Zenlelio.Micro.SuiteInstaller.Core.Interface;
@@ -155,9 +157,10 @@ public class PredictiveAnalyticsClient : IPredictiveAnalyticsClient
         // Reads the objectSID of the first child of the local machine's WinNT entry; an empty
         // array is used if the value is null.
         var machineSid = (byte[])(new DirectoryEntry("WinNT://" + Environment.MachineName + ",Computer").Children.Cast<DirectoryEntry>().First().InvokeGet("objectSID") ?? new byte[0]);
-        // The fingerprint is the hex of the domain SID string's GetHashCode. String hashes in .NET
-        // are randomized per process, so this value is not stable across runs.
-        return new SecurityIdentifier(machineSid, 0).AccountDomainSid?.Value.GetHashCode().ToString("X");
+        // The fingerprint is the hex of the first four bytes of the SHA-256 of the domain SID
+        // string, so it stays the same across runs.
+        var domainSid = new SecurityIdentifier(machineSid, 0).AccountDomainSid?.Value;
+        return domainSid == null ? null : BitConverter.ToInt32(SHA256.HashData(Encoding.UTF8.GetBytes(domainSid)), 0).ToString("X");
     }
     #endregion
 }
