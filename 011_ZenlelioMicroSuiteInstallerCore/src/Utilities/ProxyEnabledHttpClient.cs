@@ -121,10 +121,11 @@ public class ProxyEnabledHttpClient : IDisposable
     public async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request)
     {
         HttpResponseMessage response = await this.HttpClient.SendAsync(request);
-        // Loops until the response is not 407 or the user cancels the dialog. The same request
-        // object is sent again, which HttpClient may reject as already sent.
+        // Loops until the response is not 407 or the user cancels the dialog. Each retry sends a
+        // copy of the request, since HttpClient rejects a request message that was already sent.
         while (RepeatWithProxyAuthentication(response.StatusCode))
         {
+            request = CloneRequest(request);
             response = await this.HttpClient.SendAsync(request).ConfigureAwait(false);
         }
 
@@ -169,6 +170,18 @@ public class ProxyEnabledHttpClient : IDisposable
     #endregion
 
     #region Private methods
+
+    private static HttpRequestMessage CloneRequest(HttpRequestMessage request)
+    {
+        var clone = new HttpRequestMessage(request.Method, request.RequestUri)
+        {
+            Content = request.Content,
+            Version = request.Version,
+        };
+        foreach (var header in request.Headers)
+            clone.Headers.TryAddWithoutValidation(header.Key, header.Value);
+        return clone;
+    }
 
     private async Task<HttpResponseMessage> GetAsyncInternal(string requestUri, HttpCompletionOption completionOption)
     {
@@ -236,8 +249,15 @@ public class ProxyEnabledHttpClient : IDisposable
             // Only the user name is logged; the credentials themselves are not.
             logger.Info("Proxy credentials entered; User name=" + vm.UserName + ".");
             credentialsEntered = true;
-            httpClient?.Dispose();
+            var oldClient = httpClient;
             httpClient = null;
+            if (oldClient != null)
+            {
+                foreach (var header in oldClient.DefaultRequestHeaders)
+                    HttpClient.DefaultRequestHeaders.TryAddWithoutValidation(header.Key, header.Value);
+                HttpClient.Timeout = oldClient.Timeout;
+                oldClient.Dispose();
+            }
             return true;
         }
 
