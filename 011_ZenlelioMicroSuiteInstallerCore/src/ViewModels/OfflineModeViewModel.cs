@@ -869,6 +869,8 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.ViewModels
 
                 IndexPackages = 0;
 
+                failedHiddenPackages.Clear();
+
                 logger.Info($"ShowPrerequisitePackages:'{userSettings.ShowPrerequisitePackages}'");
 
                 var tasks = new List<Task>();
@@ -885,7 +887,6 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.ViewModels
                         logger.Info($"{productVersion.Id} {productVersion.Version} Start verify {packages.Count} packages (hidden {hiddenPrerequisites.Count}) IsChecked:{productVersion.IsChecked}");
                         // adapt total number of packages
                         TotalPackages += hiddenPrerequisites.Count;
-                        failedHiddenPackages.Clear();
 
                         foreach (var packageVm in packages)
                         {
