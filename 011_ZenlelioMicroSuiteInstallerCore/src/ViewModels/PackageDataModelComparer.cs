@@ -20,9 +20,9 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.ViewModels
             {
                 return false;
             }
-            // A package whose DownloadData is null fails here, while GetHashCode below tolerates
-            // it.
-            return Equals(x.DownloadData.EffectiveUri, y.DownloadData.EffectiveUri);
+            // A package whose DownloadData is null is treated like one with a null EffectiveUri,
+            // matching GetHashCode below.
+            return Equals(x.DownloadData?.EffectiveUri, y.DownloadData?.EffectiveUri);
         }
 
         public int GetHashCode(PackageDataModel obj)
