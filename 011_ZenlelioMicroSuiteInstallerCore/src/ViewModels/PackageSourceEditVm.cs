@@ -129,9 +129,9 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.ViewModels
             get => this.GetProperty(() => this.SelectedProvider);
             set
             {
-                // Visibility changes only when the selection actually changes; a null selection
-                // would fail in SetVisibilityBasedOnProviderType.
-                if (this.SetProperty(() => this.SelectedProvider, value))
+                // Visibility changes only when the selection actually changes to a type; a null
+                // selection keeps the current visibility.
+                if (this.SetProperty(() => this.SelectedProvider, value) && value != null)
                 {
                     this.SetVisibilityBasedOnProviderType();
                 }
