@@ -68,7 +68,7 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.ViewModels
 
         /// <summary>
         /// ShowAll, then ShowLatest, then an explicit version list is tried, in that order of
-        /// priority. With no children, ShowLatest returns an array holding one null.
+        /// priority. With no children, ShowLatest returns an empty array.
         /// </summary>
         public IEnumerable<ProductVersionVm> ProductVersions
         {
@@ -83,7 +83,7 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.ViewModels
                 else if (this.productVersionFilter.ShowLatest)
                 {
                     ProductVersionVm productVersion = allProductVersions.OrderByDescending(c => c.Version).FirstOrDefault();
-                    return new ProductVersionVm[] { productVersion };
+                    return productVersion == null ? Array.Empty<ProductVersionVm>() : new ProductVersionVm[] { productVersion };
                 }
                 else
                 {
