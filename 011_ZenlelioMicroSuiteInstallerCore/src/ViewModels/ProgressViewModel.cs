@@ -127,6 +127,7 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.ViewModels
 			PrepareFilesStageVm = CreateStage(Stage.PrepareFiles, downloadPacks.ToArray(), packagesToBeDeleted.ToArray());
 			ExecuteStageVm = CreateEmptyStage(Stage.Execute);
 
+			initialActions.Clear();
 			initialActions.Add(new OfflineDbAction());
 			initialActions.Add(new CopyCustomizationConfigAction());
 
@@ -211,6 +212,7 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.ViewModels
 
 			isCompleted = false;
 			UseCase = applicationStateDataModel.UseCase;
+			SelectedProduct = applicationStateDataModel.SelectedProduct;
 			DownloadDirectory = downloadDirectory;
 			ProgressTitle = string.Format(StringResources.IsInProgress, UseCase);
 			ProgressSubTitle = StringResources.PleaseWaitUntilDownloadIsFinished;
@@ -419,6 +421,7 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.ViewModels
 		{
 			PrepareFilesStageVm = CreateStage(Stage.PrepareFiles, downloadPacks.ToArray(), deletePackages?.ToArray());
 			ExecuteStageVm = CreateStage(Stage.Execute, installPacks?.ToArray(), uninstallPacks?.ToArray());
+			initialActions.Clear();
 			SaveApplicationState();
 		}
 
@@ -498,6 +501,10 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.ViewModels
 			IInstallParameterManager installParameterManager = ServiceLocator.GetInstance<IInstallParameterManager>();
 			installParameterManager.ReadSavedInstallParametersFromTemporaryFile();
 			ApplicationStateDataModel applicationState = persistenceManager.LastApplicationState;
+			if (applicationState.SelectedProduct == null)
+			{
+				return;
+			}
 			Product product = installParameterManager.InstalledProductsWithParameters?.Products.FirstOrDefault(product =>
 				product.Id.Equals(applicationState.SelectedProduct.Id));
 			if (product == null)
