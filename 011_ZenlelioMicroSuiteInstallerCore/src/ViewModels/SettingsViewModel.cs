@@ -208,9 +208,9 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.ViewModels
 
             // Resync with the active provider on each entry, since the selection may be left over
             // from an earlier visit.
-            if (SelectedProvider is not null && dataProviderMgr.ActiveProvider.Provider != SelectedProvider)
+            if (dataProviderMgr.ActiveProvider?.Provider != SelectedProvider)
             {
-                SelectedProvider = dataProviderMgr.ActiveProvider.Provider;
+                SelectedProvider = dataProviderMgr.ActiveProvider?.Provider;
             }
 
             // A selection hidden by the filter is cleared, which disables Apply until the user
@@ -394,9 +394,9 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.ViewModels
             if (SelectedProvider is not null)
             {
                 allProviders.Remove(SelectedProvider);
-                // Selects the first remaining source, or null when the list is empty, which
+                // Selects the first remaining visible source, or null when none is left, which
                 // disables Apply, Edit and Delete.
-                SelectedProvider = allProviders.FirstOrDefault();
+                SelectedProvider = allProviders.FirstOrDefault(p => FilterProvider(p));
             }
         }
 
