@@ -114,10 +114,10 @@ namespace Zenlelio.Micro.Utilities
             var instanceID = ApplicationInstanceID;
             if (string.IsNullOrEmpty(instanceID))
             {
-                // With no explicit ID, the ID comes from the calling assembly's GUID plus major
+                // With no explicit ID, the ID comes from the entry assembly's GUID plus major
                 // and minor version, so launches of a different major or minor version run side by
                 // side.
-                instanceID = GetApplicationInstanceID(Assembly.GetCallingAssembly());
+                instanceID = GetApplicationInstanceID(Assembly.GetEntryAssembly() ?? GetType().Assembly);
             }
 
             // The pipe name is the instance ID, so only launches that compute the same ID share
