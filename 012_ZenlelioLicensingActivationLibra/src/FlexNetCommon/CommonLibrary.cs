@@ -223,6 +223,8 @@ namespace Zenlelio.Licensing.ActivationLibrary.FlexNetCommon
                 flxActCommonHandleGetError(Handle, out last_error);
                 throw new ActivationLibraryException(last_error);
             }
+
+            Handle = IntPtr.Zero;
         }
 
         public void Cleanup()
