@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using Zenlelio.Licensing.ActivationLibrary;
 using Zenlelio.Licensing.ActivationLibrary.Types;
 using System.Text.RegularExpressions;
@@ -39,7 +40,7 @@ namespace Zenlelio.Licensing.ActivationLibrary.Types
                     splitByKeyword = Regex.Split(licenseFile, splitKeyword);
                     if ((splitByKeyword != null) && (splitByKeyword.Length != 0))
                     {
-                        foreach (string str2 in splitByKeyword)
+                        foreach (string str2 in splitByKeyword.Skip(1))
                         {
                             string trimmedInLicenseLine = str2.TrimStart(new char[0]);
                             // Empty pieces and pieces starting with a comment are dropped; the
@@ -300,6 +301,10 @@ namespace Zenlelio.Licensing.ActivationLibrary.Types
                         };
                         list3.Add(item);
                         feature = item;
+                    }
+                    else
+                    {
+                        feature = null;
                     }
                 }
                 // Following lines are appended to the last ZENLELIO feature, so continuation lines
