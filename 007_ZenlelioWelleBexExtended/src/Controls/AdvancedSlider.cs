@@ -457,13 +457,12 @@ namespace Zenlelio.WelleBex.Extended.Controls
         private static double GetPreviousTickValue(Slider slider, double value)
         {
             // Ticks are assumed to be in ascending order. When none is at or above the value, the
-            // result is Ticks[0] and not the last tick, so scrolling down from above every tick
-            // jumps to the first one.
+            // result is the last tick.
             double previousTickValue = slider.Minimum;
 
             if (slider.Ticks is { Count: > 0 })
             {
-                previousTickValue = slider.Ticks[0];
+                previousTickValue = slider.Ticks[slider.Ticks.Count - 1];
 
                 for (int i = 0; i < slider.Ticks.Count; i++)
                 {
