@@ -57,6 +57,11 @@ public sealed class CommandLineTests : IDisposable
         File.AppendAllText(file, "changed");
         Assert.Equal(ResultCode.FilePreparationStageFailed, Run("verify", "-d", downloads));
         Assert.Equal(ResultCode.FilePreparationStageFailed, Run("verify", "-d", Path.Combine(core.Root, "missing")));
+
+        // Folders holding nothing but an empty mutex file, which counts as valid: 0 bytes to verify.
+        string started = Directory.CreateDirectory(Path.Combine(core.Root, "started", "pkg3")).FullName;
+        File.WriteAllText(Path.Combine(started, "setup.downloadMutex"), "");
+        Assert.Equal(ResultCode.Success, Run("verify", "-d", Path.GetDirectoryName(started)!));
     }
 
     [Fact]

@@ -61,6 +61,7 @@ public class PackageSourceTests
         Assert.Equal("ZENred", Assert.Single(core.Get<IDataProviderManager>().ProviderProducts).Id);
         Assert.Equal("Share", core.Settings.ActiveProvider);
         Assert.Contains("Share", core.Settings.ConfiguredProviders.Select(p => p.Name));
+        Assert.DoesNotContain(core.Settings.ConfiguredProviders, p => p.IsInBuild);
 
         File.WriteAllText(added, Db.Json(Db.Product("ZENred", "2.0"), Db.Product("ZENgreen", "1.0")));
         await manager.ReloadPackages();

@@ -30,7 +30,7 @@ public class ExecutionTests
     {
         string folder = NewFolder("install");
         string marker = Path.Combine(folder, "installed.marker");
-        var package = CoreHost.Package("pkg.install", marker: marker);
+        var package = CoreHost.Packages(CoreHost.Meta("pkg.install", marker: marker), CoreHost.Meta("pkg.beside")).First(p => p.Id == "pkg.install");
         package.PackageMetadata.PostInstallationConfigurationPath = marker;
         var install = package.PackageMetadata.InstallData;
         CoreHost.Script(install, package.GetStorageDirectory(Dir), "setup.sh", $"printf 'Copying|40\\r\\n' > progress.log\nsleep 1\ntouch '{marker}'", 0);
@@ -45,7 +45,9 @@ public class ExecutionTests
         Assert.Equal(ProgressState.Finished, stage.State);
         Assert.True(package.IsInstalled);
         Assert.Contains(0.4, progress);
-        Assert.Contains("pkg.install", File.ReadAllText(Path.Combine(CoreHost.Settings.InstallationsDirectory, "ZenlelioMicroscopyInstaller.Products.json")));
+        string installed = File.ReadAllText(Path.Combine(CoreHost.Settings.InstallationsDirectory, "ZenlelioMicroscopyInstaller.Products.json"));
+        Assert.Contains("pkg.install", installed);
+        Assert.DoesNotContain("pkg.beside", installed);
         stage.PrepareConfigurablePackages();
         Assert.Equal(package, Assert.Single(stage.ConfigurablePackages).DataModel);
     }
@@ -114,6 +116,13 @@ public class ExecutionTests
         Assert.Equal(3000, new FileInfo(Path.Combine(folder, "target", "pkg.bin")).Length);
         ResultInfo missing = CoreHost.Run(factory.CreateDeploymentTask(new Uri(source + ".missing"), Path.Combine(folder, "x.bin"), 1, null, "p"));
         Assert.Contains("does not exist", missing.Info);
+
+        // With no success exit codes, only exit code zero is a success.
+        var noCodes = new ExecutionMetadata("run");
+        CoreHost.Script(noCodes, folder, "run.sh", "exit 5");
+        ResultInfo failed = CoreHost.Run(factory.CreateExecutionTask(Stage.Execute, ActionType.Add, folder, new ExecutionDataModel(noCodes)));
+        Assert.False(failed.Success);
+        Assert.Contains("exit code 5", failed.Info);
     }
 
     [Fact]

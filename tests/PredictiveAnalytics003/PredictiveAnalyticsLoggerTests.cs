@@ -43,4 +43,16 @@ public class PredictiveAnalyticsLoggerTests : IDisposable
         Assert.Equal(["second"], File.ReadAllLines(Path.Combine(folder, "usage.log")));
         Assert.Single(Directory.GetFiles(folder, "*_usage.gz"));
     }
+
+    [Fact]
+    public void RotationOfAFileThatIsNotCompressedKeepsItsData()
+    {
+        var options = new FileLoggingOptions(folder, "usage", ".gz") { RotateByFileSize = true, FileSizeLimit = 1, CompressRotatedFile = true };
+        var writer = new FilePredictiveDataWriter(options);
+
+        writer.WriteData("first");
+        writer.WriteData("second");
+
+        Assert.Equal(["first"], File.ReadAllLines(Assert.Single(Directory.GetFiles(folder, "*_usage.gz"))));
+    }
 }
