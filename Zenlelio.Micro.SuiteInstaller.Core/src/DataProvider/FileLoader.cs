@@ -176,7 +176,7 @@ public class FileLoader : IFileLoader
         catch (Exception ex)
         {
             logger.Warn($@"Error reading drive info {path}", ex);
-            // Should not happen, except for ZEN-62944 with the Null-file system
+            // Should not happen, except with the Null-file system
         }
 
         LastStatus = DataProviderStatus.PackageDataBaseFileNotFound;

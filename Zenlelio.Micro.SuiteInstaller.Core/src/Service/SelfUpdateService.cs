@@ -124,7 +124,7 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.Service
         {
             if (userSettings.OfflineMode)
             {
-                // DRV-1070: Installation requirements cannot be installed in offline mode.
+                // Installation requirements cannot be installed in offline mode.
                 return false;
             }
 
