@@ -18,82 +18,82 @@ public class ExtendedTickBar : TickBar
     {
       // A smaller default font of 9 keeps the labels compact beside the ticks. Local or style
       // values still win.
-      TextElement.FontSizeProperty.OverrideMetadata(typeof (ExtendedTickBar), (PropertyMetadata) new FrameworkPropertyMetadata((object) 9.0));
-      TextElement.FontWeightProperty.OverrideMetadata(typeof (ExtendedTickBar), (PropertyMetadata) new FrameworkPropertyMetadata((object) FontWeights.Regular));
+      TextElement.FontSizeProperty.OverrideMetadata(typeof (ExtendedTickBar), new FrameworkPropertyMetadata(9.0));
+      TextElement.FontWeightProperty.OverrideMetadata(typeof (ExtendedTickBar), new FrameworkPropertyMetadata(FontWeights.Regular));
       // Makes the control look up a default style keyed on its own type rather than the TickBar
       // style.
-      FrameworkElement.DefaultStyleKeyProperty.OverrideMetadata(typeof (ExtendedTickBar), (PropertyMetadata) new FrameworkPropertyMetadata((object) typeof (ExtendedTickBar)));
+      FrameworkElement.DefaultStyleKeyProperty.OverrideMetadata(typeof (ExtendedTickBar), new FrameworkPropertyMetadata(typeof (ExtendedTickBar)));
     }
 
     /// <summary>
     /// ShowTickValues has no AffectsRender flag, so its change callback requests the redraw.
     /// </summary>
-    public static readonly DependencyProperty ShowTickValuesProperty = DependencyProperty.Register(nameof (ShowTickValues), typeof (bool), typeof (ExtendedTickBar), (PropertyMetadata) new FrameworkPropertyMetadata((object) false, new PropertyChangedCallback(ShowTickValuesChanged)));
-    public static readonly DependencyProperty TickIndentProperty = DependencyProperty.Register(nameof (TickIndent), typeof (double), typeof (ExtendedTickBar), (PropertyMetadata) new FrameworkPropertyMetadata((object) 13.0, FrameworkPropertyMetadataOptions.AffectsRender | FrameworkPropertyMetadataOptions.AffectsMeasure));
-    public static readonly DependencyProperty TickLengthProperty = DependencyProperty.Register(nameof (TickLength), typeof (double), typeof (ExtendedTickBar), new PropertyMetadata((object) 3.0));
-    public static readonly DependencyProperty TickValueFormatProperty = DependencyProperty.Register(nameof (TickValueFormat), typeof (string), typeof (ExtendedTickBar), (PropertyMetadata) new FrameworkPropertyMetadata((object) "{0:0}"));
-    public static readonly DependencyProperty TicksWithLabelsProperty = DependencyProperty.Register(nameof (TicksWithLabels), typeof (DoubleCollection), typeof (ExtendedTickBar), (PropertyMetadata) new FrameworkPropertyMetadata((object) null, FrameworkPropertyMetadataOptions.AffectsRender));
+    public static readonly DependencyProperty ShowTickValuesProperty = DependencyProperty.Register(nameof (ShowTickValues), typeof (bool), typeof (ExtendedTickBar), new FrameworkPropertyMetadata(false, new PropertyChangedCallback(ShowTickValuesChanged)));
+    public static readonly DependencyProperty TickIndentProperty = DependencyProperty.Register(nameof (TickIndent), typeof (double), typeof (ExtendedTickBar), new FrameworkPropertyMetadata(13.0, FrameworkPropertyMetadataOptions.AffectsRender | FrameworkPropertyMetadataOptions.AffectsMeasure));
+    public static readonly DependencyProperty TickLengthProperty = DependencyProperty.Register(nameof (TickLength), typeof (double), typeof (ExtendedTickBar), new PropertyMetadata(3.0));
+    public static readonly DependencyProperty TickValueFormatProperty = DependencyProperty.Register(nameof (TickValueFormat), typeof (string), typeof (ExtendedTickBar), new FrameworkPropertyMetadata("{0:0}"));
+    public static readonly DependencyProperty TicksWithLabelsProperty = DependencyProperty.Register(nameof (TicksWithLabels), typeof (DoubleCollection), typeof (ExtendedTickBar), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.AffectsRender));
 
     public bool ShowTickValues
     {
       get => (bool) this.GetValue(ExtendedTickBar.ShowTickValuesProperty);
-      set => this.SetValue(ExtendedTickBar.ShowTickValuesProperty, (object) value);
+      set => this.SetValue(ExtendedTickBar.ShowTickValuesProperty, value);
     }
 
     public double TickIndent
     {
       get => (double) this.GetValue(ExtendedTickBar.TickIndentProperty);
-      set => this.SetValue(ExtendedTickBar.TickIndentProperty, (object) value);
+      set => this.SetValue(ExtendedTickBar.TickIndentProperty, value);
     }
 
     public double TickLength
     {
       get => (double) this.GetValue(ExtendedTickBar.TickLengthProperty);
-      set => this.SetValue(ExtendedTickBar.TickLengthProperty, (object) value);
+      set => this.SetValue(ExtendedTickBar.TickLengthProperty, value);
     }
 
     public string TickValueFormat
     {
       get => (string) this.GetValue(ExtendedTickBar.TickValueFormatProperty);
-      set => this.SetValue(ExtendedTickBar.TickValueFormatProperty, (object) value);
+      set => this.SetValue(ExtendedTickBar.TickValueFormatProperty, value);
     }
 
     public DoubleCollection TicksWithLabels
     {
       get => (DoubleCollection) this.GetValue(ExtendedTickBar.TicksWithLabelsProperty);
-      set => this.SetValue(ExtendedTickBar.TicksWithLabelsProperty, (object) value);
+      set => this.SetValue(ExtendedTickBar.TicksWithLabelsProperty, value);
     }
 
     /// <summary>
-    /// Draws ticks along the track between point1 (the Minimum end) and point2 (the Maximum end),
+    /// Draws ticks along the track between startPoint (the Minimum end) and endPoint (the Maximum end),
     /// then the labels, and finally publishes snapping guidelines. Ranges of zero or less draw
     /// nothing, which also keeps the later divisions defined.
     /// </summary>
     protected override void OnRender(DrawingContext dc)
     {
       Size size = new Size(this.ActualWidth, this.ActualHeight);
-      Point point1 = new Point(0.0, 0.0);
-      Point point2 = new Point(0.0, 0.0);
+      Point startPoint = new Point(0.0, 0.0);
+      Point endPoint = new Point(0.0, 0.0);
       // The tick pen is 1 dip wide, which is why the snapping guidelines below are offset by half
       // a pixel.
       Pen pen = new Pen(this.Fill, 1.0);
-      double num1 = this.TickLength;
-      double num2 = 0.0;
-      double num3 = this.Maximum - this.Minimum;
-      double num4 = 1.0;
+      double tickLength = this.TickLength;
+      double oppositeEdgeOffset = 0.0;
+      double range = this.Maximum - this.Minimum;
+      double pixelsPerUnit = 1.0;
       double tickIndent = this.TickIndent;
       // Half the indent is left free at each end of the track. With a height of 113 and an indent
       // of 13, the track is 100 long and starts 6.5 from the edge.
-      double num5 = tickIndent / 2.0;
-      if (num3 <= 0.0)
+      double halfIndent = tickIndent / 2.0;
+      if (range <= 0.0)
         return;
       bool snapsToDevicePixels = this.SnapsToDevicePixels;
-      DoubleCollection snappingGuidelineCollection1 = snapsToDevicePixels ? new DoubleCollection() : (DoubleCollection) null;
-      DoubleCollection snappingGuidelineCollection2 = snapsToDevicePixels ? new DoubleCollection() : (DoubleCollection) null;
-      Typeface typeface = new Typeface(TextElement.GetFontFamily((DependencyObject) this), TextElement.GetFontStyle((DependencyObject) this), TextElement.GetFontWeight((DependencyObject) this), TextElement.GetFontStretch((DependencyObject) this));
-      FlowDirection defaultValue = FlowDirection.LeftToRight;
-      Brush foreground = TextElement.GetForeground((DependencyObject) this);
-      double fontSize = TextElement.GetFontSize((DependencyObject) this);
+      DoubleCollection xGuidelines = snapsToDevicePixels ? new DoubleCollection() : null;
+      DoubleCollection yGuidelines = snapsToDevicePixels ? new DoubleCollection() : null;
+      Typeface typeface = new Typeface(TextElement.GetFontFamily(this), TextElement.GetFontStyle(this), TextElement.GetFontWeight(this), TextElement.GetFontStretch(this));
+      FlowDirection flowDirection = FlowDirection.LeftToRight;
+      Brush foreground = TextElement.GetForeground(this);
+      double fontSize = TextElement.GetFontSize(this);
       switch (this.Placement)
       {
         case TickBarPlacement.Left:
@@ -102,49 +102,49 @@ public class ExtendedTickBar : TickBar
           if (tickIndent >= size.Height)
             return;
           size.Height -= tickIndent;
-          num2 = -size.Width;
-          point1 = new Point(size.Width, size.Height + num5);
-          point2 = new Point(size.Width, num5);
-          // The scale is negative because vertical sliders grow upward from point1 at the bottom.
+          oppositeEdgeOffset = -size.Width;
+          startPoint = new Point(size.Width, size.Height + halfIndent);
+          endPoint = new Point(size.Width, halfIndent);
+          // The scale is negative because vertical sliders grow upward from startPoint at the bottom.
           // A track of 100 over a range of 10 gives -10 per unit.
-          num4 = size.Height / num3 * -1.0;
+          pixelsPerUnit = size.Height / range * -1.0;
           break;
         case TickBarPlacement.Top:
           if (tickIndent >= size.Width)
             return;
           size.Width -= tickIndent;
-          num2 = -size.Height;
-          point1 = new Point(num5, size.Height);
-          point2 = new Point(num5 + size.Width, size.Height);
-          num4 = size.Width / num3;
+          oppositeEdgeOffset = -size.Height;
+          startPoint = new Point(halfIndent, size.Height);
+          endPoint = new Point(halfIndent + size.Width, size.Height);
+          pixelsPerUnit = size.Width / range;
           break;
         case TickBarPlacement.Right:
           if (tickIndent >= size.Height)
             return;
           size.Height -= tickIndent;
-          num2 = size.Width;
-          point1 = new Point(0.0, size.Height + num5);
-          point2 = new Point(0.0, num5);
-          num4 = size.Height / num3 * -1.0;
+          oppositeEdgeOffset = size.Width;
+          startPoint = new Point(0.0, size.Height + halfIndent);
+          endPoint = new Point(0.0, halfIndent);
+          pixelsPerUnit = size.Height / range * -1.0;
           break;
         case TickBarPlacement.Bottom:
           if (tickIndent >= size.Width)
             return;
           size.Width -= tickIndent;
-          num2 = size.Height;
-          point1 = new Point(num5, 0.0);
-          point2 = new Point(num5 + size.Width, 0.0);
-          num4 = size.Width / num3;
+          oppositeEdgeOffset = size.Height;
+          startPoint = new Point(halfIndent, 0.0);
+          endPoint = new Point(halfIndent + size.Width, 0.0);
+          pixelsPerUnit = size.Width / range;
           break;
       }
       // Reversing swaps the two ends and flips the sign of the scale, so every position is still
-      // measured from point1.
+      // measured from startPoint.
       if (this.IsDirectionReversed)
       {
-        num4 *= -1.0;
-        Point point3 = point1;
-        point1 = point2;
-        point2 = point3;
+        pixelsPerUnit *= -1.0;
+        Point oldStartPoint = startPoint;
+        startPoint = endPoint;
+        endPoint = oldStartPoint;
       }
       if (this.Placement == TickBarPlacement.Left || this.Placement == TickBarPlacement.Right)
       {
@@ -153,19 +153,19 @@ public class ExtendedTickBar : TickBar
         {
           // Caps the tick density at one tick per pixel. A range of 1000 on a 100-pixel track
           // raises the frequency to at least 10.
-          double num6 = num3 / size.Height;
-          if (tickFrequency < num6)
-            tickFrequency = num6;
+          double unitsPerPixel = range / size.Height;
+          if (tickFrequency < unitsPerPixel)
+            tickFrequency = unitsPerPixel;
         }
         if (snapsToDevicePixels)
         {
-          snappingGuidelineCollection1.Add(point1.X);
+          xGuidelines.Add(startPoint.X);
           // The -0.5 puts the guideline on the centre of the 1-dip line so it snaps to a single
           // pixel row.
-          snappingGuidelineCollection2.Add(point1.Y - 0.5);
-          snappingGuidelineCollection1.Add(point1.X + num2);
-          snappingGuidelineCollection2.Add(point2.Y - 0.5);
-          snappingGuidelineCollection1.Add(point1.X + num1);
+          yGuidelines.Add(startPoint.Y - 0.5);
+          xGuidelines.Add(startPoint.X + oppositeEdgeOffset);
+          yGuidelines.Add(endPoint.Y - 0.5);
+          xGuidelines.Add(startPoint.X + tickLength);
         }
         DoubleCollection ticks = this.Ticks;
         if (ticks != null && ticks.Count > 0)
@@ -176,69 +176,69 @@ public class ExtendedTickBar : TickBar
             // track.
             if (ticks[index] >= this.Minimum && ticks[index] <= this.Maximum)
             {
-              double y = (ticks[index] - this.Minimum) * num4 + point1.Y;
-              dc.DrawLine(pen, new Point(point1.X, y), new Point(point1.X + num1, y));
+              double y = (ticks[index] - this.Minimum) * pixelsPerUnit + startPoint.Y;
+              dc.DrawLine(pen, new Point(startPoint.X, y), new Point(startPoint.X + tickLength, y));
               if (snapsToDevicePixels)
-                snappingGuidelineCollection2.Add(y - 0.5);
+                yGuidelines.Add(y - 0.5);
             }
           }
         }
         else if (tickFrequency > 0.0)
         {
           // Both end ticks are always drawn. The loop below supplies only the ticks in between.
-          dc.DrawLine(pen, new Point(point1.X, point1.Y), new Point(point1.X + num1, point1.Y));
-          for (double d = tickFrequency; d <= num3; d += tickFrequency)
+          dc.DrawLine(pen, new Point(startPoint.X, startPoint.Y), new Point(startPoint.X + tickLength, startPoint.Y));
+          for (double d = tickFrequency; d <= range; d += tickFrequency)
           {
-            double y = d * num4 + point1.Y;
+            double y = d * pixelsPerUnit + startPoint.Y;
             // This skips a step tick that lands within 1 pixel of the far end. Otherwise it would
             // double the end tick drawn after the loop.
-            if (Math.Abs(y - point2.Y) >= 1.0)
+            if (Math.Abs(y - endPoint.Y) >= 1.0)
             {
-              dc.DrawLine(pen, new Point(point1.X, y), new Point(point1.X + num1, y));
+              dc.DrawLine(pen, new Point(startPoint.X, y), new Point(startPoint.X + tickLength, y));
               if (snapsToDevicePixels)
-                snappingGuidelineCollection2.Add(y - 0.5);
+                yGuidelines.Add(y - 0.5);
             }
           }
-          dc.DrawLine(pen, new Point(point2.X, point2.Y), new Point(point2.X + num1, point2.Y));
+          dc.DrawLine(pen, new Point(endPoint.X, endPoint.Y), new Point(endPoint.X + tickLength, endPoint.Y));
         }
         // The DPI scale lets FormattedText measure and render glyphs at the current monitor's
         // pixel density.
-        double pixelsPerDip = VisualTreeHelper.GetDpi((Visual) this).PixelsPerDip;
+        double pixelsPerDip = VisualTreeHelper.GetDpi(this).PixelsPerDip;
         if (this.ShowTickValues)
         {
           // Labels have a fixed priority: TicksWithLabels first, then the selection ends, then
           // Minimum and Maximum.
           if (this.TicksWithLabels != null && this.TicksWithLabels.Count > 0)
-            this.DrawVerticalTickLabels(dc, point1, num4, typeface, defaultValue, fontSize, foreground, pixelsPerDip);
+            this.DrawVerticalTickLabels(dc, startPoint, pixelsPerUnit, typeface, flowDirection, fontSize, foreground, pixelsPerDip);
           else if (this.IsSelectionRangeEnabled)
           {
             // TickValueFormat is used as a composite format string with the current culture. A
             // malformed string throws a FormatException during rendering.
-            string str1 = string.Format((IFormatProvider) CultureInfo.CurrentCulture, this.TickValueFormat, (object) this.SelectionStart);
-            string str2 = string.Format((IFormatProvider) CultureInfo.CurrentCulture, this.TickValueFormat, (object) this.SelectionEnd);
-            FormattedText formattedText1 = new FormattedText(str1, CultureInfo.CurrentCulture, defaultValue, typeface, fontSize, foreground, pixelsPerDip);
-            FormattedText formattedText2 = new FormattedText(str2, CultureInfo.CurrentCulture, defaultValue, typeface, fontSize, foreground, pixelsPerDip);
-            double y = (this.SelectionStart - this.Minimum) * num4 + point1.Y;
+            string selectionStartText = string.Format(CultureInfo.CurrentCulture, this.TickValueFormat, this.SelectionStart);
+            string selectionEndText = string.Format(CultureInfo.CurrentCulture, this.TickValueFormat, this.SelectionEnd);
+            FormattedText selectionStartLabel = new FormattedText(selectionStartText, CultureInfo.CurrentCulture, flowDirection, typeface, fontSize, foreground, pixelsPerDip);
+            FormattedText selectionEndLabel = new FormattedText(selectionEndText, CultureInfo.CurrentCulture, flowDirection, typeface, fontSize, foreground, pixelsPerDip);
+            double y = (this.SelectionStart - this.Minimum) * pixelsPerUnit + startPoint.Y;
             // The start label's top edge sits 1 pixel past its position and the end label's bottom
             // edge 1 pixel before its position, so each label stays clear of its tick line.
-            Point origin = new Point(point1.X + 5.0, y + 1.0);
-            dc.DrawText(formattedText1, origin);
-            y = (this.SelectionEnd - this.Minimum) * num4 + point1.Y;
-            origin = new Point(point1.X + 5.0, y - formattedText2.Height - 1.0);
-            dc.DrawText(formattedText2, origin);
+            Point origin = new Point(startPoint.X + 5.0, y + 1.0);
+            dc.DrawText(selectionStartLabel, origin);
+            y = (this.SelectionEnd - this.Minimum) * pixelsPerUnit + startPoint.Y;
+            origin = new Point(startPoint.X + 5.0, y - selectionEndLabel.Height - 1.0);
+            dc.DrawText(selectionEndLabel, origin);
           }
           else
           {
-            string str3 = string.Format((IFormatProvider) CultureInfo.CurrentCulture, this.TickValueFormat, (object) this.Minimum);
-            string str4 = string.Format((IFormatProvider) CultureInfo.CurrentCulture, this.TickValueFormat, (object) this.Maximum);
-            FormattedText formattedText3 = new FormattedText(str3, CultureInfo.CurrentCulture, defaultValue, typeface, fontSize, foreground, pixelsPerDip);
-            FormattedText formattedText4 = new FormattedText(str4, CultureInfo.CurrentCulture, defaultValue, typeface, fontSize, foreground, pixelsPerDip);
+            string minimumText = string.Format(CultureInfo.CurrentCulture, this.TickValueFormat, this.Minimum);
+            string maximumText = string.Format(CultureInfo.CurrentCulture, this.TickValueFormat, this.Maximum);
+            FormattedText minimumLabel = new FormattedText(minimumText, CultureInfo.CurrentCulture, flowDirection, typeface, fontSize, foreground, pixelsPerDip);
+            FormattedText maximumLabel = new FormattedText(maximumText, CultureInfo.CurrentCulture, flowDirection, typeface, fontSize, foreground, pixelsPerDip);
             // The Minimum and Maximum labels are centred vertically on the track ends, 6 pixels to
             // the right of the tick origin.
-            Point origin1 = new Point(point1.X + 6.0, point1.Y - formattedText3.Height / 2.0);
-            Point origin2 = new Point(point2.X + 6.0, point2.Y - formattedText4.Height / 2.0);
-            dc.DrawText(formattedText3, origin1);
-            dc.DrawText(formattedText4, origin2);
+            Point minimumOrigin = new Point(startPoint.X + 6.0, startPoint.Y - minimumLabel.Height / 2.0);
+            Point maximumOrigin = new Point(endPoint.X + 6.0, endPoint.Y - maximumLabel.Height / 2.0);
+            dc.DrawText(minimumLabel, minimumOrigin);
+            dc.DrawText(maximumLabel, maximumOrigin);
           }
         }
       }
@@ -247,17 +247,17 @@ public class ExtendedTickBar : TickBar
         double tickFrequency = this.TickFrequency;
         if (tickFrequency > 0.0)
         {
-          double num7 = (this.Maximum - this.Minimum) / size.Width;
-          if (tickFrequency < num7)
-            tickFrequency = num7;
+          double unitsPerPixel = (this.Maximum - this.Minimum) / size.Width;
+          if (tickFrequency < unitsPerPixel)
+            tickFrequency = unitsPerPixel;
         }
         if (snapsToDevicePixels)
         {
-          snappingGuidelineCollection1.Add(point1.X - 0.5);
-          snappingGuidelineCollection2.Add(point1.Y);
-          snappingGuidelineCollection1.Add(point1.X - 0.5);
-          snappingGuidelineCollection2.Add(point2.Y + num2);
-          snappingGuidelineCollection2.Add(point2.Y + num1);
+          xGuidelines.Add(startPoint.X - 0.5);
+          yGuidelines.Add(startPoint.Y);
+          xGuidelines.Add(startPoint.X - 0.5);
+          yGuidelines.Add(endPoint.Y + oppositeEdgeOffset);
+          yGuidelines.Add(endPoint.Y + tickLength);
         }
         DoubleCollection ticks = this.Ticks;
         if (ticks != null && ticks.Count > 0)
@@ -266,61 +266,61 @@ public class ExtendedTickBar : TickBar
           {
             if (ticks[index] >= this.Minimum && ticks[index] <= this.Maximum)
             {
-              double x = (ticks[index] - this.Minimum) * num4 + point1.X;
-              dc.DrawLine(pen, new Point(x, point1.Y), new Point(x, point1.Y + num1));
+              double x = (ticks[index] - this.Minimum) * pixelsPerUnit + startPoint.X;
+              dc.DrawLine(pen, new Point(x, startPoint.Y), new Point(x, startPoint.Y + tickLength));
               if (snapsToDevicePixels)
-                snappingGuidelineCollection1.Add(x - 0.5);
+                xGuidelines.Add(x - 0.5);
             }
           }
         }
         else if (tickFrequency > 0.0)
         {
-          dc.DrawLine(pen, new Point(point1.X, point1.Y), new Point(point1.X, point1.Y + num1));
-          for (double d = tickFrequency; d <= num3; d += tickFrequency)
+          dc.DrawLine(pen, new Point(startPoint.X, startPoint.Y), new Point(startPoint.X, startPoint.Y + tickLength));
+          for (double d = tickFrequency; d <= range; d += tickFrequency)
           {
-            double x = d * num4 + point1.X;
-            if (Math.Abs(x - point2.X) >= 1.0)
+            double x = d * pixelsPerUnit + startPoint.X;
+            if (Math.Abs(x - endPoint.X) >= 1.0)
             {
-              dc.DrawLine(pen, new Point(x, point1.Y), new Point(x, point1.Y + num1));
+              dc.DrawLine(pen, new Point(x, startPoint.Y), new Point(x, startPoint.Y + tickLength));
               if (snapsToDevicePixels)
-                snappingGuidelineCollection1.Add(x - 0.5);
+                xGuidelines.Add(x - 0.5);
             }
           }
-          dc.DrawLine(pen, new Point(point2.X, point2.Y), new Point(point2.X, point2.Y + num1));
+          dc.DrawLine(pen, new Point(endPoint.X, endPoint.Y), new Point(endPoint.X, endPoint.Y + tickLength));
         }
-        double pixelsPerDip = VisualTreeHelper.GetDpi((Visual) this).PixelsPerDip;
+        double pixelsPerDip = VisualTreeHelper.GetDpi(this).PixelsPerDip;
         if (this.ShowTickValues)
         {
           if (this.TicksWithLabels != null && this.TicksWithLabels.Count > 0)
-            this.DrawHorizontalTickLabels(dc, point1, num4, typeface, defaultValue, fontSize, foreground, pixelsPerDip);
+            this.DrawHorizontalTickLabels(dc, startPoint, pixelsPerUnit, typeface, flowDirection, fontSize, foreground, pixelsPerDip);
           else if (this.IsSelectionRangeEnabled)
           {
-            string str5 = string.Format((IFormatProvider) CultureInfo.CurrentCulture, this.TickValueFormat, (object) this.SelectionStart);
-            string str6 = string.Format((IFormatProvider) CultureInfo.CurrentCulture, this.TickValueFormat, (object) this.SelectionEnd);
-            FormattedText formattedText5 = new FormattedText(str5, CultureInfo.CurrentCulture, defaultValue, typeface, fontSize, foreground, pixelsPerDip);
-            FormattedText formattedText6 = new FormattedText(str6, CultureInfo.CurrentCulture, defaultValue, typeface, fontSize, foreground, pixelsPerDip);
-            double x = (this.SelectionStart - this.Minimum) * num4 + point1.X;
+            string selectionStartText = string.Format(CultureInfo.CurrentCulture, this.TickValueFormat, this.SelectionStart);
+            string selectionEndText = string.Format(CultureInfo.CurrentCulture, this.TickValueFormat, this.SelectionEnd);
+            FormattedText selectionStartLabel = new FormattedText(selectionStartText, CultureInfo.CurrentCulture, flowDirection, typeface, fontSize, foreground, pixelsPerDip);
+            FormattedText selectionEndLabel = new FormattedText(selectionEndText, CultureInfo.CurrentCulture, flowDirection, typeface, fontSize, foreground, pixelsPerDip);
+            double x = (this.SelectionStart - this.Minimum) * pixelsPerUnit + startPoint.X;
             // The start label ends 3 pixels left of its position and the end label begins 3 pixels
             // right of its position.
-            Point origin = new Point(x - formattedText5.Width - 3.0, point1.Y + 3.0);
-            dc.DrawText(formattedText5, origin);
-            x = (this.SelectionEnd - this.Minimum) * num4 + point1.X;
-            origin = new Point(x + 3.0, point1.Y + 3.0);
-            dc.DrawText(formattedText6, origin);
+            Point origin = new Point(x - selectionStartLabel.Width - 3.0, startPoint.Y + 3.0);
+            dc.DrawText(selectionStartLabel, origin);
+            x = (this.SelectionEnd - this.Minimum) * pixelsPerUnit + startPoint.X;
+            origin = new Point(x + 3.0, startPoint.Y + 3.0);
+            dc.DrawText(selectionEndLabel, origin);
           }
           else
           {
-            string str7 = string.Format((IFormatProvider) CultureInfo.CurrentCulture, this.TickValueFormat, (object) this.Minimum);
-            string str8 = string.Format((IFormatProvider) CultureInfo.CurrentCulture, this.TickValueFormat, (object) this.Maximum);
-            FormattedText formattedText7 = new FormattedText(str7, CultureInfo.CurrentCulture, defaultValue, typeface, fontSize, foreground, pixelsPerDip);
-            FormattedText formattedText8 = new FormattedText(str8, CultureInfo.CurrentCulture, defaultValue, typeface, fontSize, foreground, pixelsPerDip);
-            Point origin1 = new Point(point1.X - formattedText7.Width / 2.0, point1.Y + 4.0);
-            // This keeps the Minimum label from starting left of half of point1.X. With an indent
-            // of 13, point1.X is 6.5, so the label starts no further left than 3.25.
-            origin1.X = origin1.X <= point1.X / 2.0 ? point1.X / 2.0 : origin1.X;
-            Point origin2 = new Point(point2.X - formattedText8.Width / 2.0, point2.Y + 4.0);
-            dc.DrawText(formattedText7, origin1);
-            dc.DrawText(formattedText8, origin2);
+            string minimumText = string.Format(CultureInfo.CurrentCulture, this.TickValueFormat, this.Minimum);
+            string maximumText = string.Format(CultureInfo.CurrentCulture, this.TickValueFormat, this.Maximum);
+            FormattedText minimumLabel = new FormattedText(minimumText, CultureInfo.CurrentCulture, flowDirection, typeface, fontSize, foreground, pixelsPerDip);
+            FormattedText maximumLabel = new FormattedText(maximumText, CultureInfo.CurrentCulture, flowDirection, typeface, fontSize, foreground, pixelsPerDip);
+            Point minimumOrigin = new Point(startPoint.X - minimumLabel.Width / 2.0, startPoint.Y + 4.0);
+            // This keeps the Minimum label from starting left of half of startPoint.X. With an indent
+            // of 13, startPoint.X is 6.5, so the label starts no further left than 3.25.
+            minimumOrigin.X = minimumOrigin.X <= startPoint.X / 2.0 ? startPoint.X / 2.0 : minimumOrigin.X;
+            Point maximumOrigin = new Point(endPoint.X - maximumLabel.Width / 2.0, endPoint.Y + 4.0);
+            dc.DrawText(minimumLabel, minimumOrigin);
+            dc.DrawText(maximumLabel, maximumOrigin);
           }
         }
       }
@@ -328,10 +328,10 @@ public class ExtendedTickBar : TickBar
       // control is covered.
       if (!snapsToDevicePixels)
         return;
-      snappingGuidelineCollection1.Add(this.ActualWidth);
-      snappingGuidelineCollection2.Add(this.ActualHeight);
-      this.VisualXSnappingGuidelines = snappingGuidelineCollection1;
-      this.VisualYSnappingGuidelines = snappingGuidelineCollection2;
+      xGuidelines.Add(this.ActualWidth);
+      yGuidelines.Add(this.ActualHeight);
+      this.VisualXSnappingGuidelines = xGuidelines;
+      this.VisualYSnappingGuidelines = yGuidelines;
     }
 
     /// <summary>
@@ -352,15 +352,15 @@ public class ExtendedTickBar : TickBar
         return;
       // The left limit is half the X of the track's left end, matching the clamp used for the
       // Minimum label in OnRender.
-      double num = Math.Min(startPoint.X, this.ActualWidth - startPoint.X) / 2.0;
-      foreach (double tick in (IEnumerable<double>) this.TicksWithLabels)
+      double leftLimit = Math.Min(startPoint.X, this.ActualWidth - startPoint.X) / 2.0;
+      foreach (double tick in this.TicksWithLabels)
       {
         if (!double.IsNaN(tick) && !double.IsInfinity(tick) && (tick >= this.Minimum && tick <= this.Maximum))
         {
-          FormattedText formattedText = new FormattedText(string.Format((IFormatProvider) CultureInfo.CurrentCulture, this.TickValueFormat, (object) tick), CultureInfo.CurrentCulture, flowDirection, typeface, fontSize, fontColor, pixelsPerDip);
+          FormattedText formattedText = new FormattedText(string.Format(CultureInfo.CurrentCulture, this.TickValueFormat, tick), CultureInfo.CurrentCulture, flowDirection, typeface, fontSize, fontColor, pixelsPerDip);
           double x = (tick - this.Minimum) * pixelPerRangeValue + startPoint.X - formattedText.Width / 2.0;
-          if (x < num)
-            x = num;
+          if (x < leftLimit)
+            x = leftLimit;
           // Labels near the far end are pulled left so they end at the control's right edge.
           if (x + formattedText.Width > this.ActualWidth)
             x = this.ActualWidth - formattedText.Width;
@@ -385,11 +385,11 @@ public class ExtendedTickBar : TickBar
     {
       if (this.TicksWithLabels == null || this.TicksWithLabels.Count == 0)
         return;
-      foreach (double tick in (IEnumerable<double>) this.TicksWithLabels)
+      foreach (double tick in this.TicksWithLabels)
       {
         if (!double.IsNaN(tick) && !double.IsInfinity(tick) && (tick >= this.Minimum && tick <= this.Maximum))
         {
-          FormattedText formattedText = new FormattedText(string.Format((IFormatProvider) CultureInfo.CurrentCulture, this.TickValueFormat, (object) tick), CultureInfo.CurrentCulture, flowDirection, typeface, fontSize, fontColor, pixelsPerDip);
+          FormattedText formattedText = new FormattedText(string.Format(CultureInfo.CurrentCulture, this.TickValueFormat, tick), CultureInfo.CurrentCulture, flowDirection, typeface, fontSize, fontColor, pixelsPerDip);
           double y = (tick - this.Minimum) * pixelPerRangeValue + startPoint.Y - formattedText.Height / 2.0;
           // A label centred on a tick near either end would spill past the bounds, so it is
           // clamped to between 0 and ActualHeight.
