@@ -257,10 +257,10 @@ namespace Zenlelio.WelleBex.Extended.Controls
                 if (autoToolTip is null)
                 {
                     // Access to private field inside Slider via Reflection
-                    FieldInfo @field = typeof(Slider).GetField("_autoToolTip", BindingFlags.NonPublic | BindingFlags.Instance);
+                    FieldInfo autoToolTipField = typeof(Slider).GetField("_autoToolTip", BindingFlags.NonPublic | BindingFlags.Instance);
                     // Depends on the non-public field name inside Slider. If the lookup returns
                     // null, GetValue throws.
-                    autoToolTip = @field.GetValue(this) as ToolTip;
+                    autoToolTip = autoToolTipField.GetValue(this) as ToolTip;
                 }
 
                 return autoToolTip;

@@ -359,7 +359,7 @@ public class ExtendedProgressBar : ProgressBar {
   }
 
   internal void SetProgressText() {
-    string? tempString = null;
+    string? percentText = null;
 
     if (IsIndeterminate) {
       StartIndeterminateAnimation();
@@ -368,34 +368,34 @@ public class ExtendedProgressBar : ProgressBar {
       if (Value > 0d) {
         // The main percentage text is shown only for a positive value in determinate mode. The
         // "0." format rounds to a whole number, so 42.6 becomes " 43 %".
-        tempString = " " + Value.ToString("0.", CultureInfo.CurrentCulture) + " %";
+        percentText = " " + Value.ToString("0.", CultureInfo.CurrentCulture) + " %";
       }
     }
 
     // A null value leaves the text empty when the value is zero or the bar is indeterminate.
-    SetValue(ProgressTextProperty, tempString);
+    SetValue(ProgressTextProperty, percentText);
     // Resetting here means the sub text below starts from null, and concatenating null yields just
     // " 43 %".
-    tempString = null;
+    percentText = null;
 
     // Sub progress
     if (!SubProgressBar.IsIndeterminate) {
-      double tmpSubValue;
+      double subPercent;
 
       // Get sub process progress
       if (Math.Abs(SubProgressMaximum - SubProgressMinimum) > 0.1d) {
         // The sub value's offset from the minimum is scaled by the width of the range. With minimum
         // 0, maximum 200 and value 50 the text is 25 %. A range of 0.1 or less is treated as if the
         // value were already a percentage.
-        tmpSubValue = ((SubProgressBar.Value - SubProgressMinimum) / Math.Abs(SubProgressMaximum - SubProgressMinimum)) * 100.0d;
+        subPercent = ((SubProgressBar.Value - SubProgressMinimum) / Math.Abs(SubProgressMaximum - SubProgressMinimum)) * 100.0d;
       } else {
-        tmpSubValue = SubProgressBar.Value;
+        subPercent = SubProgressBar.Value;
       }
 
-      tempString = tempString + " " + tmpSubValue.ToString("0.", CultureInfo.CurrentCulture) + " %";
+      percentText = percentText + " " + subPercent.ToString("0.", CultureInfo.CurrentCulture) + " %";
     }
 
-    SetValue(SubProgressTextProperty, tempString);
+    SetValue(SubProgressTextProperty, percentText);
   }
 
   /// <summary>
@@ -431,7 +431,7 @@ public class ExtendedProgressBar : ProgressBar {
 
     // The previous state is captured before it is overwritten with Running, so that resuming from
     // Paused can restart the animations below.
-    var tempProgressState = ProgressState;
+    var previousState = ProgressState;
 
     ProgressState = ProgressStatus.Running;
 
@@ -452,14 +452,14 @@ public class ExtendedProgressBar : ProgressBar {
     }
 
     // The spinner starts when the value first leaves Minimum, or on any increase after a pause.
-    if ((oldValue <= Minimum && newValue > Minimum) || tempProgressState == ProgressStatus.Paused) {
+    if ((oldValue <= Minimum && newValue > Minimum) || previousState == ProgressStatus.Paused) {
       StartPolylineAnimation();
     }
 
     // The sliding indicator appears only past a tenth of Maximum; for example, with Maximum 100 it
     // appears above 10.
     if ((oldValue <= (Maximum / 10) && newValue > (Maximum / 10))
-      || (tempProgressState == ProgressStatus.Paused && newValue > (Maximum / 10))) {
+      || (previousState == ProgressStatus.Paused && newValue > (Maximum / 10))) {
       IsVisibleLayer5 = true;
       StartLayer5Animation();
     }
@@ -614,10 +614,10 @@ public class ExtendedProgressBar : ProgressBar {
   }
 
   private static void OnProgressStateChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) {
-    if (d is ExtendedProgressBar pb) {
+    if (d is ExtendedProgressBar progressBar) {
       var newState = (ProgressStatus)e.NewValue;
       // Only Paused produces a state note; every other state clears it.
-      pb.StateText = newState == ProgressStatus.Paused ? " - Paused" : string.Empty;
+      progressBar.StateText = newState == ProgressStatus.Paused ? " - Paused" : string.Empty;
     }
   }
 
@@ -625,8 +625,8 @@ public class ExtendedProgressBar : ProgressBar {
   /// Changes to Text or Subtext recompute both percentage texts.
   /// </summary>
   private static void Text_Changed(DependencyObject d, DependencyPropertyChangedEventArgs e) {
-    if (d is ExtendedProgressBar tempExtendedBar) {
-      tempExtendedBar.SetProgressText();
+    if (d is ExtendedProgressBar progressBar) {
+      progressBar.SetProgressText();
     }
   }
 
@@ -635,26 +635,26 @@ public class ExtendedProgressBar : ProgressBar {
   /// and value.
   /// </summary>
   private static void OnSubProgressMinimumChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) {
-    if (d is ExtendedProgressBar tempExtendedBar) {
-      tempExtendedBar.SubProgressBar.Minimum = (double)e.NewValue;
+    if (d is ExtendedProgressBar progressBar) {
+      progressBar.SubProgressBar.Minimum = (double)e.NewValue;
     }
   }
 
   private static void OnSubProgressMaximumChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) {
-    if (d is ExtendedProgressBar tempExtendedBar) {
-      tempExtendedBar.SubProgressBar.Maximum = (double)e.NewValue;
+    if (d is ExtendedProgressBar progressBar) {
+      progressBar.SubProgressBar.Maximum = (double)e.NewValue;
     }
   }
 
   private static void OnSubProgressValueChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) {
-    if (d is ExtendedProgressBar tempExtendedBar) {
-      tempExtendedBar.SubProgressBar.Value = (double)e.NewValue;
+    if (d is ExtendedProgressBar progressBar) {
+      progressBar.SubProgressBar.Value = (double)e.NewValue;
     }
   }
 
   private static void OnIsTextVisibleChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) {
-    if (d is ExtendedProgressBar obj) {
-      obj.IsTextVisible = (bool)e.NewValue;
+    if (d is ExtendedProgressBar progressBar) {
+      progressBar.IsTextVisible = (bool)e.NewValue;
     }
   }
 

@@ -320,10 +320,10 @@ namespace Zenlelio.WelleBex.Extended.Controls
             var availablePrimaryDimension = GetPrimaryDimension(finalSize);
             var secondaryDimension = GetSecondaryDimension(finalSize);
             var desiredPrimaryDimension = elements.Sum(GetDesiredPrimaryDimensionForLayout) + (elements.Count - 1) * Gap;
-            // True when space is short or exactly enough, despite the name.
-            var hasAvailablePrimaryDimensionEnough = availablePrimaryDimension <= desiredPrimaryDimension;
+            // True when space is short or exactly enough.
+            var lacksSparePrimaryDimension = availablePrimaryDimension <= desiredPrimaryDimension;
             var totalStarsPrimaryRatio = 0.0;
-            if (!hasAvailablePrimaryDimensionEnough)
+            if (!lacksSparePrimaryDimension)
             {
                 var starElements = GetStarElements(elements);
                 totalStarsPrimaryRatio = GetGrowableStarElementsPrimaryRatioDimension(availablePrimaryDimension, elements, starElements);
@@ -346,7 +346,7 @@ namespace Zenlelio.WelleBex.Extended.Controls
                         break;
 
                     case GridUnitType.Star:
-                        if (hasAvailablePrimaryDimensionEnough)
+                        if (lacksSparePrimaryDimension)
                             primaryDimension = GetDesiredPrimaryDimension(element);
                         else
                             primaryDimension = Math.Max(GetPrimaryMinDimension(element), GetElementLength(element).Value * totalStarsPrimaryRatio);
@@ -431,29 +431,29 @@ namespace Zenlelio.WelleBex.Extended.Controls
         /// </summary>
         private double GetGrowableStarElementsPrimaryRatioDimension(double availablePrimaryDimension, List<UIElement> elements, List<UIElement> starElements)
         {
-            var auxStarElements = new List<UIElement>(starElements);
-            var nonStarElements = elements.Except(auxStarElements).ToList();
+            var growableStarElements = new List<UIElement>(starElements);
+            var nonStarElements = elements.Except(growableStarElements).ToList();
             double remainingPrimaryDimension, remainingPrimaryRatioSum;
             List<UIElement> elementsToBeExcluded;
             do
             {
                 remainingPrimaryDimension = GetRemainingPrimaryDimensionForStarElements(availablePrimaryDimension, nonStarElements, elements.Count);
-                remainingPrimaryRatioSum = auxStarElements.Sum(e => GetElementLength(e).Value);
+                remainingPrimaryRatioSum = growableStarElements.Sum(e => GetElementLength(e).Value);
                 var remainingPrimaryRatioDimension = remainingPrimaryDimension / remainingPrimaryRatioSum;
-                elementsToBeExcluded = auxStarElements.Where(e => GetPrimaryMinDimension(e) > GetElementLength(e).Value * remainingPrimaryRatioDimension).ToList();
+                elementsToBeExcluded = growableStarElements.Where(e => GetPrimaryMinDimension(e) > GetElementLength(e).Value * remainingPrimaryRatioDimension).ToList();
                 nonStarElements.AddRange(elementsToBeExcluded);
                 foreach (var element in elementsToBeExcluded)
                 {
-                    auxStarElements.Remove(element);
+                    growableStarElements.Remove(element);
                 }
-                if (auxStarElements.Count == 0)
+                if (growableStarElements.Count == 0)
                 {
                     return 0.0;
                 }
             }
             while (elementsToBeExcluded.Count != 0);
 
-            return GetRemainingPrimaryDimensionForStarElements(availablePrimaryDimension, nonStarElements, elements.Count) / auxStarElements.Sum(e => GetElementLength(e).Value);
+            return GetRemainingPrimaryDimensionForStarElements(availablePrimaryDimension, nonStarElements, elements.Count) / growableStarElements.Sum(e => GetElementLength(e).Value);
         }
 
         /// <summary>

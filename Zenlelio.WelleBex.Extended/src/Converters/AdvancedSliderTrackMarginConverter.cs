@@ -20,8 +20,8 @@ public sealed class AdvancedSliderTrackMarginConverter : IMultiValueConverter
 
         var orientation = Orientation.Horizontal;
         // parameter is optional so may be null, but if it is set it has to be parseable
-        if (parameter is string paramStr && Enum.TryParse(paramStr, ignoreCase: true, result: out Orientation o))
-            orientation = o;
+        if (parameter is string paramStr && Enum.TryParse(paramStr, ignoreCase: true, result: out Orientation parsedOrientation))
+            orientation = parsedOrientation;
 
         // Return margin - [left/top, right/bottom]
         return orientation == Orientation.Vertical

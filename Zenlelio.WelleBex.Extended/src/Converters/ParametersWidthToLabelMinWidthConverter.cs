@@ -25,7 +25,7 @@ public class ParametersWidthToLabelMinWidthConverter : IMultiValueConverter
         // Currently, the label has a space of 12 pt
         var labelOffset = 12;
         // Check if any item in the list has a specified icon
-        var toBeforeEqual = values[1] is double width ? width : 0;
+        var minWidth = values[1] is double width ? width : 0;
         // An item counts as having an icon when it has a string Icon property that is not empty.
         // It is checked by reflection because the item types vary.
         if (sourceCollection.OfType<object>().Any(item => item.GetType().GetProperty("Icon") is { } iconProp &&
@@ -33,10 +33,10 @@ public class ParametersWidthToLabelMinWidthConverter : IMultiValueConverter
         {
             // Reserves 20 for the icon; for example width 80 with an icon gives 80 + 20 + 12 =
             // 112.
-            toBeforeEqual += 20;
+            minWidth += 20;
         }
 
-        return toBeforeEqual + labelOffset;
+        return minWidth + labelOffset;
     }
 
     public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)

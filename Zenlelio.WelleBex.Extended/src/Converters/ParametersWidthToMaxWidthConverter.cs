@@ -21,7 +21,7 @@ public class ParametersWidthToMaxWidthConverter : IMultiValueConverter
         if (hasUnit && (values[2] == null || values[2] is not double))
             return DependencyProperty.UnsetValue;
 
-        var unitOffset = hasUnit ? values[2] is double w ? w : 0 : 0;
+        var unitOffset = hasUnit ? values[2] is double unitWidth ? unitWidth : 0 : 0;
         var valueOffset = 0.0;
         var secUnitOffset = 0.0;
         // The secondary unit is optional and needs five values. When it has width, 9 is added as a
@@ -33,7 +33,7 @@ public class ParametersWidthToMaxWidthConverter : IMultiValueConverter
             if (hasSecondaryUnit && (values[4] == null || values[4] is not double))
                 return DependencyProperty.UnsetValue;
 
-            secUnitOffset = hasSecondaryUnit ? values[4] is double sw ? sw : 0 : 0;
+            secUnitOffset = hasSecondaryUnit ? values[4] is double secUnitWidth ? secUnitWidth : 0 : 0;
             valueOffset = secUnitOffset > 0 ? 9 : 0;
         }
 

@@ -58,21 +58,21 @@ namespace Zenlelio.WelleBex.Extended.Windows
             // element 1 the second, so the array needs at least two entries.
             if (e.Property.Name == nameof(ButtonTexts))
             {
-                var bt = ButtonTexts;
-                var g = this.theGrid;
+                var buttonTexts = ButtonTexts;
+                var grid = this.theGrid;
                 // A null or empty text collapses the button instead of showing it blank, and a
                 // collapsed button never becomes visible again on this instance.
-                if (!string.IsNullOrEmpty(bt[0]))
+                if (!string.IsNullOrEmpty(buttonTexts[0]))
                 {
-                    this.button1.Content = bt[0];
+                    this.button1.Content = buttonTexts[0];
                 }
                 else
                 {
                     this.button1.Visibility = Visibility.Collapsed;
                 }
-                if (!string.IsNullOrEmpty(bt[1]))
+                if (!string.IsNullOrEmpty(buttonTexts[1]))
                 {
-                    this.button2.Content = bt[1];
+                    this.button2.Content = buttonTexts[1];
                 }
                 else
                 {
@@ -82,35 +82,35 @@ namespace Zenlelio.WelleBex.Extended.Windows
                 // 640 pixels wide before any resize.
                 if (this.button1.Visibility == Visibility.Visible)
                 {
-                    g.ColumnDefinitions[0].Width = new GridLength(320, GridUnitType.Pixel);
+                    grid.ColumnDefinitions[0].Width = new GridLength(320, GridUnitType.Pixel);
                 }
                 if (this.button2.Visibility == Visibility.Visible)
                 {
-                    g.ColumnDefinitions[1].Width = new GridLength(320, GridUnitType.Pixel);
+                    grid.ColumnDefinitions[1].Width = new GridLength(320, GridUnitType.Pixel);
                 }
             }
             // Below 800 pixels the columns track the actual width: at 600 with both buttons each
             // column is 300, with one button its column takes all 600.
             if (e.Property.Name == "ActualWidth")
             {
-                var g = this.theGrid;
+                var grid = this.theGrid;
                 if (ActualWidth < 800d)
                 {
 
                     if (this.button1.Visibility == Visibility.Visible && this.button2.Visibility == Visibility.Visible)
                     {
-                        g.ColumnDefinitions[0].Width = new GridLength(ActualWidth / 2d, GridUnitType.Pixel);
-                        g.ColumnDefinitions[1].Width = new GridLength(ActualWidth / 2d, GridUnitType.Pixel);
+                        grid.ColumnDefinitions[0].Width = new GridLength(ActualWidth / 2d, GridUnitType.Pixel);
+                        grid.ColumnDefinitions[1].Width = new GridLength(ActualWidth / 2d, GridUnitType.Pixel);
                     }
                     else
                     {
                         if (this.button1.Visibility == Visibility.Visible)
                         {
-                            g.ColumnDefinitions[0].Width = new GridLength(ActualWidth, GridUnitType.Pixel);
+                            grid.ColumnDefinitions[0].Width = new GridLength(ActualWidth, GridUnitType.Pixel);
                         }
                         if (this.button2.Visibility == Visibility.Visible)
                         {
-                            g.ColumnDefinitions[1].Width = new GridLength(ActualWidth, GridUnitType.Pixel);
+                            grid.ColumnDefinitions[1].Width = new GridLength(ActualWidth, GridUnitType.Pixel);
                         }
 
                     }

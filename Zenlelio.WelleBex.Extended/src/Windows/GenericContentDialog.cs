@@ -68,7 +68,7 @@ namespace Zenlelio.WelleBex.Extended.Windows
                 MinWidth = 400,
                 Title = this.Title
             };
-            var settings = new ContentDialogContentHost
+            var contentHost = new ContentDialogContentHost
             {
                 TheContent = this.Content,
                 DefaultButtonIndex = this.DefaultIsCancel ? 1 : 0,
@@ -83,11 +83,11 @@ namespace Zenlelio.WelleBex.Extended.Windows
                 },
                 ButtonTexts = new string[] { this.OkButtonText, this.CancelButtonText }
             };
-            window.Content = settings;
-            var r = window.ShowDialog();
+            window.Content = contentHost;
+            var dialogResult = window.ShowDialog();
             // A null result means the window closed without a button, so false is returned
             // whatever result held.
-            return r == null ? false : result;
+            return dialogResult == null ? false : result;
         }
     }
 }

@@ -207,10 +207,10 @@ namespace Zenlelio.WelleBex.Extended.Windows
                 this.Left = this.Owner.Left + leftTop.X;
                 this.Top = this.Owner.Top + leftTop.Y;
             }
-            var r = this.ShowDialog();
+            var dialogResult = this.ShowDialog();
             // Choose sets DialogResult true, so any other close (Escape via an IsCancel button, or
             // Close from outside) yields CancelIndex.
-            return r.GetValueOrDefault() ? this.SelectedIndex : this.CancelIndex;
+            return dialogResult.GetValueOrDefault() ? this.SelectedIndex : this.CancelIndex;
         }
 
         protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
@@ -228,14 +228,14 @@ namespace Zenlelio.WelleBex.Extended.Windows
         /// Only the first character of a button text is parsed as a key name, case-insensitive, so
         /// "Yes" maps to Key.Y; digits and other characters that do not name a key give Key.None.
         /// </summary>
-        private static Key GetKeyFromString(string s)
+        private static Key GetKeyFromString(string text)
         {
             Key key = Key.None;
-            if (string.IsNullOrEmpty(s))
+            if (string.IsNullOrEmpty(text))
             {
                 return key;
             }
-            if (Enum.TryParse(s[..1], true, out key))
+            if (Enum.TryParse(text[..1], true, out key))
             {
                 return key;
             }
@@ -245,7 +245,7 @@ namespace Zenlelio.WelleBex.Extended.Windows
             }
         }
 
-        private bool CanChoose(object obj)
+        private bool CanChoose(object parameter)
         {
             return true;
         }
@@ -254,9 +254,9 @@ namespace Zenlelio.WelleBex.Extended.Windows
         /// CommandParameter arrives as a boxed int, hence the conversion; DialogResult true is what
         /// makes ShowExtended return SelectedIndex.
         /// </summary>
-        private void Choose(object obj)
+        private void Choose(object parameter)
         {
-            SelectedIndex = Convert.ToInt32(obj);
+            SelectedIndex = Convert.ToInt32(parameter);
             DialogResult = true;
             Close();
         }
@@ -320,8 +320,7 @@ namespace Zenlelio.WelleBex.Extended.Windows
         /// </summary>
         private void OnMouseDown(object sender, MouseButtonEventArgs e)
         {
-            System.Windows.IInputElement relativeTo = this;
-            dragStart = e.GetPosition(relativeTo);
+            dragStart = e.GetPosition(this);
             isDragging = true;
             // Capture keeps move and up events arriving here even when the cursor leaves the
             // window mid-drag.
@@ -332,12 +331,11 @@ namespace Zenlelio.WelleBex.Extended.Windows
         {
             if (isDragging)
             {
-                System.Windows.IInputElement relativeTo = this;
                 // The offset is measured against the window that is being moved, so each move
                 // shifts it by the cursor's distance from the grab point and keeps that point
                 // under the cursor.
-                var deltaX = e.GetPosition(relativeTo).X - dragStart.X;
-                var deltaY = e.GetPosition(relativeTo).Y - dragStart.Y;
+                var deltaX = e.GetPosition(this).X - dragStart.X;
+                var deltaY = e.GetPosition(this).Y - dragStart.Y;
                 Left += deltaX;
                 Top += deltaY;
             }
