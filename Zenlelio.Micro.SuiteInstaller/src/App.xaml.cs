@@ -73,9 +73,9 @@ namespace Zenlelio.Micro.SuiteInstaller
 
             ApplicationEnvironment.DownloadOnly = downloadOnly;
 
-            StartupHandler _handler = new StartupHandler();
-            _handler.ConfigureApplication(Current, bypassZenlelioIDCheck, downloadOnly);
-            _handler.StartUI();
+            StartupHandler startupHandler = new StartupHandler();
+            startupHandler.ConfigureApplication(Current, bypassZenlelioIDCheck, downloadOnly);
+            startupHandler.StartUI();
         }
 
         private void RestartMISADEXWithAdminRights(bool bypassZenlelioIDCheck)

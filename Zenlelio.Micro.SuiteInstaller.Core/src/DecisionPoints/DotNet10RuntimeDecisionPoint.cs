@@ -20,15 +20,15 @@ public class DotNet10RuntimeDecisionPoint : DecisionPoint, IDecisionPoint
 	{
 		try
 		{
-			var pp = this.Key;
+			var key = this.Key;
 
-			if (pp.EndsWith("#ProductVersion"))
+			if (key.EndsWith("#ProductVersion"))
 			{
 				this.checkProductVersion = true;
-				pp = pp.Substring(0, pp.Length - "#ProductVersion".Length);
+				key = key.Substring(0, key.Length - "#ProductVersion".Length);
 			}
 			
-			this.runtimeType = pp;
+			this.runtimeType = key;
 		}
 		catch
 		{

@@ -114,10 +114,10 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.DecisionPoints
 
                 if (m.Success)
                 {
-                    var _parandir = m.Value;
+                    var placeholder = m.Value;
 
                     // dann ersetze den Platzhalter xy durch das Verzeichnis...
-                    var sb = new StringBuilder(_parandir);
+                    var sb = new StringBuilder(placeholder);
                     sb.Replace("%", String.Empty);
                     // If the name is not a SpecialFolder, no path is returned and the point
                     // is invalid.
@@ -127,7 +127,7 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.DecisionPoints
                     }
                     // The rest of the path is appended directly, so it must start with a
                     // separator, e.g. "%ProgramFiles%\App\a.exe".
-                    return new Uri(Environment.GetFolderPath(specialFolder) + strippedPath.Remove(0,_parandir.Length));
+                    return new Uri(Environment.GetFolderPath(specialFolder) + strippedPath.Remove(0,placeholder.Length));
                 }
                 else
                 {

@@ -94,7 +94,7 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.Gui
         /// </summary>
         public object CustomContent
         {
-            get => (object)GetValue(CustomContentProperty);
+            get => GetValue(CustomContentProperty);
             set => SetValue(CustomContentProperty, value);
         }
 
@@ -142,7 +142,7 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.Gui
         /// <summary>
         /// Symbol to display left of the message.
         /// </summary>
-        public object Symbol { get => (object)GetValue(SymbolProperty); set => SetValue(SymbolProperty, value); }
+        public object Symbol { get => GetValue(SymbolProperty); set => SetValue(SymbolProperty, value); }
 
         /// <summary>
         /// Optional, Info Text of the first button.

@@ -195,29 +195,29 @@ public class MsiEngine : IMsiEngine
             return null;
         }
 
-        var pSz = sz.IndexOf("2:", start + 2, StringComparison.OrdinalIgnoreCase);
-        if (pSz < 0)
+        var secondMarker = sz.IndexOf("2:", start + 2, StringComparison.OrdinalIgnoreCase);
+        if (secondMarker < 0)
         {
             return null;
         }
 
-        var eSz = sz.IndexOf("3:", pSz + 2, StringComparison.OrdinalIgnoreCase);
-        if (eSz < 0)
+        var thirdMarker = sz.IndexOf("3:", secondMarker + 2, StringComparison.OrdinalIgnoreCase);
+        if (thirdMarker < 0)
         {
             return null;
         }
 
-        var dSz = sz.IndexOf("4:", eSz + 2, StringComparison.OrdinalIgnoreCase);
-        if (dSz < 0)
+        var fourthMarker = sz.IndexOf("4:", thirdMarker + 2, StringComparison.OrdinalIgnoreCase);
+        if (fourthMarker < 0)
         {
             return null;
         }
 
         // Establish results for the various indices
-        results[0] = GetInteger(sz, start, pSz);
-        results[1] = GetInteger(sz, pSz, eSz);
-        results[2] = GetInteger(sz, eSz, dSz);
-        results[3] = GetInteger(sz, dSz, sz.Length);
+        results[0] = GetInteger(sz, start, secondMarker);
+        results[1] = GetInteger(sz, secondMarker, thirdMarker);
+        results[2] = GetInteger(sz, thirdMarker, fourthMarker);
+        results[3] = GetInteger(sz, fourthMarker, sz.Length);
 
         return results;
     }
@@ -229,7 +229,7 @@ public class MsiEngine : IMsiEngine
         return int.Parse(sz.Substring(start + 2, end - start - 2));
     }
 
-    private MessageResult OnExternalUI(InstallMessage messageType, string message, MessageButtons buttons, MessageIcon i, MessageDefaultButton b)
+    private MessageResult OnExternalUI(InstallMessage messageType, string message, MessageButtons buttons, MessageIcon icon, MessageDefaultButton defaultButton)
     {
         if (message is null)
         {
@@ -272,30 +272,30 @@ public class MsiEngine : IMsiEngine
             case InstallMessage.ActionData:
                 return MessageResult.OK;
             case InstallMessage.Progress:
-                var isProgress = ParseProgressString(message);
-                if (isProgress is not null)
+                var progressFields = ParseProgressString(message);
+                if (progressFields is not null)
                 {
                     // The first field of a progress message selects the sub-type. A value of 0
                     // resets the bar and 2 advances it. Any other sub-type leaves the state as it
                     // is but still reports the current position.
-                    switch (isProgress[0])
+                    switch (progressFields[0])
                     {
                         case 0:  // Reset progress bar
-                            progressTotal = isProgress[1];
+                            progressTotal = progressFields[1];
                             // A third field of 0 means the bar runs forward from 0. Any other
                             // value makes it start at the total.
-                            forwardProgress = isProgress[2] == 0 ? true : false;
+                            forwardProgress = progressFields[2] == 0 ? true : false;
                             progress = forwardProgress ? 0 : progressTotal;
                             barPosition = scriptInProgress ? progressTotal : progress;
                             curPos = 0;
-                            scriptInProgress = isProgress[3] == 1 ? true : false;
+                            scriptInProgress = progressFields[3] == 1 ? true : false;
                             break;
                         case 2:  // Increment progress
                             // Increments that arrive before a reset with a positive total are
                             // ignored.
                             if (progressTotal > 0)
                             {
-                                curPos += isProgress[1];
+                                curPos += progressFields[1];
                                 barPosition = forwardProgress ? curPos : (-1) * curPos;
                             }
                             break;

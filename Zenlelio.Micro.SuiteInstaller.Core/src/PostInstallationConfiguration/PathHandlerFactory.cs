@@ -49,21 +49,21 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.PostInstallationConfiguration
         {
             // Environment variables are expanded before the existence checks, and the expanded
             // path is what the handler keeps.
-            var path2 = Environment.ExpandEnvironmentVariables(path);
+            var expandedPath = Environment.ExpandEnvironmentVariables(path);
             // Files are checked before folders, so the handler type is chosen by what exists on
             // disk right now.
-            if (fileSystem.File.Exists(path2))
+            if (fileSystem.File.Exists(expandedPath))
             {
-                return new FilePathHandler(fileSystem, process, path2);
+                return new FilePathHandler(fileSystem, process, expandedPath);
             }
 
-            if (fileSystem.Directory.Exists(path2))
+            if (fileSystem.Directory.Exists(expandedPath))
             {
-                return new FolderPathHandler(fileSystem, process, path2);
+                return new FolderPathHandler(fileSystem, process, expandedPath);
             }
 
             // A path that does not exist at all cannot be classified and throws.
-            throw new InvalidOperationException("Configuration path could not be classified. " + path2);
+            throw new InvalidOperationException("Configuration path could not be classified. " + expandedPath);
         }
 
         public bool HasRegistryPathIdentifier(string path)

@@ -115,15 +115,15 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.PostInstallationConfiguration
                         {
                             // Groups every process id under its parent id, so the map covers the
                             // whole snapshot, not just the requested parent.
-                            var parentProcessId1 = (int)pbi.InheritedFromUniqueProcessId;
+                            var parentId = (int)pbi.InheritedFromUniqueProcessId;
                             var childProcessId = process.Id;
 
-                            if (!parentChildMap.ContainsKey(parentProcessId1))
+                            if (!parentChildMap.ContainsKey(parentId))
                             {
-                                parentChildMap[parentProcessId1] = new List<int>();
+                                parentChildMap[parentId] = new List<int>();
                             }
 
-                            parentChildMap[parentProcessId1].Add(childProcessId);
+                            parentChildMap[parentId].Add(childProcessId);
                         }
                     }
                 }

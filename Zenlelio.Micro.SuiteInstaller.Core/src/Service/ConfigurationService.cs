@@ -112,11 +112,11 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.Service
         /// </summary>
         private bool CheckAllPrerequisitesInstalled(PackageDataModel package)
         {
-            var tree1 = package.GetPrerequisiteGraph(p => p.IsInstalled);
+            var installedGraph = package.GetPrerequisiteGraph(p => p.IsInstalled);
 
-            var tree2 = package.GetPrerequisiteGraph(p => true);
+            var fullGraph = package.GetPrerequisiteGraph(p => true);
 
-            return tree1.Count() == tree2.Count();
+            return installedGraph.Count() == fullGraph.Count();
         }
 
         /// <summary>

@@ -94,7 +94,7 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.Service
 
         public MessageBoxResult ShowMessageBox(string header, string message, MessageBoxType type, MessageBoxButton buttons)
         {
-            return MISADEXMessageBox.ShowDialog(header, message, type, buttons, (string)null);
+            return MISADEXMessageBox.ShowDialog(header, message, type, buttons, null);
         }
 
         public MessageBoxResult ShowMessageBox(string header, string message, MessageBoxType type, MessageBoxButton buttons, string text1, string text2 = null, string text3 = null, string infoMessage = null)

@@ -16,13 +16,12 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.Utilities
         /// </summary>
         public static bool CanCreatePath(string path)
         {
-            var temporaryPath = path;
             try
             {
-                if (Directory.Exists(temporaryPath))
+                if (Directory.Exists(path))
                 {
                     const FileSystemRights appendDataRight = FileSystemRights.AppendData;
-                    var fileSystemRights = GetUserEffectiveRightsForPath(WindowsIdentity.GetCurrent(), temporaryPath);
+                    var fileSystemRights = GetUserEffectiveRightsForPath(WindowsIdentity.GetCurrent(), path);
 
                     // Any exception, such as access denied while reading the ACL, means the path
                     // can't be used.

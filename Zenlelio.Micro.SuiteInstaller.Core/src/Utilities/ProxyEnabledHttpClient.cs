@@ -244,8 +244,8 @@ public class ProxyEnabledHttpClient : IDisposable
         // ShowDialog returns a nullable bool; false and null both count as cancel.
         if (result == true)
         {
-            var uis = ServiceLocator.GetInstance<IUserSettings>();
-            uis.ProxyCredentials = vm.Credentials;
+            var userSettings = ServiceLocator.GetInstance<IUserSettings>();
+            userSettings.ProxyCredentials = vm.Credentials;
             // Only the user name is logged; the credentials themselves are not.
             logger.Info("Proxy credentials entered; User name=" + vm.UserName + ".");
             credentialsEntered = true;

@@ -59,9 +59,9 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.ViewModels
 
         public System.Collections.Generic.IEnumerable<CategoryVm> Categories => this.Children.OfType<CategoryVm>();
 
-        public bool IsInstalled => ((ProductVersionDataModel)this.DataModel).IsInstalled;
+        public bool IsInstalled => this.DataModel.IsInstalled;
 
-        public bool HasLicenseActivationToolDefined => ((ProductVersionDataModel)this.DataModel).LicenseActivationTool is not null;
+        public bool HasLicenseActivationToolDefined => this.DataModel.LicenseActivationTool is not null;
 
         public bool HasLightModeWithNoLicense => ((ProductVersionDataModel)this.DataModel).HasLightMode && this.LicenseState is LicenseState.Unactivated;
 

@@ -319,7 +319,7 @@ public abstract class TreeNodeVm<TChild> : TreeNodeVm where TChild : TreeNodeVm,
                 // Without a qualifier no children are created.
                 if (ParentVm?.CreateVm(childModel) ?? false)
                 {
-                    TChild voVm = new TChild
+                    TChild childVm = new TChild
                     {
                         Parent = this,
                         DataModel = childModel
@@ -327,8 +327,8 @@ public abstract class TreeNodeVm<TChild> : TreeNodeVm where TChild : TreeNodeVm,
 
                     // The child gets the same qualifier and builds its own subtree before it is
                     // added here.
-                    voVm.Init(ParentVm);
-                    Children.Add(voVm);
+                    childVm.Init(ParentVm);
+                    Children.Add(childVm);
                 }
             }
         }

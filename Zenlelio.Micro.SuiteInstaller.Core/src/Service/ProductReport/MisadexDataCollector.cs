@@ -275,7 +275,7 @@ internal class MisadexDataCollector
             {
                 foreach (var productVersion in product.Versions)
                     {
-                        var v = new ProductVersionDataModel(product, productVersion.Version);
+                        var installedVersion = new ProductVersionDataModel(product, productVersion.Version);
                         
                         // A version is only reported when it is installed and has at least one
                         // visible category with an installed package.
@@ -289,13 +289,13 @@ internal class MisadexDataCollector
                                         // Packages that can create a hardware report are gathered
                                         // across all products into one flat list.
                                         ((List<PackageDataModel>)misadexReportData.HwReportPackages).AddRange(packages.Where(p=>p.CanCreateHwReport));
-                                        if(cat.Packages.Any())v.AddCategory(cat);
+                                        if(cat.Packages.Any())installedVersion.AddCategory(cat);
                                     }
                             }
 
-                        if (v.Categories.Any())
+                        if (installedVersion.Categories.Any())
                             {
-                                misadexReportData.InstalledProductVersions.Add(v);
+                                misadexReportData.InstalledProductVersions.Add(installedVersion);
                             }
                     }
             }

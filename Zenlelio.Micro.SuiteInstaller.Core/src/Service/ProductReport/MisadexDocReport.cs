@@ -93,9 +93,9 @@ internal class MisadexDocReport
 
                 this.AddParagraph(document, $"{++i}. ZENLELIO Licenses", this.heading2);
                 // An empty or whitespace dongle id is shown as "N/A" rather than as a blank value.
-                var s = String.IsNullOrWhiteSpace(ActivationLibraryHelper.DongleId) ? "N/A" : ActivationLibraryHelper.DongleId;
+                var dongleId = String.IsNullOrWhiteSpace(ActivationLibraryHelper.DongleId) ? "N/A" : ActivationLibraryHelper.DongleId;
                 this.AddParagraph(document, "Listing the local, valid and permanent licenses.");
-                this.AddParagraph(document, "Found Dongles: " + s);
+                this.AddParagraph(document, "Found Dongles: " + dongleId);
 
                 // true selects LicenseEntries and false selects AdditionalLicenseEntries; the flag
                 // picks the source list, it does not filter within one.

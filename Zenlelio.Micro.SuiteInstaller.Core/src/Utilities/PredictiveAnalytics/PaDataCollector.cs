@@ -209,12 +209,12 @@ public class PaDataCollector
         // Built without CreateDefaultAdditionalParameters, so this record has Fingerprint but no
         // Action. Null or empty context and initiator values are left out entirely.
         var predictiveData = GetBasicPredictiveData("HelpInfo");
-        ((IDictionary<string, object>)predictiveData.AdditionalParameters).Add("Fingerprint", fingerprint);
+        predictiveData.AdditionalParameters.Add("Fingerprint", fingerprint);
         if (!string.IsNullOrEmpty(helpContextId))
-            ((IDictionary<string, object>)predictiveData.AdditionalParameters).Add("HelpContextId", helpContextId);
+            predictiveData.AdditionalParameters.Add("HelpContextId", helpContextId);
 
         if (!string.IsNullOrEmpty(helpInitiatedBy))
-            ((IDictionary<string, object>)predictiveData.AdditionalParameters).Add("HelpInitiatedBy", helpInitiatedBy);
+            predictiveData.AdditionalParameters.Add("HelpInitiatedBy", helpInitiatedBy);
 
         return predictiveData;
     }
@@ -250,8 +250,8 @@ public class PaDataCollector
         if (ips is null || ips.Length == 0) return NotAvailable;
 
         var formattedIp = string.Empty;
-        foreach (var t in ips)
-            formattedIp = $"{formattedIp}{t} ";
+        foreach (var ip in ips)
+            formattedIp = $"{formattedIp}{ip} ";
 
         return formattedIp.TrimEnd();
     }
@@ -288,7 +288,7 @@ public class PaDataCollector
         var predictiveData = GetBasicPredictiveData(displayInfoValue, startTime);
         if (additionalParameters != null)
             foreach (var item in additionalParameters)
-                ((IDictionary<string, object>)predictiveData.AdditionalParameters).Add(item.Key, item.Value);
+                predictiveData.AdditionalParameters.Add(item.Key, item.Value);
 
         return predictiveData;
     }
