@@ -37,8 +37,7 @@ namespace Zenlelio.Licensing.Activation.Objects
         {
             // Stays at default(T), which is null for these reference types, whenever reading
             // fails.
-            T t;
-            t = default(T);
+            T t = default(T);
             errMsg = string.Empty;
             try
             {
@@ -72,15 +71,15 @@ namespace Zenlelio.Licensing.Activation.Objects
             errMsg = string.Empty;
             try
             {
-                MemoryStream stream1 = new MemoryStream();
+                MemoryStream memoryStream = new MemoryStream();
                 DataContractJsonSerializer ser = new DataContractJsonSerializer(typeof(T));
-                ser.WriteObject(stream1, response);
+                ser.WriteObject(memoryStream, response);
                 // Closing first is fine here because a MemoryStream still returns its contents
                 // from ToArray after Close.
-                stream1.Close();
+                memoryStream.Close();
                 // ErrorCode and ErrorMessage are left out of the output while null, since
                 // EmitDefaultValue is off.
-                return Encoding.ASCII.GetString(stream1.ToArray());
+                return Encoding.ASCII.GetString(memoryStream.ToArray());
             }
             catch (Exception ex)
             {

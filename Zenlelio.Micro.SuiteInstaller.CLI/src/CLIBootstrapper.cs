@@ -306,19 +306,19 @@ namespace Zenlelio.Micro.SuiteInstaller.CLI
             this.Container = containerBuilder.Build();
         }
 
-        private void OnGlobalExceptionhandler(object sender, UnhandledExceptionEventArgs ex)
+        private void OnGlobalExceptionhandler(object sender, UnhandledExceptionEventArgs e)
         {
-            logger.Error("OnGlobalExceptionhandler(): Application threw a global unhandled exception.", ex.ExceptionObject as Exception);
+            logger.Error("OnGlobalExceptionhandler(): Application threw a global unhandled exception.", e.ExceptionObject as Exception);
         }
 
-        private void OnDispatcherUnhandledException(object sender, System.Windows.Threading.DispatcherUnhandledExceptionEventArgs ex)
+        private void OnDispatcherUnhandledException(object sender, System.Windows.Threading.DispatcherUnhandledExceptionEventArgs e)
         {
-            logger.Error("OnDispatcherUnhandledException(): Application threw a dispatcher unhandled exception.", ex.Exception);
+            logger.Error("OnDispatcherUnhandledException(): Application threw a dispatcher unhandled exception.", e.Exception);
         }
 
-        private void OnUnobservedTaskException(object sender, UnobservedTaskExceptionEventArgs ex)
+        private void OnUnobservedTaskException(object sender, UnobservedTaskExceptionEventArgs e)
         {
-            logger.Error("OnUnobservedTaskException(): Application threw a unobserved task unhandled exception.", ex.Exception);
+            logger.Error("OnUnobservedTaskException(): Application threw a unobserved task unhandled exception.", e.Exception);
         }
     }
 }

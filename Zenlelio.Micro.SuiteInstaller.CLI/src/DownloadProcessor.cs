@@ -225,9 +225,9 @@ namespace Zenlelio.Micro.SuiteInstaller.CLI
                 if (packageVersion != null)
                 {
                     // Give specific version priority. Search in ALL available products:
-                    foreach (ProductDataModel productVersion in DataModelService.ProviderProducts)
+                    foreach (ProductDataModel product in DataModelService.ProviderProducts)
                     {
-                        package = productVersion.AllPackages
+                        package = product.AllPackages
                             .FirstOrDefault(p => p.Id == packageId && p.Version == packageVersion);
                         if (package != null)
                         {
@@ -238,9 +238,9 @@ namespace Zenlelio.Micro.SuiteInstaller.CLI
                 else
                 {
                     // No specific version given, take any (latest...)
-                    foreach (ProductDataModel productVersion in DataModelService.ProviderProducts)
+                    foreach (ProductDataModel product in DataModelService.ProviderProducts)
                     {
-                        package = productVersion.AllPackages.OrderByDescending(p => p.Version)
+                        package = product.AllPackages.OrderByDescending(p => p.Version)
                             .FirstOrDefault(p => p.Id == packageId);
                         if (package != null)
                         {

@@ -290,7 +290,7 @@ namespace Zenlelio.Micro.SuiteInstaller.CLI
       return currentStageVm.KickOff(false);
     }
 
-    private void OnStageProgress(object sender, Tuple<StageVm.ProgressType, string> t)
+    private void OnStageProgress(object sender, Tuple<StageVm.ProgressType, string> progress)
     {
       switch (currentStage)
       {
@@ -320,8 +320,8 @@ namespace Zenlelio.Micro.SuiteInstaller.CLI
 
           break;
         case Stage.Execute:
-          if (t.Item1 == StageVm.ProgressType.Job)
-            WriteInfo(t.Item2);
+          if (progress.Item1 == StageVm.ProgressType.Job)
+            WriteInfo(progress.Item2);
 
           break;
       }

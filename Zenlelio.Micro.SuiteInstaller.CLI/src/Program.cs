@@ -16,12 +16,12 @@ namespace Zenlelio.Micro.SuiteInstaller.CLI
 
     private static string[] GetCommandLineArgs()
     {
-      string arg0 = Environment.CommandLine;
+      string commandLine = Environment.CommandLine;
       // Tokens are unquoted words, "double-quoted" or 'single-quoted' strings, so paths with
       // spaces stay in one argument. Skip(1) drops the executable.
       var regex = new Regex(@"[^\s""']+|""([^""]*)""|'([^']*)'");
 
-      return regex.Matches(arg0)
+      return regex.Matches(commandLine)
         .Skip(1)
         .Select(m => m.Value.Trim('"'))
         .ToArray();

@@ -10,9 +10,9 @@ namespace Zenlelio.Micro.SuiteInstaller.CLI
       // Both the in-memory settings and the persisted settings file are reset. The file is located
       // by the installer's settings name.
       UserSettings.ResetToFactoryDefault();
-      IUserSettings userSettingsLen = ServiceLocator.GetInstance<IUserSettings>();
+      IUserSettings userSettings = ServiceLocator.GetInstance<IUserSettings>();
       string userSettingsFile = ServiceLocator.GetInstance<IPersistenceManager>().GetUserSettingsFileName("ZenlelioMicroscopyInstaller");
-      userSettingsLen.ResetUserSettingsToFactoryDefault(userSettingsFile);
+      userSettings.ResetUserSettingsToFactoryDefault(userSettingsFile);
       WriteSuccess("User settings of Zenlelio Microscopy Installer set to factory defaults");
       return ResultCode.Success;
     }

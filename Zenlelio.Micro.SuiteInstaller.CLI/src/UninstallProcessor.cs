@@ -74,9 +74,9 @@ internal class UninstallProcessor : Processor
             // already downloading it, or if another queued package has equal download data.
             bool alreadyAddedDownload = packagePreparationService.IsDownloading(package);
 
-            bool downloadIsRequired = packagesToDownload.Any(p => p.DownloadData.IsEqual(package.DownloadData));
+            bool sameDownloadQueued = packagesToDownload.Any(p => p.DownloadData.IsEqual(package.DownloadData));
 
-            if (!alreadyAddedDownload && !downloadIsRequired)
+            if (!alreadyAddedDownload && !sameDownloadQueued)
             {
                 packagesToDownload.Add(package);
             }
@@ -142,10 +142,10 @@ internal class UninstallProcessor : Processor
             var foundPackages = new List<PackageDataModel>();
             foreach (string packageName in packages)
             {
-                var packageToInstall = FindPackage(productVersion, packageName);
-                if (packageToInstall != null)
+                var packageToUninstall = FindPackage(productVersion, packageName);
+                if (packageToUninstall != null)
                 {
-                    foundPackages.Add(packageToInstall);
+                    foundPackages.Add(packageToUninstall);
                 }
                 else
                 {

@@ -177,21 +177,21 @@ namespace Zenlelio.Licensing.ActivationLibrary.FlexNetCommon
         /// ids, expiration date, count and feature lines</returns>
         public override string ToString()
         {
-            StringBuilder inputSring = new StringBuilder();
+            StringBuilder description = new StringBuilder();
 
-            inputSring.AppendLine("----------------------------------------------------------------------------------------------------------------------------------------");
+            description.AppendLine("----------------------------------------------------------------------------------------------------------------------------------------");
 
             TrustFlags trustFlags = GetTrustFlags();
-            inputSring.Append("Trust Flags: ");
+            description.Append("Trust Flags: ");
             if (trustFlags == TrustFlags.fullyTrusted)
             {
-                inputSring.AppendLine("FULLY TRUSTED");
+                description.AppendLine("FULLY TRUSTED");
             }
             else
             {
                 // The broken marker is followed directly by the names, with no separator. For
                 // example, a broken host and time gives "**BROKEN**HOST, TIME".
-                inputSring.Append("**BROKEN**");
+                description.Append("**BROKEN**");
                 // This flag tracks whether a name has been written yet, so ", " goes only between
                 // names. Even though the name says "not printed", it is false once something has
                 // been printed.
@@ -200,7 +200,7 @@ namespace Zenlelio.Licensing.ActivationLibrary.FlexNetCommon
                 // looks for a cleared bit and not a set one.
                 if ((trustFlags & TrustFlags.trustRestore) != TrustFlags.trustRestore)
                 {
-                    inputSring.Append("RESTORE");
+                    description.Append("RESTORE");
                     lastNotPrinted = false;
                 }
 
@@ -208,10 +208,10 @@ namespace Zenlelio.Licensing.ActivationLibrary.FlexNetCommon
                 {
                     if (!lastNotPrinted)
                     {
-                        inputSring.Append(", ");
+                        description.Append(", ");
                     }
 
-                    inputSring.Append("HOST");
+                    description.Append("HOST");
                     lastNotPrinted = false;
                 }
 
@@ -219,61 +219,61 @@ namespace Zenlelio.Licensing.ActivationLibrary.FlexNetCommon
                 {
                     if (!lastNotPrinted)
                     {
-                        inputSring.Append(", ");
+                        description.Append(", ");
                     }
 
-                    inputSring.Append("TIME");
+                    description.Append("TIME");
                 }
 
-                inputSring.AppendLine();
+                description.AppendLine();
             }
 
-            FulfillmentTypes testFulfillmentType = GetFulfillmentType();
+            FulfillmentTypes fulfillmentType = GetFulfillmentType();
             // A raw value above publisherOverdraftActivation (7) has no member in the enum, so it
             // would have no Description. It is clamped to unknown so that GetDescriptionForEnum
             // gets a defined member.
-            if ((uint)testFulfillmentType > (uint)FulfillmentTypes.publisherOverdraftActivation)
+            if ((uint)fulfillmentType > (uint)FulfillmentTypes.publisherOverdraftActivation)
             {
-                testFulfillmentType = FulfillmentTypes.unknown;
+                fulfillmentType = FulfillmentTypes.unknown;
             }
 
             // The description is upper-cased for display, for example "Served Activation" becomes
             // "SERVED ACTIVATION".
-            inputSring.AppendLine("Fulfillment Type: " + CommonLibrary.GetDescriptionForEnum(testFulfillmentType).ToUpper());
+            description.AppendLine("Fulfillment Type: " + CommonLibrary.GetDescriptionForEnum(fulfillmentType).ToUpper());
 
-            inputSring.AppendLine("Status: " + (IsDisabled() ? "**DISABLED**" : "ENABLED"));
+            description.AppendLine("Status: " + (IsDisabled() ? "**DISABLED**" : "ENABLED"));
 
             // Each getter is called again here to print its value, so each listed field costs two
             // native calls.
-            inputSring.AppendLine("Fulfillment ID: " + (!string.IsNullOrEmpty(GetFulfillmentId()) ? GetFulfillmentId() : "NONE"));
-            inputSring.AppendLine("Activation ID: " + (!string.IsNullOrEmpty(GetActivationId()) ? GetActivationId() : "NONE"));
-            inputSring.AppendLine("Product ID: " + (!string.IsNullOrEmpty(GetProductId()) ? GetProductId() : "NONE"));
+            description.AppendLine("Fulfillment ID: " + (!string.IsNullOrEmpty(GetFulfillmentId()) ? GetFulfillmentId() : "NONE"));
+            description.AppendLine("Activation ID: " + (!string.IsNullOrEmpty(GetActivationId()) ? GetActivationId() : "NONE"));
+            description.AppendLine("Product ID: " + (!string.IsNullOrEmpty(GetProductId()) ? GetProductId() : "NONE"));
 
-            inputSring.Append("Expiration date: ");
+            description.Append("Expiration date: ");
             if (IsPermanent())
             {
-                inputSring.AppendLine("PERMANENT");
+                description.AppendLine("PERMANENT");
             }
             else
             {
                 // The date is formatted with the current culture, so the month abbreviation in
                 // "dd-MMM-yyyy" can differ between machines.
-                inputSring.AppendLine(GetExpirationDate() != null ? ((DateTime)GetExpirationDate()).ToString("dd-MMM-yyyy") : "NONE");
+                description.AppendLine(GetExpirationDate() != null ? ((DateTime)GetExpirationDate()).ToString("dd-MMM-yyyy") : "NONE");
             }
 
             // The concurrent count is shown only when the protection mode is the server type.
             if (GetActivationType().Equals(ActivationTypes.FLX_ACT_SVR))
             {
-                inputSring.AppendLine("Count: " + GetCount(CountTypes.concurrent));
+                description.AppendLine("Count: " + GetCount(CountTypes.concurrent));
             }
 
-            inputSring.AppendLine("Feature line(s):");
+            description.AppendLine("Feature line(s):");
             // GetFeatureLines rebuilds the text on each call, and it is called twice here.
-            inputSring.AppendLine(!string.IsNullOrEmpty(GetFeatureLines()) ? GetFeatureLines() : "NONE");
+            description.AppendLine(!string.IsNullOrEmpty(GetFeatureLines()) ? GetFeatureLines() : "NONE");
 
-            inputSring.AppendLine("----------------------------------------------------------------------------------------------------------------------------------------");
+            description.AppendLine("----------------------------------------------------------------------------------------------------------------------------------------");
 
-            return inputSring.ToString();
+            return description.ToString();
         }
 
         /// <summary>

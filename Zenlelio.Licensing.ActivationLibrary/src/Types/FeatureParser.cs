@@ -40,9 +40,9 @@ namespace Zenlelio.Licensing.ActivationLibrary.Types
                     splitByKeyword = Regex.Split(licenseFile, splitKeyword);
                     if ((splitByKeyword != null) && (splitByKeyword.Length != 0))
                     {
-                        foreach (string str2 in splitByKeyword.Skip(1))
+                        foreach (string licensePiece in splitByKeyword.Skip(1))
                         {
-                            string trimmedInLicenseLine = str2.TrimStart(new char[0]);
+                            string trimmedInLicenseLine = licensePiece.TrimStart(new char[0]);
                             // Empty pieces and pieces starting with a comment are dropped; the
                             // keyword removed by the split is put back in front.
                             if (!(string.IsNullOrWhiteSpace(trimmedInLicenseLine) || trimmedInLicenseLine.StartsWith("#")))
@@ -138,7 +138,7 @@ namespace Zenlelio.Licensing.ActivationLibrary.Types
                 string lineSN = Strings4Translation._NotAvailable_;
                 string lineIssuer = Strings4Translation._NotAvailable_;
                 string lineNotice = Strings4Translation._NotAvailable_;
-                string productversion2 = Strings4Translation._NotAvailable_;
+                string productVersion = Strings4Translation._NotAvailable_;
                 string productname = Strings4Translation._NotAvailable_;
                 string activationId = Strings4Translation._NotAvailable_;
                 string issued = Strings4Translation._NotAvailable_;
@@ -200,7 +200,7 @@ namespace Zenlelio.Licensing.ActivationLibrary.Types
                     {
                         activationId = GetStringFromContent(noticeSplit, 2);
                         productname = GetStringFromContent(noticeSplit, 3);
-                        productversion2 = GetStringFromContent(noticeSplit, 4);
+                        productVersion = GetStringFromContent(noticeSplit, 4);
                     }
                 }
 
@@ -211,8 +211,8 @@ namespace Zenlelio.Licensing.ActivationLibrary.Types
                 // name and version land in the same record.
                 if (string.IsNullOrEmpty(dictIdentifier))
                 {
-                    if (productname != Strings4Translation._NotAvailable_ && productversion2 != Strings4Translation._NotAvailable_)
-                        dictIdentifier = lineVendor + lineHostId + licenseFilePath + productname + productversion2;
+                    if (productname != Strings4Translation._NotAvailable_ && productVersion != Strings4Translation._NotAvailable_)
+                        dictIdentifier = lineVendor + lineHostId + licenseFilePath + productname + productVersion;
                     else
                         dictIdentifier = lineVendor + lineHostId + licenseFilePath;
                 }
@@ -239,7 +239,7 @@ namespace Zenlelio.Licensing.ActivationLibrary.Types
                         fulfillment.FulfillmentId = licenseFilePath;
                         fulfillment.ActivationId = activationId;
                         fulfillment.ProductName = productname;
-                        fulfillment.ProductVersion = productversion2;
+                        fulfillment.ProductVersion = productVersion;
                         // Any expiration except "permanent" is parsed with US date rules; an
                         // unparsable value throws FormatException.
                         if (currentFeature.Expiration != ("permanent"))
@@ -269,12 +269,12 @@ namespace Zenlelio.Licensing.ActivationLibrary.Types
 
         private static string GetStringFromContent(string[] fieldContent, int pos)
         {
-            string str = "";
+            string field = "";
             if ((fieldContent != null) && (fieldContent.Length > pos))
             {
-                str = fieldContent[pos];
+                field = fieldContent[pos];
             }
-            return str;
+            return field;
         }
 
         private static void GetFeatures(List<Feature> features, string[] featureLines)
@@ -290,7 +290,6 @@ namespace Zenlelio.Licensing.ActivationLibrary.Types
                     string lineDaemon = contentByWhitespace[2];
                     if (DaemonZenlelio.Equals(lineDaemon, StringComparison.OrdinalIgnoreCase))
                     {
-                        List<Feature> list3 = features;
                         Feature item = new Feature
                         {
                             Name = contentByWhitespace[1],
@@ -299,7 +298,7 @@ namespace Zenlelio.Licensing.ActivationLibrary.Types
                             Count = contentByWhitespace[5],
                             FeatureText = featureLine
                         };
-                        list3.Add(item);
+                        features.Add(item);
                         feature = item;
                     }
                     else

@@ -53,49 +53,49 @@ public static class ConverterV1ToV2
     /// The V1 Description becomes the V2 Name, a missing FileSize becomes 0, and InstallSizeRatio
     /// is always left null.
     /// </summary>
-    private static V2.PackageMetadata ConvertPackage(V1.PackageMetadata op)
+    private static V2.PackageMetadata ConvertPackage(V1.PackageMetadata oldPackage)
     {
-        var package = new V2.PackageMetadata(op.Id, op.Version)
+        var package = new V2.PackageMetadata(oldPackage.Id, oldPackage.Version)
         {
-            DefaultSelectionState = op.DefaultSelectionState,
-            Name = op.Description,
-            InfoUrl = op.InfoUrl,
-            PackageInstallInfoUrl = op.PackageInstallInfoUrl,
-            DownloadUrl = op.DownloadUrl,
-            FileDate = op.FileDate,
-            FileSize = op.FileSize ?? 0,
+            DefaultSelectionState = oldPackage.DefaultSelectionState,
+            Name = oldPackage.Description,
+            InfoUrl = oldPackage.InfoUrl,
+            PackageInstallInfoUrl = oldPackage.PackageInstallInfoUrl,
+            DownloadUrl = oldPackage.DownloadUrl,
+            FileDate = oldPackage.FileDate,
+            FileSize = oldPackage.FileSize ?? 0,
             InstallSizeRatio = null,
-            IsDeprecated = op.IsDeprecated,
-            Language = op.Language,
-            PackageType = op.PackageType,
-            PublishDate = op.PublishDate,
-            Publisher = op.Publisher,
-            InstallData = new V2.ExecutionMetadata(op.InstallCommand!, op.InstallCommandLineParameters!, op.InstallWorkingDirectory!)
+            IsDeprecated = oldPackage.IsDeprecated,
+            Language = oldPackage.Language,
+            PackageType = oldPackage.PackageType,
+            PublishDate = oldPackage.PublishDate,
+            Publisher = oldPackage.Publisher,
+            InstallData = new V2.ExecutionMetadata(oldPackage.InstallCommand!, oldPackage.InstallCommandLineParameters!, oldPackage.InstallWorkingDirectory!)
             {
-                RebootCode = op.InstallRebootCode,
-                SuccessExitCodes = op.InstallSuccessExitCodes,
-                SuppressParameterLogging = op.InstallSuppressParameterLogging,
-                ProgressLogFile = op.ProgressLogFile
+                RebootCode = oldPackage.InstallRebootCode,
+                SuccessExitCodes = oldPackage.InstallSuccessExitCodes,
+                SuppressParameterLogging = oldPackage.InstallSuppressParameterLogging,
+                ProgressLogFile = oldPackage.ProgressLogFile
             },
-            UninstallData = new V2.ExecutionMetadata(op.UninstallCommand!, op.UninstallCommandLineParameters!, op.UninstallWorkingDirectory!)
+            UninstallData = new V2.ExecutionMetadata(oldPackage.UninstallCommand!, oldPackage.UninstallCommandLineParameters!, oldPackage.UninstallWorkingDirectory!)
             {
-                RebootCode = op.UninstallRebootCode,
-                SuccessExitCodes = op.UninstallSuccessExitCodes
+                RebootCode = oldPackage.UninstallRebootCode,
+                SuccessExitCodes = oldPackage.UninstallSuccessExitCodes
             },
         };
-        package.RunningApplicationDetections.AddRange(op.RunningApplicationDetections);
+        package.RunningApplicationDetections.AddRange(oldPackage.RunningApplicationDetections);
         // And-decision points become direct children of the package's root decision point, and
         // Or-decision points are gathered into one Or child of that root.
-        foreach (var prereq in op.Prerequisites)
+        foreach (var prereq in oldPackage.Prerequisites)
         {
             package.Prerequisites.Add(new V2.PrerequisiteMetadata(prereq.PackageId, prereq.PackageVersion));
         }
-        foreach (var dpm in op.AndInstallationDecisionPoints)
+        foreach (var dpm in oldPackage.AndInstallationDecisionPoints)
         {
             var decisionPoint = ConvertDecisionPoint(dpm);
             package.InstallationDecisionPoint.Children.Add(decisionPoint);
         }
-        foreach (var dpm in op.OrInstallationDecisionPoints)
+        foreach (var dpm in oldPackage.OrInstallationDecisionPoints)
         {
             var decisionPoint = ConvertDecisionPoint(dpm);
             package.InstallationDecisionPoint.AddOrNode(decisionPoint);

@@ -23,12 +23,12 @@ public class DecisionPointConverter : JsonConverter
     {
         JObject jo = JObject.Load(reader);
         var firstProperty = jo.First as JProperty;
-        var linkType = firstProperty != null && firstProperty.Name == "LinkType" ? 0 : 1;
+        var nodeType = firstProperty != null && firstProperty.Name == "LinkType" ? NodeType.Branch : NodeType.Leaf;
         // This reads the first property's value whatever its name. Only the text "Or" gives an Or
         // link; any other value gives And.
         var linkKind = jo.First!.First!.ToString() == "Or" ? LinkType.Or : LinkType.And;
 
-        DecisionPointMetadataBase result = linkType != 0
+        DecisionPointMetadataBase result = nodeType != NodeType.Branch
             ? new DecisionPointMetadata()
             : new DecisionPointCollectionMetadata(linkKind);
 

@@ -78,9 +78,9 @@ public class LicenseConverter : JsonConverter
             // Ok, current version
             if (schemaVersion == 1)
             {
-                var result1 = new LicenseMetadata();
-                serializer.Populate(jsonObjectWithSchemaVersion.CreateReader(), result1);
-                return result1;
+                var license = new LicenseMetadata();
+                serializer.Populate(jsonObjectWithSchemaVersion.CreateReader(), license);
+                return license;
             }
         }
         var licenseStringProperty = jsonObjectWithSchemaVersion.Children().OfType<JProperty>().FirstOrDefault(p => p.Name == "LicenseString");

@@ -38,11 +38,11 @@ public class MigrationConverter : JsonConverter
             return null!;
         }
 
-        JObject load = JObject.Load(reader);
+        JObject loadedValue = JObject.Load(reader);
 
         // The first migrator that accepts the type is used; if none does, First throws.
         JObject finalValue = dataMigrators.First(m => m.CanMigrate(objectType))
-            .Migrate(load, objectType, serializer);
+            .Migrate(loadedValue, objectType, serializer);
 
         try
         {

@@ -141,12 +141,12 @@ public static class WebUtils
 
             return new FileMetadata(lastModified, length, md5Hash, response.StatusCode);
         }
-        catch (WebException response)
+        catch (WebException webException)
         {
-            if (response.Response is HttpWebResponse { StatusCode: { } code } wr)
+            if (webException.Response is HttpWebResponse { StatusCode: { } code } wr)
             {
                 string message = code == HttpStatusCode.Forbidden ? "WebException in GetFileSize; Access denied" : $"WebException in GetFileSize; ResponseStatusCode={code}.";
-                logger.Error(message, response);
+                logger.Error(message, webException);
 
                 return new FileMetadata(DateTimeOffset.MinValue, 0, string.Empty, code);
             }
@@ -197,12 +197,12 @@ public static class WebUtils
 
             return fileMetadata;
         }
-        catch (WebException response)
+        catch (WebException webException)
         {
-            if (response.Response is HttpWebResponse { StatusCode: { } code } wr)
+            if (webException.Response is HttpWebResponse { StatusCode: { } code } wr)
             {
                 string message = code == HttpStatusCode.Forbidden ? "WebException in GetFileSize; Access denied" : $"WebException in GetFileSize; ResponseStatusCode={code}.";
-                logger.Error(message, response);
+                logger.Error(message, webException);
 
                 return new FileMetadata(DateTimeOffset.MinValue, 0, string.Empty, code);
             }
@@ -250,12 +250,12 @@ public static class WebUtils
 
             return fileMetadata;
         }
-        catch (WebException response)
+        catch (WebException webException)
         {
-            if (response.Response is HttpWebResponse { StatusCode: { } code } wr)
+            if (webException.Response is HttpWebResponse { StatusCode: { } code } wr)
             {
                 string message = code == HttpStatusCode.Forbidden ? "WebException in GetFileSize; Access denied" : $"WebException in GetFileSize; ResponseStatusCode={code}.";
-                logger.Error(message, response);
+                logger.Error(message, webException);
 
                 return new FileMetadata(DateTimeOffset.MinValue, 0, string.Empty, code);
             }

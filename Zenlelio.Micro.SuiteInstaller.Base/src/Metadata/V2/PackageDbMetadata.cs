@@ -52,9 +52,9 @@ public class PackageDbMetadata
             Resources.Add(existingMetadata);
         }
 
-        foreach (var t in resource.Strings)
+        foreach (var resourceString in resource.Strings)
         {
-            existingMetadata.AddString(t.Key, t.Value);
+            existingMetadata.AddString(resourceString.Key, resourceString.Value);
         }
     }
 }

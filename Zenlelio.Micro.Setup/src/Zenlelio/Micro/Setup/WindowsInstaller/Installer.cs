@@ -363,12 +363,12 @@ namespace Zenlelio.Micro.Setup.WindowsInstaller
                 {
                     // Example: 0x01000022 splits into Error, AbortRetryIgnore (2), Question (0x20)
                     // and Button1 (0).
-                    var message1 = (InstallMessage)(messageType & 0x7F000000);
+                    var installMessage = (InstallMessage)(messageType & 0x7F000000);
                     var buttons = (MessageButtons)(messageType & 0x0000000F);
                     var icon = (MessageIcon)(messageType & 0x000000F0);
                     var defaultButton = (MessageDefaultButton)(messageType & 0x00000F00);
 
-                    return (int)Handler(message1, message, buttons, icon, defaultButton);
+                    return (int)Handler(installMessage, message, buttons, icon, defaultButton);
                 }
                 catch (Exception)
                 {

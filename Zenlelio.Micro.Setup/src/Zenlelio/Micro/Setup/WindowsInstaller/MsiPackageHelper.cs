@@ -67,8 +67,8 @@ namespace Zenlelio.Micro.Setup.WindowsInstaller
                 view.Execute();
                 while ((record = view.Fetch()) != null)
                 {
-                    var property = record[1];
-                    return property;
+                    var productVersion = record[1];
+                    return productVersion;
                 }
             }
             finally
@@ -94,13 +94,13 @@ namespace Zenlelio.Micro.Setup.WindowsInstaller
             {
                 return null;
             }
-            var eany =Installer.EnumRelatedProducts(upgradeCode).FirstOrDefault();
+            var productCode =Installer.EnumRelatedProducts(upgradeCode).FirstOrDefault();
 
-            if (string.IsNullOrEmpty(eany))
+            if (string.IsNullOrEmpty(productCode))
             {
                 return null;
             }
-            return Installer.GetProductInfo(eany, "VersionString");
+            return Installer.GetProductInfo(productCode, "VersionString");
         }
 
         public static bool IsInstalled(string upgradeCode)
