@@ -5,6 +5,7 @@ using Zenlelio.Micro.SuiteInstaller.Base.Metadata.V2;
 using Zenlelio.Micro.SuiteInstaller.Core.DataModels;
 using Zenlelio.Micro.SuiteInstaller.Core.Interface;
 using Zenlelio.Micro.SuiteInstaller.Core.Job;
+using Zenlelio.Micro.SuiteInstaller.Core.Managers;
 using Zenlelio.Micro.SuiteInstaller.Core.Msi;
 using Zenlelio.Micro.SuiteInstaller.Core.PostInstallationConfiguration;
 using Zenlelio.Micro.SuiteInstaller.Core.Service;
@@ -35,7 +36,10 @@ public class ExecutionTests
         var install = package.PackageMetadata.InstallData;
         CoreHost.Script(install, package.GetStorageDirectory(Dir), "setup.sh", $"printf 'Copying|40\\r\\n' > progress.log\nsleep 1\ntouch '{marker}'", 0);
         install.ProgressLogFile = "progress.log";
-        CoreHost.Get<IInstalledProductsManager>();
+        string productsFile = Path.Combine(CoreHost.Settings.InstallationsDirectory, "ZenlelioMicroscopyInstaller.Products.json");
+        Directory.CreateDirectory(CoreHost.Settings.InstallationsDirectory);
+        File.WriteAllText(productsFile, "{ earlier records");
+        ((InstalledProductsManager)CoreHost.Get<IInstalledProductsManager>()).Initialize();
         var progress = new List<double>();
         using var subscription = CoreHost.Get<IEventBus>().GetEvent<JobProgressEvent>()
             .Subscribe(i => { lock (progress) progress.Add(i.Progress); }, ThreadOption.PublisherThread, true, i => i.Job.Package == package);
@@ -45,9 +49,10 @@ public class ExecutionTests
         Assert.Equal(ProgressState.Finished, stage.State);
         Assert.True(package.IsInstalled);
         Assert.Contains(0.4, progress);
-        string installed = File.ReadAllText(Path.Combine(CoreHost.Settings.InstallationsDirectory, "ZenlelioMicroscopyInstaller.Products.json"));
+        string installed = File.ReadAllText(productsFile);
         Assert.Contains("pkg.install", installed);
         Assert.DoesNotContain("pkg.beside", installed);
+        Assert.Equal("{ earlier records", File.ReadAllText(productsFile + ".unreadable"));
         stage.PrepareConfigurablePackages();
         Assert.Equal(package, Assert.Single(stage.ConfigurablePackages).DataModel);
     }
@@ -167,6 +172,10 @@ public class ExecutionTests
         Assert.StartsWith("UpgradeCode={UPG} /qn", removal.ToString());
         removal.ProductCode = "{PC}";
         Assert.StartsWith("{PC} /qn", removal.ToString());
+
+        var spaced = new MsiArguments(@"/qb INSTALLDIR=""C:\Program Files\Zen"" ALLUSERS=1");
+        Assert.StartsWith(@"/qb INSTALLDIR=""C:\Program Files\Zen"" ALLUSERS=1 /lvoicewarmup", spaced.ToString());
+        Assert.True(new MsiArguments("UILEVEL=n").IsSilentInstallation);
     }
 
     [Fact]

@@ -27,6 +27,7 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.Managers
 
         private readonly object syncRoot = new object();
         private bool isInitialized;
+        private bool productsFileUnreadable;
         private readonly List<Job.Job> pendingJobs = [];
 
         /// <summary>
@@ -225,8 +226,7 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.Managers
             try
             {
                 // A missing file leaves the list empty, as on a first run. Read or parse failures
-                // are logged and reported, and the list keeps whatever was added before the
-                // failure.
+                // are logged and reported, and the unreadable file is kept aside at the next write.
                 if (fileSystem.File.Exists(installedProductsFile))
                 {
                     var fileContent = fileSystem.File.ReadAllText(installedProductsFile);
@@ -237,6 +237,7 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.Managers
             }
             catch (Exception e)
             {
+                productsFileUnreadable = true;
                 TelemetryHelper.ReportException(e);
                 logger.Error("Exception occurred when reading installed products file '" + installedProductsFile + "'", e);
             }
@@ -258,6 +259,12 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.Managers
                 var numProducts = packageDb.Products.Count;
                 var numPackages = packageDb.Products.Sum(p => p.GetPackages().Count());
                 logger.Info($"Writing {numProducts} installed products with {numPackages} packages to '{packagePath}'.");
+                if (productsFileUnreadable)
+                {
+                    // The records of a file that could not be read are kept, not overwritten.
+                    fileSystem.File.Copy(packagePath, packagePath + ".unreadable", true);
+                    productsFileUnreadable = false;
+                }
                 fileSystem.File.WriteAllText(packagePath, json);
             }
             catch (Exception e)

@@ -27,8 +27,9 @@ public class MsiArguments
         {
             var commandLineArg = commandLineArgs[argIdx];
             string value = null;
-            // A following token that does not start with '/' becomes this argument's value, but it
-            // is still also parsed as its own argument in the next pass (except a log file name).
+            // A following token that does not start with '/' becomes this argument's value. Only
+            // the log switch writes and consumes it; any other is parsed and written on its own in
+            // the next pass.
             if (commandLineArgs.Length > argIdx + 1)
             {
                 var nextArgument = commandLineArgs[argIdx + 1];
@@ -46,7 +47,7 @@ public class MsiArguments
             {
                 case 'q':
                     uiLevel = GetUiLevel(argument.WithoutPrefix);
-                    arguments.Add(argument);
+                    arguments.Add(new InstallArgument(commandLineArg));
                     continue;
                 case 'l':
                     LogFile = argument.Value;
@@ -71,7 +72,7 @@ public class MsiArguments
                 case "norestart":
                     continue;
                 case "uilevel":
-                    uiLevel = GetUiLevel(argument.WithoutPrefix);
+                    uiLevel = argument.Value;
                     continue;
                 case "reboot":
                     rebootArgumentExists = true;
@@ -88,7 +89,7 @@ public class MsiArguments
                     continue;
             }
 
-            arguments.Add(argument);
+            arguments.Add(new InstallArgument(commandLineArg));
         }
 
         if (uiLevel is null)
