@@ -293,11 +293,19 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.ViewModels
                 {
                     await dataProviderMgr.ReloadPackages();
                 }
-            }).ContinueWith(_ =>
+            }).ContinueWith(task =>
             {
                 // Runs whether or not the task failed, so the screen always leaves the applying
-                // state and navigates on.
+                // state. It navigates on only when the settings were applied; a failure is shown.
                 IsApplying = false;
+                if (task.Exception != null)
+                {
+                    logger.Error("Applying the settings failed", task.Exception);
+                    TelemetryHelper.ReportException(task.Exception);
+                    SendToSynchronizationContext(() => dialogService.ShowErrorMessageBox(task.Exception.GetBaseException().Message, StringResources.Error));
+                    return;
+                }
+
                 SendToSynchronizationContext(OnFinished);
             });
         }
