@@ -47,6 +47,7 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.Managers
         /// when none are pending.
         /// </summary>
         private UserSettings savedUserSettings;
+        private bool savedOfflineMode;
 
         /// <summary>
         /// The window settings.
@@ -383,9 +384,10 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.Managers
 
         public void SetCommandLineOptions(string provider, string downloadFolder = null)
         {
-            // A copy is saved, so the changes below do not reach it and ClearCommandLineOptions
-            // brings the settings back.
+            // A copy is saved with the offline mode, so the changes below do not reach it and
+            // ClearCommandLineOptions brings both back.
             this.savedUserSettings = Newtonsoft.Json.JsonConvert.DeserializeObject<UserSettings>(Newtonsoft.Json.JsonConvert.SerializeObject(this.userSettings));
+            this.savedOfflineMode = this.OfflineMode;
 
             // Offline mode is on only when a download folder is passed, whatever the constructor
             // argument was.
@@ -401,6 +403,7 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.Managers
                 // provider.
                 this.userSettings.ConfiguredProviders = new[] { new DataProviderMetadata(CommandLineProvider, type, provider, false) };
                 this.userSettings.LastUsedProvider = CommandLineProvider;
+                this.userSettings.OfflineModeLastUsedProvider = CommandLineProvider;
             }
 
             if (downloadFolder != null)
@@ -417,6 +420,7 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.Managers
             if (this.savedUserSettings != null)
             {
                 this.userSettings = this.savedUserSettings;
+                this.OfflineMode = this.savedOfflineMode;
                 this.savedUserSettings = null;
             }
         }
