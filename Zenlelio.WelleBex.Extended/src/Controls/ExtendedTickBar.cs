@@ -103,6 +103,8 @@ public class ExtendedTickBar : TickBar
             return;
           size.Height -= tickIndent;
           oppositeEdgeOffset = -size.Width;
+          // Ticks and labels point left, into the control, from its right edge.
+          tickLength = -tickLength;
           startPoint = new Point(size.Width, size.Height + halfIndent);
           endPoint = new Point(size.Width, halfIndent);
           // The scale is negative because vertical sliders grow upward from startPoint at the bottom.
@@ -114,6 +116,8 @@ public class ExtendedTickBar : TickBar
             return;
           size.Width -= tickIndent;
           oppositeEdgeOffset = -size.Height;
+          // Ticks and labels point up, into the control, from its bottom edge.
+          tickLength = -tickLength;
           startPoint = new Point(halfIndent, size.Height);
           endPoint = new Point(halfIndent + size.Width, size.Height);
           pixelsPerUnit = size.Width / range;
@@ -221,10 +225,10 @@ public class ExtendedTickBar : TickBar
             double y = (this.SelectionStart - this.Minimum) * pixelsPerUnit + startPoint.Y;
             // The start label's top edge sits 1 pixel past its position and the end label's bottom
             // edge 1 pixel before its position, so each label stays clear of its tick line.
-            Point origin = new Point(startPoint.X + 5.0, y + 1.0);
+            Point origin = new Point(this.Placement == TickBarPlacement.Left ? startPoint.X - 5.0 - selectionStartLabel.Width : startPoint.X + 5.0, y + 1.0);
             dc.DrawText(selectionStartLabel, origin);
             y = (this.SelectionEnd - this.Minimum) * pixelsPerUnit + startPoint.Y;
-            origin = new Point(startPoint.X + 5.0, y - selectionEndLabel.Height - 1.0);
+            origin = new Point(this.Placement == TickBarPlacement.Left ? startPoint.X - 5.0 - selectionEndLabel.Width : startPoint.X + 5.0, y - selectionEndLabel.Height - 1.0);
             dc.DrawText(selectionEndLabel, origin);
           }
           else
@@ -233,10 +237,10 @@ public class ExtendedTickBar : TickBar
             string maximumText = string.Format(CultureInfo.CurrentCulture, this.TickValueFormat, this.Maximum);
             FormattedText minimumLabel = new FormattedText(minimumText, CultureInfo.CurrentCulture, flowDirection, typeface, fontSize, foreground, pixelsPerDip);
             FormattedText maximumLabel = new FormattedText(maximumText, CultureInfo.CurrentCulture, flowDirection, typeface, fontSize, foreground, pixelsPerDip);
-            // The Minimum and Maximum labels are centred vertically on the track ends, 6 pixels to
-            // the right of the tick origin.
-            Point minimumOrigin = new Point(startPoint.X + 6.0, startPoint.Y - minimumLabel.Height / 2.0);
-            Point maximumOrigin = new Point(endPoint.X + 6.0, endPoint.Y - maximumLabel.Height / 2.0);
+            // The Minimum and Maximum labels are centred vertically on the track ends, 6 pixels
+            // right of the tick origin (left of it for Left).
+            Point minimumOrigin = new Point(this.Placement == TickBarPlacement.Left ? startPoint.X - 6.0 - minimumLabel.Width : startPoint.X + 6.0, startPoint.Y - minimumLabel.Height / 2.0);
+            Point maximumOrigin = new Point(this.Placement == TickBarPlacement.Left ? endPoint.X - 6.0 - maximumLabel.Width : endPoint.X + 6.0, endPoint.Y - maximumLabel.Height / 2.0);
             dc.DrawText(minimumLabel, minimumOrigin);
             dc.DrawText(maximumLabel, maximumOrigin);
           }
@@ -302,10 +306,10 @@ public class ExtendedTickBar : TickBar
             double x = (this.SelectionStart - this.Minimum) * pixelsPerUnit + startPoint.X;
             // The start label ends 3 pixels left of its position and the end label begins 3 pixels
             // right of its position.
-            Point origin = new Point(x - selectionStartLabel.Width - 3.0, startPoint.Y + 3.0);
+            Point origin = new Point(x - selectionStartLabel.Width - 3.0, this.Placement == TickBarPlacement.Top ? startPoint.Y - 3.0 - selectionStartLabel.Height : startPoint.Y + 3.0);
             dc.DrawText(selectionStartLabel, origin);
             x = (this.SelectionEnd - this.Minimum) * pixelsPerUnit + startPoint.X;
-            origin = new Point(x + 3.0, startPoint.Y + 3.0);
+            origin = new Point(x + 3.0, this.Placement == TickBarPlacement.Top ? startPoint.Y - 3.0 - selectionEndLabel.Height : startPoint.Y + 3.0);
             dc.DrawText(selectionEndLabel, origin);
           }
           else
@@ -314,11 +318,11 @@ public class ExtendedTickBar : TickBar
             string maximumText = string.Format(CultureInfo.CurrentCulture, this.TickValueFormat, this.Maximum);
             FormattedText minimumLabel = new FormattedText(minimumText, CultureInfo.CurrentCulture, flowDirection, typeface, fontSize, foreground, pixelsPerDip);
             FormattedText maximumLabel = new FormattedText(maximumText, CultureInfo.CurrentCulture, flowDirection, typeface, fontSize, foreground, pixelsPerDip);
-            Point minimumOrigin = new Point(startPoint.X - minimumLabel.Width / 2.0, startPoint.Y + 4.0);
+            Point minimumOrigin = new Point(startPoint.X - minimumLabel.Width / 2.0, this.Placement == TickBarPlacement.Top ? startPoint.Y - 4.0 - minimumLabel.Height : startPoint.Y + 4.0);
             // This keeps the Minimum label from starting left of half of startPoint.X. With an indent
             // of 13, startPoint.X is 6.5, so the label starts no further left than 3.25.
             minimumOrigin.X = minimumOrigin.X <= startPoint.X / 2.0 ? startPoint.X / 2.0 : minimumOrigin.X;
-            Point maximumOrigin = new Point(endPoint.X - maximumLabel.Width / 2.0, endPoint.Y + 4.0);
+            Point maximumOrigin = new Point(endPoint.X - maximumLabel.Width / 2.0, this.Placement == TickBarPlacement.Top ? endPoint.Y - 4.0 - maximumLabel.Height : endPoint.Y + 4.0);
             dc.DrawText(minimumLabel, minimumOrigin);
             dc.DrawText(maximumLabel, maximumOrigin);
           }
@@ -335,8 +339,8 @@ public class ExtendedTickBar : TickBar
     }
 
     /// <summary>
-    /// Centres a label under each in-range, finite value of TicksWithLabels and clamps it
-    /// horizontally. NaN, infinities and out-of-range values are skipped.
+    /// Centres a label under (for Top, above) each in-range, finite value of TicksWithLabels and
+    /// clamps it horizontally. NaN, infinities and out-of-range values are skipped.
     /// </summary>
     private void DrawHorizontalTickLabels(
       DrawingContext dc,
@@ -364,14 +368,14 @@ public class ExtendedTickBar : TickBar
           // Labels near the far end are pulled left so they end at the control's right edge.
           if (x + formattedText.Width > this.ActualWidth)
             x = this.ActualWidth - formattedText.Width;
-          dc.DrawText(formattedText, new Point(x, startPoint.Y + 4.0));
+          dc.DrawText(formattedText, new Point(x, this.Placement == TickBarPlacement.Top ? startPoint.Y - 4.0 - formattedText.Height : startPoint.Y + 4.0));
         }
       }
     }
 
     /// <summary>
-    /// Places each in-range, finite value of TicksWithLabels 6 pixels right of the track, centred
-    /// on its tick and clamped to the control's height.
+    /// Places each in-range, finite value of TicksWithLabels 6 pixels right (for Left, left) of the
+    /// track, centred on its tick and clamped to the control's height.
     /// </summary>
     private void DrawVerticalTickLabels(
       DrawingContext dc,
@@ -397,7 +401,7 @@ public class ExtendedTickBar : TickBar
             y = 0.0;
           if (y + formattedText.Height > this.ActualHeight)
             y = this.ActualHeight - formattedText.Height;
-          dc.DrawText(formattedText, new Point(startPoint.X + 6.0, y));
+          dc.DrawText(formattedText, new Point(this.Placement == TickBarPlacement.Left ? startPoint.X - 6.0 - formattedText.Width : startPoint.X + 6.0, y));
         }
       }
     }
