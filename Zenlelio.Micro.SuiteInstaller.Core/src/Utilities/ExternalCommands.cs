@@ -127,8 +127,6 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.Utilities
         {
             try
             {
-                // The target folder is not created here; if it doesn't exist, the write fails and
-                // is only logged.
                 string resFileName = CreateFilename(filename);
 
                 // write them in every case, maybe they got changed due to an update
@@ -144,12 +142,13 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.Utilities
 
         /// <summary>
         /// Builds the file path by joining strings with a backslash, for example
-        /// CommonApplicationData\Carl Zenlelio\MicroscopyInstaller\EULA.pdf.
+        /// CommonApplicationData\Carl Zenlelio\MicroscopyInstaller\EULA.pdf, and creates its folder.
         /// </summary>
         private static string CreateFilename(string filename)
         {
             string tmpDir = Environment.SpecialFolder.CommonApplicationData.GetFolder() 
                             + @"\" + @"Carl Zenlelio\MicroscopyInstaller";
+            Directory.CreateDirectory(tmpDir);
             string resFileName = tmpDir + @"\" + filename;
             return resFileName;
         }
