@@ -195,6 +195,7 @@ namespace Zenlelio.Micro.SuiteInstaller.Core.ViewModels
         {
             base.Start();
 
+            ApplyProductFilter = userSettings.ApplyProductFilter;
             ShowPrerequisitePackages = userSettings.ShowPrerequisitePackages;
             ShowOutOfSupportProducts = userSettings.ShowOutOfSupportProducts;
             ExpertMode = userSettings.ExpertMode;
